@@ -1,0 +1,10 @@
+using velbeVo.Dal.Models;
+namespace velbeVo.ContinuousService.Common.Entities
+{
+    public class Template
+    {
+        public string EmailTemplate { get; set; }
+        public string EmailAddress { get; set; }
+        public string PageName { get; set; }
+    }
+}
