@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace velbeVo.Dal.Models
 {
     [MetadataType(typeof(BudgetCategoryMetaData))]
-    public class BudgetCategory
+    public partial class BudgetCategory
     {
         public BudgetCategory()
         {
