@@ -6,7 +6,7 @@ namespace velbeVo.SearchLibrary.Solr.Services
     using System.Text.RegularExpressions;
     using velbeVo.Common;
     using Entities;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using SolrNet;
     using SolrNet.Commands.Parameters;
 

@@ -14,7 +14,7 @@ namespace velbeVo.SearchLibrary.Solr.Services
     using velbeVo.Dal.Services;
     using velbeVo.SearchLibrary.Solr.Entities;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     #endregion
 
     /// <summary>
