@@ -8,7 +8,7 @@ namespace velbeVo.WindowsService.Services
 	using velbeVo.Dal.Models;
 	using velbeVo.SearchLibrary.Solr.Entities;
 
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 
 	using SolrNet;
 

@@ -7,7 +7,7 @@ using velbeVo.Dal;
 using velbeVo.Dal.Models;
 using velbeVo.Dal.Services;
 using velbeVo.SearchLibrary.Solr.Entities;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SolrNet;
 
 namespace velbeVo.ContinuousService.Common.AutomatedChases

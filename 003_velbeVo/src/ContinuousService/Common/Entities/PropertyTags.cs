@@ -24,7 +24,7 @@ namespace velbeVo.ContinuousService.Common.Entities
         /// <param name="property"></param>
         /// <param name="enquiry"></param>
         /// <returns></returns>
-        public static ContinuousService.Common.EmailEntities.Template ReplacePropertyTags(string template, Property property, Enquiry enquiry, int languageCode)
+        public static ContinuousService.Common.Entities.Template ReplacePropertyTags(string template, Property property, Enquiry enquiry, int languageCode)
         {
             try
             {
@@ -183,7 +183,7 @@ namespace velbeVo.ContinuousService.Common.Entities
                     }
                     // EmailAddress is the Reservations contact's e-mail. It is empty when the
                     // property has no Reservations contact.
-                    return new ContinuousService.Common.EmailEntities.Template { EmailTemplate = template, EmailAddress = reservationsEmail, PageName = pageName };
+                    return new ContinuousService.Common.Entities.Template { EmailTemplate = template, EmailAddress = reservationsEmail, PageName = pageName };
                 }
             }
             catch (Exception exception)

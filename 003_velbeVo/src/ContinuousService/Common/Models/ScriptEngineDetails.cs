@@ -3,7 +3,7 @@ using velbeVo.ContinuousService.Common.ScriptEngine;
 using velbeVo.Dal.Models;
 using velbeVo.Dal.Services;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Linq;
 using System.Xml;

@@ -5,7 +5,7 @@ using velbeVo.SearchLibrary.Solr.Entities;
 using velbeVo.SearchLibrary.Solr.Services;
 using velbeVo.Dal.Services;
 using velbeVo.WindowsService.Services;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SolrNet;
 using System;
 using System.Linq;

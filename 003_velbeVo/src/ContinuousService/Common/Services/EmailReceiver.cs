@@ -13,13 +13,14 @@ namespace velbeVo.ContinuousService.Common.Services
     using SearchLibrary.Solr.Entities;
     using SolrNet;
     using Microsoft.Exchange.WebServices.Data;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using System.Text.RegularExpressions;
     using System.Configuration;
     using System.Net;
     using System.Security.Cryptography;
     using System.Text;
     using velbeVo.Common;
+    using velbeVo.Helpers;
     using velbeVo.WindowsService.Services;
     using velbeVo.ContinuousService.Common.Entities;
     using velbeVo.Dal.Models;

@@ -11,7 +11,7 @@ using velbeVo.Dal.Models;
 using velbeVo.Dal.Services;
 using System.Data.Entity;
 using velbeVo.SearchLibrary.Solr.Entities;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SolrNet;
 using SourceService = velbeVo.Dal.Services.SourceService;
 using velbeVo.WindowsService.Services;
