@@ -591,7 +591,7 @@ namespace velbeVo.Controllers
         public int BookedEnquiriesCount(EnquiriesDashboardQueryInputEntity queryDetails)
         {
             {
-                EnquiriesDashboardResultsEntity dashBoarResults =
+                List<EnquiriesDashboard_Result> dashBoarResults =
                               EnquiryService.GetEnquiriesDashboardResults("",
                                   "enCode",
                 "desc",
@@ -1627,7 +1627,7 @@ namespace velbeVo.Controllers
         {
             try
             {
-                List<V_Sources> listOfSources = SourceService.FindSources(source);
+                List<V_Sources> listOfSources = SourceService.FindSources(source).ToList();
                 return JsonConvert.SerializeObject(listOfSources);
             }
             catch (Exception exception)

@@ -1,3 +1,4 @@
+using EnquiryTags = velbeVo.Entities.EnquiryTags;
 using velbeVo.Common;
 using velbeVo.ContinuousService.Common.Entities;
 using velbeVo.Dal.Models;
@@ -13,7 +14,6 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
-using System.Web.Http.Cors;
 using System.Web.Mvc;
 using velbeVo.Dal;
 using System.Text.RegularExpressions;

@@ -1,3 +1,4 @@
+using EnquiryTags = velbeVo.Entities.EnquiryTags;
 using velbeVo.Common;
 using velbeVo.ContinuousService.Common.Entities;
 using velbeVo.Dal;

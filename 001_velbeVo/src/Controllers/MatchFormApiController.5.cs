@@ -428,7 +428,7 @@ namespace velbeVo.Controllers
                             string fileName = filename + "_" + res.ID + ".xml";
                             string fileFullPath = ConfigurationManager.AppSettings["ImagesFolder"] + fileName;
                             LoggingManager.Info(fileFullPath);
-                            File.WriteAllBytes(fileFullPath, xmlbyte);
+                            System.IO.File.WriteAllBytes(fileFullPath, xmlbyte);
                             stream.Close();
                             writer.Close();
                             res.FileName = fileName;

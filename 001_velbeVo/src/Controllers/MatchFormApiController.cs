@@ -18,7 +18,6 @@ using System.Web.Mvc;
 
 namespace velbeVo.Controllers
 {
-    [AllowAnonymous]
     public partial class MatchFormApiController : Controller
     {
         [AllowAnonymous]
@@ -563,7 +562,7 @@ namespace velbeVo.Controllers
                         if (enquiry != null)
                         {
                             LoggingManager.Info("Started updating the enquiry for enquiry reference: " + enquiry.enCode.ToString());
-                            await UpdateEnquiryAsync(bookingDetails, enquiry);
+                            await UpdateEnquiry(enquiry, ConfigurationManager.AppSettings["BtrakUrl"], ConfigurationManager.AppSettings["BtrakAccessToken"], bookingDetails);
                         }
                         else
                         {

@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Mvc;
 using velbeVo.Common;
+using velbeVo.Helpers;
 using velbeVo.ContinuousService.Common.Entities;
 using velbeVo.Dal;
 using velbeVo.Dal.Models;

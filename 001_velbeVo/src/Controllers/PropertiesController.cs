@@ -1559,7 +1559,7 @@ namespace velbeVo.Controllers
         {
             get
             {
-                var context = HttpContext.Current;
+                var context = System.Web.HttpContext.Current;
                 if (context.Request.ApplicationPath != null)
                     return context.Request.Url.Scheme + "://" + context.Request.Url.Authority + context.Request.ApplicationPath.TrimEnd('/') + "/";
                 return "https://v2.bookingdesk.example";

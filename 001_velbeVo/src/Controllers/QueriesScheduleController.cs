@@ -1,3 +1,4 @@
+using UserQueryResult = velbeVo.WindowsService.Entities.UserQueryResult;
 using velbeVo.Entities;
 
 namespace velbeVo.Controllers
@@ -2012,13 +2013,9 @@ namespace velbeVo.Controllers
                         {
                             DateTime startDate = scheduleDetails.qs_StartDate.Value;
 
-                            scheduleDetails.qs_StartMonth = startDate.Month.ToString().Length == 2
-                            ? startDate.Month.ToString()
-                            : "0" + startDate.Month;
+                            scheduleDetails.qs_StartMonth = startDate.Month;
 
-                            scheduleDetails.qs_StartDay = startDate.Day.ToString().Length == 2
-                                ? startDate.Day.ToString()
-                                : "0" + startDate.Day;
+                            scheduleDetails.qs_StartDay = startDate.Day;
 
                             scheduleDetails.qs_StartYear = startDate.Year;
                         }
@@ -2031,13 +2028,9 @@ namespace velbeVo.Controllers
                         {
                             DateTime endDate = scheduleDetails.qs_EndDate.Value;
 
-                            scheduleDetails.qs_EndMonth = endDate.Month.ToString().Length == 2
-                            ? endDate.Month.ToString()
-                            : "0" + endDate.Month;
+                            scheduleDetails.qs_EndMonth = endDate.Month;
 
-                            scheduleDetails.qs_EndDay = endDate.Day.ToString().Length == 2
-                                ? endDate.Day.ToString()
-                                : "0" + endDate.Day;
+                            scheduleDetails.qs_EndDay = endDate.Day;
 
                             scheduleDetails.qs_EndYear = endDate.Year;
                         }

@@ -1,4 +1,5 @@
 using velbeVo.Common;
+using velbeVo.Helpers;
 using velbeVo.Dal;
 using velbeVo.Dal.Models;
 using System;

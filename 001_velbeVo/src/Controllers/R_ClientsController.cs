@@ -11,7 +11,6 @@ using System.Web.Http.Description;
 using velbeVo.Dal;
 using velbeVo.Dal.Models;
 using velbeVo.Common;
-using velbeVo.Repositories;
 using System.Web;
 using System.Data.SqlClient;
 using System.Configuration;

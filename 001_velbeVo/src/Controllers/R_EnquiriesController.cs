@@ -1,3 +1,4 @@
+using EnquiryTags = velbeVo.Entities.EnquiryTags;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

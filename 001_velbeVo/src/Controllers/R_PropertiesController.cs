@@ -16,8 +16,6 @@ using System.Data.Entity;
 using System.Web;
 using System.Net.Http.Formatting;
 using System.IO;
-using velbeVo.Common.Documentation;
-using velbeVo.Dal.Repository;
 using System.Web.Http.Controllers;
 using Newtonsoft.Json;
 using velbeVo.Dal.Services;

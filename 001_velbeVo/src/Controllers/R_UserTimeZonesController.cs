@@ -12,7 +12,6 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.Description;
 using System.Web.Http.Results;
-using System.Web.Http.Cors;
 using velbeVo.Common;
 using System.Data.SqlClient;
 

@@ -20,6 +20,7 @@ using velbeVo.Entities;
 using Newtonsoft.Json;
 using velbeVo.Models;
 using velbeVo.Common;
+using velbeVo.Helpers;
 
 namespace velbeVo.Controllers
 {

@@ -1,5 +1,4 @@
 using velbeVo.Common;
-using Microsoft.Owin;
 using System;
 
 namespace velbeVo.Entities

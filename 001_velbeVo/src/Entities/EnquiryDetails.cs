@@ -55,7 +55,7 @@ namespace velbeVo.Entities
                               enTRClientName = x.enTRClientName,
                               enTRCompanyName = x.enTRCompanyName,
                               enTRClientGroup = x.enTRClientGroup,
-                              enTRPrimaryContact = (bool?)x.enTRPrimaryContact,
+                              enTRPrimaryContact = x.enTRPrimaryContact,
                               enTRTitle = x.enTRTitle,
                               enTRFirstName = x.enTRFirstName,
                               enTRMiddleName = x.enTRMiddleName,

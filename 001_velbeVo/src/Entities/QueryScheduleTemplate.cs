@@ -1,3 +1,4 @@
+using UserQueryResult = velbeVo.WindowsService.Entities.UserQueryResult;
 using velbeVo.Common;
 using velbeVo.Controllers;
 using velbeVo.Dal;

@@ -1,5 +1,3 @@
-using Microsoft.AspNet.Identity;
-using Microsoft.Owin;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Web.Mvc;
