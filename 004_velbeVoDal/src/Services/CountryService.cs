@@ -66,10 +66,12 @@ namespace velbeVo.Dal.Services
         }
 
         /// <summary>
-        /// The new country is live and becomes visible to lookups without a reload.
+        /// The new country is live and becomes visible to lookups without a reload (the cache is
+        /// filled first, so that it never holds the new row alone).
         /// </summary>
         public static Country AddCountry(string countryName)
         {
+            PopulateCountries();
             using (velbeVoEntities velbeVoEntities = new velbeVoLazyDisabledEntities())
             {
                 var newCountry = new Country

@@ -46,10 +46,12 @@ namespace velbeVo.Dal.Services
         }
 
         /// <summary>
-        /// The new reason is live and becomes visible to lookups without a reload.
+        /// The new reason is live and becomes visible to lookups without a reload (the cache is
+        /// filled first, so that it never holds the new row alone).
         /// </summary>
         public static DeadReason AddDeadReason(string deadReason)
         {
+            PopulateDeadReasons();
             using (velbeVoEntities velbeVoEntities = new velbeVoLazyDisabledEntities())
             {
                 var newDeadReason = new DeadReason
