@@ -1482,7 +1482,7 @@ ORDER BY CASE WHEN f.descending THEN NULL ELSE f.sortkey END ASC NULLS FIRST,
          CASE WHEN f.descending THEN f.sortkey END DESC NULLS LAST,
          (f.v).enCode DESC
 OFFSET coalesce(EnquiriesDashboard.skip, 0)
-LIMIT nullif(EnquiriesDashboard.pageSize, 0)
+LIMIT CASE WHEN EnquiriesDashboard.pageSize > 0 THEN EnquiriesDashboard.pageSize END
 $$;
 
 -- Runs a saved advanced-search query (UserQueries.UserQueryId) through the dashboard filters.

@@ -46,7 +46,7 @@ if ! answers "$port"; then
   dotnet build "$here/SqlServer.csproj" -c Release -o "$out" -nologo -v q >"$base/sqlserver-build.log" 2>&1 \
     || { cat "$base/sqlserver-build.log" >&2; exit 1; }
   setsid nohup dotnet "$out/SqlServerStandIn.dll" "$port" \
-    "Host=127.0.0.1;Port=$pgport;Username=postgres;Database=$db" "$dbdir" >>"$base/sqlserver.log" 2>&1 < /dev/null &
+    "Host=127.0.0.1;Port=$pgport;Username=postgres;Database=$db;Pooling=false" "$dbdir" >>"$base/sqlserver.log" 2>&1 < /dev/null &
   for _ in $(seq 1 60); do answers "$port" && break; sleep 0.5; done
   answers "$port" || { echo "start.sh: the SQL Server stand-in did not start; see $base/sqlserver.log" >&2; exit 1; }
 fi
