@@ -2,7 +2,7 @@
 # Builds the solution and runs every test under Mono; prints "N passed, N failed" last.
 set -uo pipefail
 cd "$(dirname "$0")/.."
-bash stubs/SqlServer/start.sh || exit 1
+bash services.sh || exit 1
 dotnet build velbeVo.slnx -nologo -v:q || exit 1
 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
   tests/bin/Debug/net48/velbeVo.Tests.dll -noshadow -xml tests/bin/results.xml
