@@ -1,0 +1,1 @@
+<%@ Application Inherits="velbeVo.MvcApplication" Language="C#" %>
