@@ -6,6 +6,7 @@ here="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 base=/var/tmp/velbevo
 answers() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 bash "$here/stubs/SqlServer/start.sh" "$@"
+bash "$here/stubs/OutsideApis/start.sh"
 if ! answers 10000; then
   mkdir -p "$base/azurite"
   setsid nohup azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --location "$base/azurite" --skipApiVersionCheck \

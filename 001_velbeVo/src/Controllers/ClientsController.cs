@@ -282,6 +282,7 @@ namespace velbeVo.Controllers
                             CD_Address2 = searchEntity.CdAddress2,
                             CD_Town = searchEntity.CdTown,
                             CD_County = searchEntity.CdCounty,
+                            CD_Country = searchEntity.CdCountry,
                             CD_CountryCode = searchEntity.CdCountryCode,
                             CD_Postcode = searchEntity.CdPostcode,
                             CD_Telephone1 = searchEntity.CdTelephone1,

@@ -160,7 +160,7 @@ namespace velbeVo.ContinuousService.Common.Services
                     }
                     var emailHash = GetEmailHash(emailMessage);
                     LoggingManager.Info("emailHash: "+emailHash);
-                    var emailId = RandomStr() + RandomStr() + RandomStr() + RandomStr();
+                    var emailId = emailHash;
                     InsertEmailIntoVelbeVoDatabase(emailId,toAddressesDisplay, toAddressesDisplay, fromAddress, emailMessage, emailMessageSubject, enquiryReference);
                     LoggingManager.Info("InsertEmailIntoVelbeVoDatabase completed.");
 
