@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts what every velbeVo program needs, on loopback (as root; safe to run again): the database
-# (PostgreSQL behind the SQL Server stand-in; --reset re-creates it) and blob storage (Azurite).
+# (PostgreSQL behind the SQL Server stand-in; --reset re-creates it), the outside API stand-in and
+# blob storage (Azurite).
 set -euo pipefail
 here="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 base=/var/tmp/velbevo

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using velbeVo.Common;
@@ -54,7 +55,7 @@ namespace velbeVo.Tests
         private static void Drop(string inbox, string from, string subject, string body) =>
             File.WriteAllText(Path.Combine(inbox, Unique("m") + ".eml"),
                 "From: " + from + "\r\nTo: " + Own + "\r\nSubject: " + subject + "\r\n" +
-                "Date: " + DateTimeOffset.Now.ToString("ddd, dd MMM yyyy HH:mm:ss +0000") + "\r\nContent-Type: text/plain; charset=utf-8\r\n\r\n" + body);
+                "Date: " + DateTimeOffset.UtcNow.ToString("ddd, dd MMM yyyy HH:mm:ss +0000", CultureInfo.InvariantCulture) + "\r\nContent-Type: text/plain; charset=utf-8\r\n\r\n" + body);
 
         private static int AddEnquiry(Action<Enquiry> set = null)
         {

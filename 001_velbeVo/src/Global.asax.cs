@@ -31,6 +31,8 @@ namespace velbeVo
         public static void Register(HttpConfiguration config)
         {
             config.MapHttpAttributeRoutes();
+            // Entities come back with their related rows attached (an email send and its attachments).
+            config.Formatters.JsonFormatter.SerializerSettings.ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore;
             config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
         }
     }

@@ -317,7 +317,8 @@ namespace velbeVo.Controllers
             {
                 System.IO.File.Delete(relative);
             }
-            System.IO.File.WriteAllBytes(System.Web.Hosting.HostingEnvironment.MapPath(relative), file);
+            // Under Mono HostingEnvironment.MapPath needs the request's HttpContext, which is gone after the awaits above.
+            System.IO.File.WriteAllBytes(Path.Combine(HttpRuntime.AppDomainAppPath, relative.TrimStart('~', '/')), file);
         }
 
         // DELETE: api/R_EmailSends/5

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Principal;
+using System.Text;
+using System.Threading;
+using System.Web.Http;
+using DocumentFormat.OpenXml.Packaging;
+using Newtonsoft.Json;
+using velbeVo.Dal;
+using velbeVo.Dal.Models;
+using Xunit;
+
+namespace velbeVo.Tests
+{
+    /// <summary>
+    /// The web application's screens and JSON endpoints: Web API requests go through the app's own
+    /// route registration in memory; screens that read the sign-in cookies, and what needs the
+    /// hosted app (files under its folder), go to the running app on 127.0.0.1:8080 (started by
+    /// tests/run.sh).
+    /// </summary>
+    public class WebAppTests
+    {
+        private const string WebApp = "http://127.0.0.1:8080/";
+
+        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        private static readonly HttpClient Api = CreateApi();
+
+        private static HttpClient CreateApi()
+        {
+            var config = new HttpConfiguration();
+            WebApiConfig.Register(config);
+            config.EnsureInitialized();
+            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://127.0.0.1/") };
+        }
+
+        /// <summary>Sends a request as the signed-in admin (the in-memory host takes the thread's principal).</summary>
+        private static HttpResponseMessage Send(HttpMethod method, string url, object body = null)
+        {
+            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("admin"), new string[0]);
+            var request = new HttpRequestMessage(method, url);
+            if (body != null)
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            return Api.SendAsync(request).Result;
+        }
+
+        private static T Read<T>(HttpResponseMessage response) =>
+            JsonConvert.DeserializeObject<T>(response.Content.ReadAsStringAsync().Result);
+
+        /// <summary>
+        /// A client of the running app signed in as admin; the sign-in sets the forms cookie and the
+        /// Role and UserName cookies the screens read. (Under Mono, making an HttpCookie in the test
+        /// process turns its configuration into an empty web one, so screens that read cookies are
+        /// called over HTTP.)
+        /// </summary>
+        private static HttpClient SignedInWebApp(CookieContainer cookies)
+        {
+            var web = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false }) { BaseAddress = new Uri(WebApp) };
+            var signIn = web.PostAsync("Account/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", "admin" }, { "password", "admin" } })).Result;
+            Assert.Equal(HttpStatusCode.Found, signIn.StatusCode);
+            return web;
+        }
+
+        private static int NewEnquiry(string lastName)
+        {
+            using (var db = new velbeVoEntities())
+            {
+                var added = db.Enquiries.Add(new Enquiry { enProgress = "10", enCDLastName = lastName, enEDCountryCode = 1, enEDSourceCode = 1, enEDDateAdded = DateTime.Today });
+                db.SaveChanges();
+                return added.enCode;
+            }
+        }
+
+        [Fact]
+        public void CountryIsCreatedReadUpdatedAndDeletedThroughTheApi()
+        {
+            var created = Send(HttpMethod.Post, "api/R_Countries", new { coName = Unique("Land"), coStatus = "L" });
+            Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+            var id = Read<Country>(created).coCode;
+            Assert.EndsWith("/api/R_Countries/" + id, created.Headers.Location.ToString());
+
+            var name = Unique("Renamed");
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Put, "api/R_Countries/" + id, new { coCode = id, coName = name, coStatus = "L" }).StatusCode);
+            Assert.Equal(name, Read<Country>(Send(HttpMethod.Get, "api/R_Countries/" + id)).coName);
+            Assert.Contains(Read<List<Country>>(Send(HttpMethod.Get, "api/R_Countries")), c => c.coCode == id);
+
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Delete, "api/R_Countries/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "api/R_Countries/" + id).StatusCode);
+        }
+
+        [Fact]
+        public void CountryWithoutANameOrWithAnotherIdIsRefused()
+        {
+            Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Post, "api/R_Countries", new { coStatus = "L" }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Put, "api/R_Countries/1", new { coCode = 2, coName = "France", coStatus = "L" }).StatusCode);
+            Assert.Equal("United Kingdom", Read<Country>(Send(HttpMethod.Get, "api/R_Countries/1")).coName);
+        }
+
+        [Fact]
+        public void EnquiryOtherGuestsAreAddedReadAndDeleted()
+        {
+            var created = Send(HttpMethod.Post, "api/R_Enquiries", new { enCDLastName = Unique("Guest"), enProgress = "10", enEDCountryCode = 1, enEDSourceCode = 1 });
+            Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+            var enCode = Read<Enquiry>(created).enCode;
+
+            var guests = new[] { new { enEDOtherFirstName = "Ada", enEDOtherLastName = "Lane", enEDOtherAge = (int?)34 }, new { enEDOtherFirstName = " ", enEDOtherLastName = "", enEDOtherAge = (int?)null } };
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Post, "api/R_Enquiries?enqRef=" + enCode, guests).StatusCode);
+
+            var stored = Assert.Single(Read<List<OtherGuest>>(Send(HttpMethod.Get, "api/R_Enquiries?temp=0&enCode=" + enCode)));
+            Assert.Equal("Lane", stored.enEDOtherLastName);
+            Assert.Equal(34, stored.enEDOtherAge);
+            Assert.Equal(enCode, Read<Enquiry>(Send(HttpMethod.Get, "api/R_Enquiries/" + enCode)).enCode);
+
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Delete, "api/R_Enquiries?temp=0&enqRef=" + enCode).StatusCode);
+            Assert.Empty(Read<List<OtherGuest>>(Send(HttpMethod.Get, "api/R_Enquiries?temp=0&enCode=" + enCode)));
+        }
+
+        [Fact]
+        public void ReceivedEmailIsStoredAndRead()
+        {
+            var subject = Unique("Subject ");
+            var created = Send(HttpMethod.Post, "api/R_Emails", new { Subject = subject, SentTo = "enquiries@velbevo.local", Body = "<p>Hello</p>" });
+            Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+            var id = Read<Email>(created).ID;
+
+            Assert.Equal(subject, Read<Email>(Send(HttpMethod.Get, "api/R_Emails/" + id)).Subject);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Delete, "api/R_Emails/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "api/R_Emails/" + id).StatusCode);
+        }
+
+        [Fact]
+        public void ProposalEmailSendIsStoredWithItsWordCopy()
+        {
+            var enCode = NewEnquiry(Unique("Proposal"));
+            using (var web = SignedInWebApp(new CookieContainer()))
+            {
+                var body = new { emailRecord = new { seTo = "client@example.com;boss@example.com", seSubject = "Your stay", seBody = "<p>Riverside Apartments offer</p>", seEnquiryRef = enCode } };
+                var sent = web.PostAsync("api/R_EmailSends?userCode=admin&priority=L&isLinkSent=false&templateType=Generate%20Proposal",
+                    new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result;
+                Assert.Equal(HttpStatusCode.Created, sent.StatusCode);
+                var emailSend = JsonConvert.DeserializeObject<EmailSend>(sent.Content.ReadAsStringAsync().Result);
+                Assert.Equal("client@example.com,boss@example.com", emailSend.seTo);
+                Assert.Equal("[velbevo client proposal] Your stay", emailSend.seSubject);
+
+                EmailSendAttachment attachment;
+                using (var db = new velbeVoEntities())
+                {
+                    attachment = db.EmailSendAttachments.Single(a => a.seID == emailSend.ID);
+                    Assert.Equal("30", db.Enquiries.Single(e => e.enCode == enCode).enProgress);
+                }
+                var docx = web.GetByteArrayAsync(attachment.seAttachmentsRelativePath.TrimStart('~', '/')).Result;
+                using (var document = WordprocessingDocument.Open(new System.IO.MemoryStream(docx), false))
+                    Assert.Contains("Riverside Apartments offer", document.MainDocumentPart.Document.Body.InnerText);
+            }
+        }
+
+        [Fact]
+        public void ShortlistedPropertyTakesItsDetailsFromTheDatahubAndSavesOfferChanges()
+        {
+            var enCode = NewEnquiry(Unique("Shortlist"));
+            using (var web = SignedInWebApp(new CookieContainer()))
+                Assert.Equal("Success", web.GetStringAsync($"Properties/AddSpecificApartment?enqRef={enCode}&propertyId=102").Result);
+
+            var shortlisted = Assert.Single(Read<List<Property>>(Send(HttpMethod.Get, "api/R_Properties?paramValue=" + Uri.EscapeDataString("prEnCode = " + enCode))));
+            Assert.Equal("Castlefield Lofts", shortlisted.prName);
+            Assert.Equal("22 Liverpool Road", shortlisted.prAddress1);
+            Assert.Equal("Non refundable.", shortlisted.prCancellationPolicy);
+
+            shortlisted.prRatePerNight = "135.00";
+            shortlisted.userCode = "admin";
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Post, "api/R_Properties/" + shortlisted.ID, shortlisted).StatusCode);
+            using (var db = new velbeVoEntities())
+            {
+                Assert.Equal("135.00", db.Properties.Single(p => p.ID == shortlisted.ID).prRatePerNight);
+                Assert.Contains(db.TrackingRecords.Where(t => t.trenCode == enCode).Select(t => t.trDescription).ToList(),
+                    d => d.StartsWith("Updated ") && d.Contains("RatePerNight,") && d.EndsWith("fields by admin"));
+            }
+        }
+
+        [Fact]
+        public void UserBuddyIsChosenShownAndCleared()
+        {
+            var code = Unique("u");
+            var buddy = Unique("b");
+            using (var db = new velbeVoEntities())
+            {
+                db.Users.Add(new User { usCode = code, usDescription = "Test user", usStatus = "L", usWhiteLabel = 1 });
+                db.SaveChanges();
+            }
+            var enCode = NewEnquiry(Unique("Buddy"));
+
+            var chosen = Send(HttpMethod.Post, $"api/R_Users?selectedBuddy={buddy}&userCode={code}&enqRef={enCode}");
+            Assert.Equal("Success", Read<string>(chosen));
+            Assert.Equal(buddy, Assert.Single(Read<List<User>>(Send(HttpMethod.Get, "api/R_Users?paramValue=" + Uri.EscapeDataString($"usCode = '{code}'")))).usBuddy);
+            Assert.Equal(buddy, Assert.Single(Read<List<V_velbeVoUsers>>(Send(HttpMethod.Get, "api/V_velbeVoUsers?paramValue=" + code))).usBuddy);
+
+            Send(HttpMethod.Post, "api/R_Users?buddyValue=" + buddy);
+            Assert.Equal("", Assert.Single(Read<List<V_velbeVoUsers>>(Send(HttpMethod.Get, "api/V_velbeVoUsers?paramValue=" + code))).usBuddy);
+        }
+
+        [Fact]
+        public void ScreenSendsAUserWithoutAnAdminRoleToLogin()
+        {
+            var cookies = new CookieContainer();
+            using (var web = SignedInWebApp(cookies))
+            {
+                Assert.Equal(HttpStatusCode.OK, web.GetAsync("AvailabilityReasons/Index").Result.StatusCode);
+                cookies.Add(new Uri(WebApp), new Cookie("Role", "Resteam", "/"));
+                Assert.Equal("/Account/Login", web.GetAsync("AvailabilityReasons/Index").Result.Headers.Location.OriginalString);
+                cookies.GetCookies(new Uri(WebApp))["Role"].Expired = true;
+                Assert.Equal("/Account/Login", web.GetAsync("AvailabilityReasons/Index").Result.Headers.Location.OriginalString);
+            }
+        }
+    }
+}
