@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Concurrent;
 using velbeVo.Common;
-using velbeVo.Common.Extensions;
 using velbeVo.Dal.Models;
 
 namespace velbeVo.Dal.Services

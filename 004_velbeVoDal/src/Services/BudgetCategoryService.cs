@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using velbeVo.Common;
-using velbeVo.Common.Extensions;
 using velbeVo.Dal.Models;
 using System.Collections.Concurrent;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Concurrent;
-using velbeVo.Common.Extensions;
 using velbeVo.Dal.Models;
 
 namespace velbeVo.Dal.Services
