@@ -8,7 +8,7 @@ base=/var/tmp/velbevo
 answers() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 bash "$app/../services.sh"
 dotnet build "$app/velbeVo.csproj" -nologo -v:q
-mkdir -p "$base/nginx-temp" "$base/images" "$app/velbeVoImages/emailattachments"
+mkdir -p "$base/nginx-temp" "$base/images" "$app/velbeVoImages/emailattachments" "$app/Uploads"
 sed "s|@APP@|$app|g; s|@BASE@|$base|g" "$app/nginx.conf" > "$base/nginx.conf"
 export MONO_IOMAP=all
 if ! answers 9000; then

@@ -42,8 +42,8 @@ namespace velbeVo
         public static void RegisterRoutes(RouteCollection routes)
         {
             routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
-            routes.MapRoute("Default", "{controller}/{action}/{id}",
-                new { controller = "Partials", action = "Page1AdvancedSearchEnquiriesDashboard", id = UrlParameter.Optional });
+            routes.MapRoute("Dashboard", "", new { controller = "Partials", action = "Page1AdvancedSearchEnquiriesDashboard" });
+            routes.MapRoute("Default", "{controller}/{action}/{id}", new { action = "Index", id = UrlParameter.Optional });
         }
     }
 }

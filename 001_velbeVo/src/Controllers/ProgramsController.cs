@@ -264,6 +264,7 @@ namespace velbeVo.Controllers
             return null;
         }
 
+        [ValidateInput(false)]
         public int SaveProgramQuery(ProgramWithRoles programQueryObject)
         {
             var logger = LogManager.GetLogger("ScriptsLog");

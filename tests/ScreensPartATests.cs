@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using velbeVo.Dal.Models;
+using Xunit;
+
+namespace velbeVo.Tests
+{
+    /// <summary>
+    /// The dashboard, booking, GDPR, landlord, program, property-note and query-schedule screens
+    /// served by the running app on 127.0.0.1:8080 (started by tests/run.sh), signed in as admin.
+    /// Each renders rows put into the database here; a view that does not compile answers 500.
+    /// </summary>
+    public class ScreensPartATests
+    {
+        private static readonly HttpClient Web = SignIn();
+        private static readonly string Token = ConfigurationManager.AppSettings["Token"];
+
+        private static HttpClient SignIn()
+        {
+            var web = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri("http://127.0.0.1:8080/") };
+            web.PostAsync("Account/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", "admin" }, { "password", "admin" } })).Wait();
+            return web;
+        }
+
+        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        private static string Send(string url, Dictionary<string, string> form = null)
+        {
+            var response = form == null ? Web.GetAsync(url).Result : Web.PostAsync(url, new FormUrlEncodedContent(form)).Result;
+            var html = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.StatusCode == HttpStatusCode.OK, url + " answered " + response.StatusCode + ": " + html);
+            return html;
+        }
+
+        /// <summary>An enquiry with Riverside Apartments (101, known to the TAS stand-in) shortlisted.</summary>
+        private static Property Shortlist(velbeVoEntities db, string name)
+        {
+            var enquiry = db.Enquiries.Add(new Enquiry { enCDFirstName = name, enTREmailAddress = name + "@client.example", enEDSourceCode = 1, enEDDateLastActioned = DateTime.Now });
+            db.SaveChanges();
+            var property = db.Properties.Add(new Property
+            {
+                prEnCode = enquiry.enCode, prPropertyCode = 101, prName = name, prCurrentProposal = 1, prRatePerNight = "150",
+                prCancellationPolicy = name + " cancel", prOfferDetails = name + " offer", prTaxNotes = name + " tax", prPrivateNotes = name + " private",
+                prHeldUntilDate = DateTime.Now.AddDays(3)
+            });
+            db.SaveChanges();
+            return property;
+        }
+
+        [Fact]
+        public void DashboardShowsSavedQueriesAndTheCurrentEnquiry()
+        {
+            var name = Unique("Dash");
+            int enCode;
+            using (var db = new velbeVoEntities())
+            {
+                db.UserQueries.Add(new UserQuery { QueryName = name + "Query", QueryType = "Global" });
+                var enquiry = db.Enquiries.Add(new Enquiry { enCDFirstName = name });
+                db.SaveChanges();
+                enCode = enquiry.enCode;
+            }
+
+            var page = Send("Partials/Page1AdvancedSearchEnquiriesDashboard?enCode=" + enCode);
+            Assert.Contains("<td>" + name + "Query</td>", page);
+            Assert.Contains("name=\"enCDFirstName\" value=\"" + name + "\"", page);
+        }
+
+        [Fact]
+        public void BookingFormBuiltFromTheTemplatesSavesTheCardDetails()
+        {
+            var name = Unique("Book");
+            Property property;
+            EmailTemplate template;
+            using (var db = new velbeVoEntities())
+            {
+                property = Shortlist(db, name);
+                template = db.EmailTemplates.Add(new EmailTemplate
+                {
+                    etCode = name, etSubject = name, etLanguage = "English", etStatus = "L", etSoCode = 1, etLanguageCode = 49, etTemplateType = "Secure Booking Form",
+                    etTemplate = "<p>Dear ##ClientFirstName##</p>##CardHolderName####CardHolderAddress####CardType####CardNumber####CardExpiryDate##"
+                                 + "##CardSecurityCode####HasAgreedEsig####TermsAndConditionsIn####GdprIn####SubmitCCDetails##"
+                });
+                db.SaveChanges();
+            }
+
+            var page = Send($"Booking/Index?enqRef={property.prEnCode}&propertyId=101&templateId={template.ID}");
+            Assert.Contains("Dear " + name, page);
+            Assert.Contains("Booking/EsigTerms?soCode=1", page);
+            var answer = Send("Booking/ValidatingCardDetails", new Dictionary<string, string>
+            {
+                { "bkEnCode", property.prEnCode.ToString() }, { "bkPrCode", "101" }, { "bkCardHolderName", name }, { "bkCardHolderBillingAddress", "1 Road" },
+                { "bkCardType", "VISA credit" }, { "bkCardNo", "4111 1111 1111 1111" }, { "bkExpiryDate", "12/30" }, { "bkSecurityCode", "123" },
+                { "bkHasAgreedEsig", "true" }, { "bkTermsAndConditions", "true" }, { "bkGdpr", "true" }
+            });
+            Assert.Equal("True", answer);
+            using (var db = new velbeVoEntities())
+                Assert.Equal(name, db.PaymentDetails.Single(p => p.pdEnCode == property.prEnCode).pdCardHolderName);
+        }
+
+        [Fact]
+        public void PropertyNotesShowTheShortlistedPropertyAndPrivateNotesSave()
+        {
+            var name = Unique("Note");
+            Property property;
+            using (var db = new velbeVoEntities())
+                property = Shortlist(db, name);
+
+            var query = $"?enqref={property.prEnCode}&propertyId=101&token={Token}";
+            Assert.Contains(name + " cancel", Send("Properties/CancellationPolicy" + query));
+            Assert.Contains(name + " offer", Send("Properties/OfferNotes" + query));
+            Assert.Contains(name + " tax", Send("Properties/TaxNotes" + query));
+            Assert.Contains(name + " private", Send("Properties/PrivateNotes" + query));
+            Assert.Contains("Private Notes Saved Successfully", Send("Properties/SavePrivateNotes", new Dictionary<string, string>
+            {
+                { "prEnCode", property.prEnCode.ToString() }, { "prPropertyCode", "101" }, { "prPrivateNotes", name + " changed" }
+            }));
+            using (var db = new velbeVoEntities())
+                Assert.Equal(name + " changed", db.Properties.Single(p => p.ID == property.ID).prPrivateNotes);
+        }
+
+        [Fact]
+        public void GdprScreensListTheTravellersEnquiries()
+        {
+            var name = Unique("Gdpr");
+            using (var db = new velbeVoEntities())
+                Shortlist(db, name);
+
+            Assert.Contains("name=\"usersemails\"", Send("GdprData/Index"));
+            Assert.Contains("value=\"" + name + "@client.example\"", Send($"GdprDetails/Autodelete?token={Token}&email={name}"));
+        }
+
+        [Fact]
+        public void LandlordPageShowsTheRequestAndItsShortlistedProperty()
+        {
+            var name = Unique("Land");
+            using (var db = new velbeVoEntities())
+            {
+                var property = Shortlist(db, name);
+                db.EmailApartmentVerifications.Add(new EmailApartmentVerification { avEnquiryRef = property.prEnCode, avPropertyId = 101, avPageName = name, avPropertyName = name + " flat" });
+                db.SaveChanges();
+            }
+
+            var page = Send("LandLordEmail/Index?PageName=" + name);
+            Assert.Contains("Riverside Apartments Ltd (" + name + " flat)", page);
+            Assert.Contains("name=\"avDayRate\" value=\"150\"", page);
+        }
+
+        [Fact]
+        public void ProgramScreensShowTheProgramAndItsQuery()
+        {
+            var name = Unique("Prog");
+            int id;
+            using (var db = new velbeVoEntities())
+            {
+                var program = db.Programs.Add(new Program { pgProgramName = name, pgSyntax = "<Program/>", pgIsActive = true });
+                db.SaveChanges();
+                id = program.pgId;
+                db.ProgramQueries.Add(new ProgramQuery { pqProgramId = id, pqQuery = "<Program>" + name + "</Program>" });
+                db.SaveChanges();
+            }
+
+            Assert.Contains("<td>" + name + "</td>", Send("Programs/Index"));
+            Assert.Contains("&lt;Program&gt;" + name, Send("Programs/ProgramQuery/" + id));
+            Assert.Contains("name=\"selectedrole\" value=\"2\"", Send("Programs/Create"));
+        }
+
+        [Fact]
+        public void QueriesScheduleListsTheUsersSchedules()
+        {
+            var name = Unique("Sched");
+            using (var db = new velbeVoEntities())
+            {
+                db.QueriesSchedules.Add(new QueriesSchedule { qs_ScheduleName = name, qs_QueryName = "Nightly", qs_UserCode = 1 });
+                db.SaveChanges();
+            }
+
+            Assert.Contains("<td>" + name + "</td>", Send("QueriesSchedule/Index"));
+        }
+    }
+}
