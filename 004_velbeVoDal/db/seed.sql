@@ -11,8 +11,8 @@ INSERT INTO LanguageCodes (lcID, lcCode, lcName, lcCultureCode, lcISO639) VALUES
   (50, 'es-ES', 'Spanish (Spain)', 'es-ES', 'es'),
   (51, 'pt-PT', 'Portuguese (Portugal)', 'pt-PT', 'pt');
 INSERT INTO WhiteLabels (wlCode, wlName, wlLanguageCode, wlURL, wlStatus) VALUES (1, 'velbeVo', 49, 'http://127.0.0.1', 'L');
-INSERT INTO Sources (soCode, soDescription, soStatus, soLanguageCode, soWhiteLabelCode, soIsPrioritySource, soIsReadOnly, soIsApproved)
-VALUES (1, 'DEFAULT', 'L', 49, 1, false, false, true);
+INSERT INTO Sources (soCode, soDescription, soStatus, soAffiliate, soLanguageCode, soWhiteLabelCode, soIsPrioritySource, soIsReadOnly, soIsApproved)
+VALUES (1, 'DEFAULT', 'L', 'N', 49, 1, false, false, true);
 INSERT INTO EmailTemplates (etCode, etLanguage, etSubject, etTemplate, etStatus, etLanguageCode, etWhiteLabelCode, etSoCode, etTemplateType, etIsMaster, etDescription)
 VALUES ('Automatic Email Confirmation', 'en-GB', 'Your enquiry ##EnquiryRef##',
         '<p>Thank you for your enquiry. Our reservations team will be in touch shortly.</p>', 'L', 49, 1, 1,
