@@ -1,7 +1,6 @@
 using velbeVo.Common;
 using velbeVo.Dal.Models;
 using velbeVo.Models;
-using velbeVo.SearchLibrary.Core;
 using log4net;
 using log4net.Appender;
 using Newtonsoft.Json;

@@ -18,10 +18,8 @@ using System.Net.Http.Headers;
 using velbeVo.ContinuousService.Common.ScriptEngine;
 using velbeVo.Dal;
 using System.Data.Entity;
-using velbeVo.SearchLibrary.Solr.Solr;
 using velbeVo.SearchLibrary.Solr.Entities;
 using SolrNet;
-using SearchFilter = velbeVo.SearchLibrary.Solr.Solr.SearchFilter;
 
 namespace velbeVo.Controllers
 {
