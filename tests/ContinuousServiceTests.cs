@@ -9,9 +9,7 @@ using velbeVo.ContinuousService.Common.Services;
 using velbeVo.Dal.Models;
 using Xunit;
 
-// The workers read and empty shared queues (the EmailSend table, the mailboxes), so no test runs
-// beside another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+using static velbeVo.Tests.TestSupport;
 
 namespace velbeVo.Tests
 {
@@ -25,8 +23,6 @@ namespace velbeVo.Tests
         private static readonly string Own = ConfigurationManager.AppSettings["email"];
 
         public ContinuousServiceTests() => SearchTests.InitIndex();
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>A mailbox folder under the test root, made if missing.</summary>
         private static string Folder(string address, string folder) =>

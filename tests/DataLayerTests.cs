@@ -7,6 +7,8 @@ using velbeVo.Dal.Models;
 using velbeVo.Dal.Services;
 using Xunit;
 
+using static velbeVo.Tests.TestSupport;
+
 namespace velbeVo.Tests
 {
     /// <summary>
@@ -14,8 +16,6 @@ namespace velbeVo.Tests
     /// </summary>
     public class DataLayerTests
     {
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         [Fact]
         public void QueriesFilterOrderAndPage()
         {

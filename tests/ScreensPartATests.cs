@@ -7,6 +7,8 @@ using System.Net.Http;
 using velbeVo.Dal.Models;
 using Xunit;
 
+using static velbeVo.Tests.TestSupport;
+
 namespace velbeVo.Tests
 {
     /// <summary>
@@ -18,15 +20,6 @@ namespace velbeVo.Tests
     {
         private static readonly HttpClient Web = SignIn();
         private static readonly string Token = ConfigurationManager.AppSettings["Token"];
-
-        private static HttpClient SignIn()
-        {
-            var web = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri("http://127.0.0.1:8080/") };
-            web.PostAsync("Account/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", "admin" }, { "password", "admin" } })).Wait();
-            return web;
-        }
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         private static string Send(string url, Dictionary<string, string> form = null)
         {

@@ -9,6 +9,8 @@ using velbeVo.Dal;
 using velbeVo.Dal.Models;
 using Xunit;
 
+using static velbeVo.Tests.TestSupport;
+
 namespace velbeVo.Tests
 {
     /// <summary>
@@ -19,15 +21,6 @@ namespace velbeVo.Tests
     public class ScreensPartBTests
     {
         private static readonly HttpClient Web = SignIn();
-
-        private static HttpClient SignIn()
-        {
-            var web = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri("http://127.0.0.1:8080/") };
-            web.PostAsync("Account/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", "admin" }, { "password", "admin" } })).Wait();
-            return web;
-        }
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         private static string Get(string url)
         {

@@ -13,6 +13,8 @@ using velbeVo.Dal;
 using velbeVo.Dal.Models;
 using Xunit;
 
+using static velbeVo.Tests.TestSupport;
+
 namespace velbeVo.Tests
 {
     /// <summary>
@@ -24,8 +26,6 @@ namespace velbeVo.Tests
     public class WebAppTests
     {
         private const string WebApp = "http://127.0.0.1:8080/";
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         private static readonly HttpClient Api = CreateApi();
 
