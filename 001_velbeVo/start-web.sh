@@ -16,7 +16,9 @@ if ! answers 9000; then
 fi
 echo "velbeVo web application on http://127.0.0.1:8080 (sign in as admin / admin)"
 if [ "${1:-}" = "--background" ]; then
-  answers 8080 || setsid nohup nginx -c "$base/nginx.conf" >>"$base/nginx-error.log" 2>&1 < /dev/null &
+  if ! answers 8080; then
+    setsid nohup nginx -c "$base/nginx.conf" >>"$base/nginx-error.log" 2>&1 < /dev/null &
+  fi
   for _ in $(seq 1 120); do
     [ "$(curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1:8080/Account/Login)" = 200 ] && exit 0
     sleep 1
