@@ -44,6 +44,46 @@ namespace velbeVo.Tests
         }
 
         [Fact]
+        public void TextComparesAndSortsAsSqlServerDoes()
+        {
+            var name = Unique("Case");
+            using (var db = new velbeVoEntities())
+            {
+                db.Cities.Add(new City { ciDescription = name + "b", ciStatus = "b" });
+                db.Cities.Add(new City { ciDescription = name + "A", ciStatus = "A", ciCountryCode = 2 });
+                db.Cities.Add(new City { ciDescription = name + "C", ciStatus = "C", ciCountryCode = 1 });
+                db.SaveChanges();
+                var cities = db.Cities.Where(c => c.ciDescription.StartsWith(name.ToLower()));
+                Assert.Equal("AbC", string.Concat(cities.OrderBy(c => c.ciStatus).Select(c => c.ciStatus)));
+                Assert.Equal("bCA", string.Concat(cities.OrderBy(c => c.ciCountryCode).Select(c => c.ciStatus)));
+                Assert.Equal("ACb", string.Concat(cities.OrderByDescending(c => c.ciCountryCode).Select(c => c.ciStatus)));
+                Assert.Equal("C", cities.Single(c => c.ciDescription.ToUpper() == name + "c").ciStatus);
+                Assert.Equal(2, cities.Count(c => c.ciStatus != "a"));
+            }
+        }
+
+        [Fact]
+        public void ActionIsRequiredOnceTheNextActionTimeHasPassed()
+        {
+            DateTime ahead = DateTime.Now.AddHours(2), past = DateTime.Now.AddHours(-1);
+            using (var db = new velbeVoEntities())
+            {
+                var enquiries = new[]
+                {
+                    new Enquiry { enProgress = "30", enEDDateNextAction = ahead },
+                    new Enquiry { enProgress = "30", enEDDateNextAction = ahead.Date, enEDTimeNextAction = ahead.ToString("h:mm tt") },
+                    new Enquiry { enProgress = "30", enEDDateNextAction = past.Date, enEDTimeNextAction = past.ToString("h:mm tt") },
+                };
+                db.Enquiries.AddRange(enquiries);
+                db.SaveChanges();
+                var due = db.GetActionRequiredEnquiries().Select(e => e.enCode).ToList();
+                Assert.DoesNotContain(enquiries[0].enCode, due);
+                Assert.DoesNotContain(enquiries[1].enCode, due);
+                Assert.Contains(enquiries[2].enCode, due);
+            }
+        }
+
+        [Fact]
         public void SaveChangesUpdatesAndDeletes()
         {
             int code;

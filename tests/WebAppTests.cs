@@ -56,10 +56,10 @@ namespace velbeVo.Tests
         /// process turns its configuration into an empty web one, so screens that read cookies are
         /// called over HTTP.)
         /// </summary>
-        private static HttpClient SignedInWebApp(CookieContainer cookies)
+        private static HttpClient SignedInWebApp(CookieContainer cookies, string userName = "admin")
         {
             var web = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false }) { BaseAddress = new Uri(WebApp) };
-            var signIn = web.PostAsync("Account/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", "admin" }, { "password", "admin" } })).Result;
+            var signIn = web.PostAsync("Account/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", userName }, { "password", "admin" } })).Result;
             Assert.Equal(HttpStatusCode.Found, signIn.StatusCode);
             return web;
         }
@@ -199,6 +199,37 @@ namespace velbeVo.Tests
 
             Send(HttpMethod.Post, "api/R_Users?buddyValue=" + buddy);
             Assert.Equal("", Assert.Single(Read<List<V_velbeVoUsers>>(Send(HttpMethod.Get, "api/V_velbeVoUsers?paramValue=" + code))).usBuddy);
+        }
+
+        [Fact]
+        public void TemplatesAndUsersAreFoundWhateverTheCaseOfTheirNames()
+        {
+            int id;
+            using (var db = new velbeVoEntities())
+            {
+                var all = db.Sources.Single(s => s.soDescription == "ALL").soCode;
+                var template = db.EmailTemplates.Add(new EmailTemplate { etCode = Unique("BookNow"), etLanguage = "en-GB", etTemplateType = "Book Now", etStatus = "L", etSoCode = all, etSubject = "Book", etTemplate = "<p>Book</p>" });
+                db.SaveChanges();
+                id = template.ID;
+            }
+            using (var web = SignedInWebApp(new CookieContainer(), "ADMIN"))
+                Assert.Contains(JsonConvert.DeserializeObject<List<EmailTemplate>>(web.GetStringAsync("Properties/GetAllBookNowTemplates?enqRef=1").Result), t => t.ID == id);
+        }
+
+        [Fact]
+        public void GlobalQueriesAndTrackingNamesTheCodeLooksUpAreSeeded()
+        {
+            using (var web = SignedInWebApp(new CookieContainer()))
+            {
+                foreach (var role in new[] { "Admin", "Resteam" })
+                    Assert.Contains("enCode", JsonConvert.DeserializeObject<List<string>>(web.GetStringAsync("AdvancedSearch/GetColumnsByRole?userRole=" + role).Result));
+                var query = JsonConvert.DeserializeObject<UserQuery>(web.GetStringAsync("AdvancedSearch/GetQueryDetailsByQueryId?userQueryId=0&userId=admin").Result);
+                Assert.Equal("All enquiries", query.QueryName);
+            }
+            var enCode = Unique("Enquiry");
+            Entities.TrackingAPI.InsertTrackingRecord("New enquiry added from MatchForm", new Dictionary<string, string> { { "EnquiryCode", enCode } });
+            using (var db = new velbeVoEntities())
+                Assert.True(db.RequestParameters.Any(p => p.rpRequestValue == enCode && p.UserRequest.Functionality.fnFunctionality == "New enquiry added from MatchForm"));
         }
 
         [Fact]

@@ -18,3 +18,6 @@ CREATE OPERATOR <> (LEFTARG = integer, RIGHTARG = boolean, FUNCTION = tsql_int_n
 -- What EF6 asks the server when a context starts (Database.Exists, engine edition 3 = not Azure).
 CREATE FUNCTION db_id(name text) RETURNS integer LANGUAGE sql STABLE AS 'SELECT oid::integer FROM pg_database WHERE datname = lower(name)';
 CREATE FUNCTION serverproperty(name text) RETURNS text LANGUAGE sql IMMUTABLE AS $$SELECT CASE WHEN lower(name) = 'engineedition' THEN '3' END$$;
+
+-- SQL Server's default collation: text that differs only in case compares equal (given to every text column in schema.sql).
+CREATE COLLATION ci (provider = icu, locale = 'und-u-ks-level2', deterministic = false);

@@ -1174,6 +1174,17 @@ CREATE TABLE EmailSendAttachments (
   seAttachmentsFileName text
 );
 
+-- Text compares and sorts without regard to case, as under SQL Server's default collation. PostgreSQL
+-- refuses LIKE, regular expressions and substring searches under such a collation: they name "C".
+DO $$
+DECLARE r record;
+BEGIN
+  FOR r IN SELECT table_name, column_name FROM information_schema.columns
+           WHERE table_schema = current_schema() AND data_type = 'text' LOOP
+    EXECUTE format('ALTER TABLE %I ALTER COLUMN %I TYPE text COLLATE ci', r.table_name, r.column_name);
+  END LOOP;
+END $$;
+
 -- Row types of the procedures' results
 
 CREATE TYPE ClientsSearch_Result AS (clCode integer, clTitle text, clLastName text, clFirstName text, clCompanyName text, clPostCode text, clAddress1 text, clAddress2 text, clAddress3 text, clAddress4 text, clEmailAddress text, clFileImportCode text, clClientGroup integer, clPreviousEnqs integer, cgOrganisationName text, HighlightCss text, clClientGroupName text, clFiveStarCode text, clAddress text, clPreviousEnquiriesFrom integer, clPreviousEnquiriesTo integer);
@@ -1261,7 +1272,7 @@ FROM WhiteLabels wl LEFT JOIN LanguageCodes lc ON lc.lcID = wl.wlLanguageCode;
 
 CREATE VIEW PV_MyEmails AS
 SELECT em.ID, em.DisplayFrom, to_char(em.DateTimeReceived, 'DD-Mon-YYYY HH24:MI') AS disDateTimeReceived, em.Subject,
-       left(regexp_replace(coalesce(em.Body, ''), '<[^>]*>|&nbsp;', ' ', 'g'), 200) AS ShortBody,
+       left(regexp_replace(coalesce(em.Body, '') COLLATE "C", '<[^>]*>|&nbsp;', ' ', 'g'), 200) AS ShortBody,
        en.enEDNights, em.velbeVoEnquiryID, en.enEDUserAssigned, em.DateTimeReceived
 FROM Emails em LEFT JOIN Enquiries en ON en.enCode = em.velbeVoEnquiryID;
 
@@ -1313,16 +1324,16 @@ SELECT c.clCode, c.clTitle, c.clLastName, c.clFirstName, c.clCompanyName, c.clPo
        coalesce(ClientsSearch.clPreviousEnquiriesFrom, 0), coalesce(ClientsSearch.clPreviousEnquiriesTo, 0)
 FROM Clients c LEFT JOIN ClientGroups g ON g.cgCode = c.clClientGroup
 WHERE coalesce(c.clStatus, 'L') <> 'D'
-  AND (coalesce(ClientsSearch.clFileImportCode, '') = '' OR c.clFileImportCode ILIKE ClientsSearch.clFileImportCode || '%')
-  AND (coalesce(ClientsSearch.clFirstName, '') = '' OR c.clFirstName ILIKE ClientsSearch.clFirstName || '%')
-  AND (coalesce(ClientsSearch.clLastName, '') = '' OR c.clLastName ILIKE ClientsSearch.clLastName || '%')
-  AND (coalesce(ClientsSearch.clCompanyName, '') = '' OR c.clCompanyName ILIKE '%' || ClientsSearch.clCompanyName || '%')
+  AND (coalesce(ClientsSearch.clFileImportCode, '') = '' OR c.clFileImportCode COLLATE "C" ILIKE ClientsSearch.clFileImportCode || '%')
+  AND (coalesce(ClientsSearch.clFirstName, '') = '' OR c.clFirstName COLLATE "C" ILIKE ClientsSearch.clFirstName || '%')
+  AND (coalesce(ClientsSearch.clLastName, '') = '' OR c.clLastName COLLATE "C" ILIKE ClientsSearch.clLastName || '%')
+  AND (coalesce(ClientsSearch.clCompanyName, '') = '' OR c.clCompanyName COLLATE "C" ILIKE '%' || ClientsSearch.clCompanyName || '%')
   AND (coalesce(ClientsSearch.clPostCode, '') = ''
-       OR replace(c.clPostCode, ' ', '') ILIKE replace(ClientsSearch.clPostCode, ' ', '') || '%')
+       OR replace(c.clPostCode COLLATE "C", ' ', '') ILIKE replace(ClientsSearch.clPostCode, ' ', '') || '%')
   AND (coalesce(ClientsSearch.clAddress, '') = ''
-       OR concat_ws(' ', c.clAddress1, c.clAddress2, c.clAddress3, c.clAddress4, c.clAddress5) ILIKE '%' || ClientsSearch.clAddress || '%')
-  AND (coalesce(ClientsSearch.clEmailAddress, '') = '' OR c.clEmailAddress ILIKE '%' || ClientsSearch.clEmailAddress || '%')
-  AND (coalesce(ClientsSearch.clClientGroup, '') = '' OR g.cgOrganisationName ILIKE '%' || ClientsSearch.clClientGroup || '%')
+       OR concat_ws(' ', c.clAddress1, c.clAddress2, c.clAddress3, c.clAddress4, c.clAddress5) COLLATE "C" ILIKE '%' || ClientsSearch.clAddress || '%')
+  AND (coalesce(ClientsSearch.clEmailAddress, '') = '' OR c.clEmailAddress COLLATE "C" ILIKE '%' || ClientsSearch.clEmailAddress || '%')
+  AND (coalesce(ClientsSearch.clClientGroup, '') = '' OR g.cgOrganisationName COLLATE "C" ILIKE '%' || ClientsSearch.clClientGroup || '%')
   AND (coalesce(ClientsSearch.clFiveStarCode, '') = ''
        OR EXISTS (SELECT 1 FROM Enquiries e WHERE e.enCDClientCode = c.clCode AND e.enECFiveStarRef = ClientsSearch.clFiveStarCode))
   AND (ClientsSearch.clPreviousEnquiriesFrom IS NULL OR coalesce(c.clPreviousEnqs, 0) >= ClientsSearch.clPreviousEnquiriesFrom)
@@ -1344,15 +1355,15 @@ SELECT t.trCode, t.trTitle, t.trLastName, t.trFirstName, t.trCompanyName, t.trPo
        coalesce(TravellerSearch.trPreviousEnquiriesTo, 0), TravellerSearch.trFiveStarCode
 FROM Travellers t LEFT JOIN ClientGroups g ON g.cgCode = t.trClientGroup
 WHERE coalesce(t.trStatus, 'L') <> 'D'
-  AND (coalesce(TravellerSearch.trFileImportCode, '') = '' OR t.trFileImportCode ILIKE TravellerSearch.trFileImportCode || '%')
-  AND (coalesce(TravellerSearch.trFirstName, '') = '' OR t.trFirstName ILIKE TravellerSearch.trFirstName || '%')
-  AND (coalesce(TravellerSearch.trLastName, '') = '' OR t.trLastName ILIKE TravellerSearch.trLastName || '%')
-  AND (coalesce(TravellerSearch.trCompanyName, '') = '' OR t.trCompanyName ILIKE '%' || TravellerSearch.trCompanyName || '%')
+  AND (coalesce(TravellerSearch.trFileImportCode, '') = '' OR t.trFileImportCode COLLATE "C" ILIKE TravellerSearch.trFileImportCode || '%')
+  AND (coalesce(TravellerSearch.trFirstName, '') = '' OR t.trFirstName COLLATE "C" ILIKE TravellerSearch.trFirstName || '%')
+  AND (coalesce(TravellerSearch.trLastName, '') = '' OR t.trLastName COLLATE "C" ILIKE TravellerSearch.trLastName || '%')
+  AND (coalesce(TravellerSearch.trCompanyName, '') = '' OR t.trCompanyName COLLATE "C" ILIKE '%' || TravellerSearch.trCompanyName || '%')
   AND (coalesce(TravellerSearch.trPostCode, '') = ''
-       OR replace(t.trPostCode, ' ', '') ILIKE replace(TravellerSearch.trPostCode, ' ', '') || '%')
+       OR replace(t.trPostCode COLLATE "C", ' ', '') ILIKE replace(TravellerSearch.trPostCode, ' ', '') || '%')
   AND (coalesce(TravellerSearch.trAddress, '') = ''
-       OR concat_ws(' ', t.trAddress1, t.trAddress2, t.trAddress3, t.trAddress4, t.trAddress5) ILIKE '%' || TravellerSearch.trAddress || '%')
-  AND (coalesce(TravellerSearch.trEmailAddress, '') = '' OR t.trEmailAddress ILIKE '%' || TravellerSearch.trEmailAddress || '%')
+       OR concat_ws(' ', t.trAddress1, t.trAddress2, t.trAddress3, t.trAddress4, t.trAddress5) COLLATE "C" ILIKE '%' || TravellerSearch.trAddress || '%')
+  AND (coalesce(TravellerSearch.trEmailAddress, '') = '' OR t.trEmailAddress COLLATE "C" ILIKE '%' || TravellerSearch.trEmailAddress || '%')
   AND (coalesce(TravellerSearch.trClientGroupCode, 0) = 0 OR t.trClientGroup = TravellerSearch.trClientGroupCode)
   AND (coalesce(TravellerSearch.trFiveStarCode, '') = ''
        OR EXISTS (SELECT 1 FROM Enquiries e WHERE e.enTRClientCode = t.trCode AND e.enECFiveStarRef = TravellerSearch.trFiveStarCode))
@@ -1366,7 +1377,7 @@ $$;
 CREATE FUNCTION DistinctEnCodesFromEmailsSuffixes(emailSuffix text DEFAULT NULL) RETURNS SETOF integer LANGUAGE sql STABLE AS $$
 SELECT DISTINCT em.velbeVoEnquiryID FROM Emails em
 WHERE coalesce(DistinctEnCodesFromEmailsSuffixes.emailSuffix, '') <> ''
-  AND lower(em.CameFrom) LIKE '%' || lower(trim(DistinctEnCodesFromEmailsSuffixes.emailSuffix))
+  AND lower(em.CameFrom) COLLATE "C" LIKE '%' || lower(trim(DistinctEnCodesFromEmailsSuffixes.emailSuffix))
 $$;
 
 -- Open enquiries from the same client or traveller address, for the same city, arriving within a week of the date.
@@ -1425,7 +1436,7 @@ WITH p AS (
   WHERE (p.search IS NULL OR v.enCode::text = p.search
          OR concat_ws(' ', v.enCDTitle, v.enCDFirstName, v.enCDLastName, v.enPrimaryContactName, v.enCDCompanyName, v.clCompanyName,
                       v.enCDEmailAddress, v.clEmailAddress, v.enEDCityName, v.enEDLeadPassengerName, v.usCode, v.usFirstName, v.usLastName,
-                      (SELECT so.soDescription FROM Sources so WHERE so.soCode = v.enEDSourceCode)) ILIKE '%' || p.search || '%')
+                      (SELECT so.soDescription FROM Sources so WHERE so.soCode = v.enEDSourceCode)) COLLATE "C" ILIKE '%' || p.search || '%')
     AND (coalesce(EnquiriesDashboard.enCode, 0) = 0 OR v.enCode = EnquiriesDashboard.enCode)
     AND (p.users IS NULL OR v.enEDUserAssigned = ANY (p.users)
          OR ('All Users' = ANY (p.users) AND coalesce(v.enEDUserAssigned, '') <> '')
@@ -1451,11 +1462,11 @@ WITH p AS (
     AND (EnquiriesDashboard.budgetCurrencyTo IS NULL OR v.enEDBudgetInGBP <= EnquiriesDashboard.budgetCurrencyTo)
     AND (coalesce(EnquiriesDashboard.closedReasonCode, 0) = 0 OR v.enECDeadReasonCode = EnquiriesDashboard.closedReasonCode)
     AND (coalesce(EnquiriesDashboard.clientName, '') = ''
-         OR concat_ws(' ', v.enCDTitle, v.enCDFirstName, v.enCDLastName) ILIKE '%' || EnquiriesDashboard.clientName || '%')
+         OR concat_ws(' ', v.enCDTitle, v.enCDFirstName, v.enCDLastName) COLLATE "C" ILIKE '%' || EnquiriesDashboard.clientName || '%')
     AND (coalesce(EnquiriesDashboard.companyName, '') = ''
          OR lower(trim(v.enCDCompanyName)) IN (SELECT lower(trim(x)) FROM unnest(string_to_array(EnquiriesDashboard.companyName, ',')) x))
     AND (coalesce(EnquiriesDashboard.leadPassengerName, '') = ''
-         OR concat_ws(' ', v.enEDLeadPassengerName, v.enPrimaryContactName) ILIKE '%' || EnquiriesDashboard.leadPassengerName || '%')
+         OR concat_ws(' ', v.enEDLeadPassengerName, v.enPrimaryContactName) COLLATE "C" ILIKE '%' || EnquiriesDashboard.leadPassengerName || '%')
     AND (coalesce(EnquiriesDashboard.sourceCode, 0) = 0 OR v.enEDSourceCode = EnquiriesDashboard.sourceCode)
     AND (EnquiriesDashboard.sourceStatus IS NULL OR coalesce(v.enSourceReadOnly, false) = EnquiriesDashboard.sourceStatus)
     AND (coalesce(EnquiriesDashboard.clientGroup, 0) = 0 OR coalesce(v.enCDClientGroup, v.clClientGroup) = EnquiriesDashboard.clientGroup)
@@ -1463,13 +1474,13 @@ WITH p AS (
     AND (coalesce(EnquiriesDashboard.manualStatus, '') = '' OR v.enManualStatus = EnquiriesDashboard.manualStatus)
     AND (coalesce(EnquiriesDashboard.userBuddyCode, '') = '' OR v.enEDUserAssigned = EnquiriesDashboard.userBuddyCode)
     AND (coalesce(EnquiriesDashboard.propertyName, '') = '' OR EXISTS (SELECT 1 FROM Properties pr
-         WHERE pr.prEnCode = v.enCode AND concat_ws(' ', pr.prName, pr.prRealPropertyName) ILIKE '%' || EnquiriesDashboard.propertyName || '%'))
+         WHERE pr.prEnCode = v.enCode AND concat_ws(' ', pr.prName, pr.prRealPropertyName) COLLATE "C" ILIKE '%' || EnquiriesDashboard.propertyName || '%'))
     AND (coalesce(EnquiriesDashboard.privateNotes, '') = '' OR EXISTS (SELECT 1 FROM Properties pr
-         WHERE pr.prEnCode = v.enCode AND pr.prPrivateNotes ILIKE '%' || EnquiriesDashboard.privateNotes || '%'))
+         WHERE pr.prEnCode = v.enCode AND pr.prPrivateNotes COLLATE "C" ILIKE '%' || EnquiriesDashboard.privateNotes || '%'))
     AND (coalesce(EnquiriesDashboard.enECAvailabilityReason, 'Please Select') = 'Please Select'
          OR EXISTS (SELECT 1 FROM EmailApartmentVerifications av JOIN AvailabilityReasons ar ON ar.av_Id = av.avAvailabilityReasonId
                     WHERE av.avEnquiryRef = v.enCode AND ar.av_Reason = EnquiriesDashboard.enECAvailabilityReason))
-    AND (coalesce(EnquiriesDashboard.enEDRMC, '') = '' OR v.enEDRMC ILIKE EnquiriesDashboard.enEDRMC)
+    AND (coalesce(EnquiriesDashboard.enEDRMC, '') = '' OR v.enEDRMC COLLATE "C" ILIKE EnquiriesDashboard.enEDRMC)
     AND (coalesce(EnquiriesDashboard.enEmployeeID, '') = ''
          OR trim(v.enEmployeeID) IN (SELECT trim(x) FROM unnest(string_to_array(EnquiriesDashboard.enEmployeeID, ',')) x))
     AND (coalesce(p.currency, 0) = 0 OR v.enECOfferedCurrency = p.currency)
@@ -1511,7 +1522,8 @@ LATERAL EnquiriesDashboard(
 WHERE q.UserQueryId = QueryResult.id
 $$;
 
--- Open enquiries (new, assigned or actioned) whose next action time has passed.
+-- Open enquiries (new, assigned or actioned) whose next action time has passed: the time that
+-- enEDDateNextAction holds, or else its date at enEDTimeNextAction ("4:30 PM").
 CREATE FUNCTION GetActionRequiredEnquiries() RETURNS SETOF GetActionRequiredEnquiries_Result LANGUAGE sql STABLE AS $$
 SELECT e.enCode, e.enEDUserAssigned, e.enEDSourceCode, e.enPrimaryContactName, e.enTRTitle, e.enTRFirstName, e.enTRLastName,
        e.enCDCompanyName, e.enEDCountryCode, e.enEDCityCode, e.enEDDateOfArrival, e.enEDNights, e.enEDTimeOfArrival,
@@ -1519,7 +1531,9 @@ SELECT e.enCode, e.enEDUserAssigned, e.enEDSourceCode, e.enPrimaryContactName, e
 FROM Enquiries e
 WHERE trim(e.enProgress) IN ('10', '20', '30')
   AND e.enEDDateNextAction IS NOT NULL
-  AND e.enEDDateNextAction::date + coalesce(CASE WHEN e.enEDTimeNextAction ~ '^\s*\d{1,2}:\d{2}' THEN substring(e.enEDTimeNextAction FROM '\d{1,2}:\d{2}')::time END, time '00:00') <= localtimestamp
+  AND CASE WHEN e.enEDDateNextAction::time <> time '00:00' THEN e.enEDDateNextAction
+           ELSE e.enEDDateNextAction::date + coalesce(ToDateOrNull('2000-01-01 ' || e.enEDTimeNextAction)::time, time '00:00')
+      END <= localtimestamp
 ORDER BY e.enCode
 $$;
 
@@ -1611,7 +1625,7 @@ $$;
 CREATE FUNCTION FindDuplicateEmailMessage(FromAddress text DEFAULT NULL, DisplayTo text DEFAULT NULL, Subject text DEFAULT NULL)
 RETURNS TABLE (Emailcount integer) LANGUAGE sql STABLE AS $$
 SELECT count(*)::integer FROM Emails em
-WHERE upper(replace(em.CameFrom, '''', '')) = FindDuplicateEmailMessage.FromAddress
-  AND upper(trim(replace(coalesce(em.DisplayTo, ''), '''', ''))) = coalesce(FindDuplicateEmailMessage.DisplayTo, '')
-  AND upper(replace(coalesce(em.Subject, ''), '''', '')) = coalesce(FindDuplicateEmailMessage.Subject, '')
+WHERE upper(replace(em.CameFrom COLLATE "C", '''', '')) = FindDuplicateEmailMessage.FromAddress
+  AND upper(trim(replace(coalesce(em.DisplayTo, '') COLLATE "C", '''', ''))) = coalesce(FindDuplicateEmailMessage.DisplayTo, '')
+  AND upper(replace(coalesce(em.Subject, '') COLLATE "C", '''', '')) = coalesce(FindDuplicateEmailMessage.Subject, '')
 $$;

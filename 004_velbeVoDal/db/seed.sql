@@ -12,7 +12,7 @@ INSERT INTO LanguageCodes (lcID, lcCode, lcName, lcCultureCode, lcISO639) VALUES
   (51, 'pt-PT', 'Portuguese (Portugal)', 'pt-PT', 'pt');
 INSERT INTO WhiteLabels (wlCode, wlName, wlLanguageCode, wlURL, wlStatus) VALUES (1, 'velbeVo', 49, 'http://127.0.0.1', 'L');
 INSERT INTO Sources (soCode, soDescription, soStatus, soAffiliate, soLanguageCode, soWhiteLabelCode, soIsPrioritySource, soIsReadOnly, soIsApproved)
-VALUES (1, 'DEFAULT', 'L', 'N', 49, 1, false, false, true);
+VALUES (1, 'DEFAULT', 'L', 'N', 49, 1, false, false, true), (2, 'ALL', 'L', 'N', 49, 1, false, false, true);
 INSERT INTO EmailTemplates (etCode, etLanguage, etSubject, etTemplate, etStatus, etLanguageCode, etWhiteLabelCode, etSoCode, etTemplateType, etIsMaster, etDescription)
 VALUES ('Automatic Email Confirmation', 'en-GB', 'Your enquiry ##EnquiryRef##',
         '<p>Thank you for your enquiry. Our reservations team will be in touch shortly.</p>', 'L', 49, 1, 1,
@@ -37,9 +37,10 @@ INSERT INTO Functionalities (fnFunctionality)
 SELECT unnest(ARRAY['Added New Client', 'Added New Traveller', 'Added Property', 'Added QACheck', 'Added Specific Apartment',
   'Audited QuerySchedule', 'Changed Assigned User for an Enquiry', 'Changed Duplicate Status', 'Changed Service Announcement',
   'Create Query', 'Dashboard View', 'Delete Query', 'Deleted QACheck', 'LandLord Responded with Availability',
-  'LandLord Responded with NoAvailability', 'Made Query Default', 'New enquiry added from API', 'New enquiry added from TAS',
+  'LandLord Responded with NoAvailability', 'Made Query Default', 'New enquiry added from API',
+  'New enquiry added from MatchForm', 'New enquiry added from TAS',
   'Not Responded CheckAvailbilities View', 'Query View', 'QuerySchedule Create', 'QuerySchedule Delete', 'QuerySchedule Run',
-  'QuerySchedule Update', 'Refreshed Dashboard', 'Removed Default Query', 'Removed ShortListed Property',
+  'QuerySchedule Update', 'Refreshed Dashboard', 'Removed Default Query', 'Removed ShortListed Property', 'Save Enquiry',
   'Saved Property From ShortList Tab', 'Search Record', 'Searched For Client', 'Searched For Traveller',
   'Selected His/Her Buddy As', 'Sent AutoAcknowledgement', 'Sent AutoAcknowledgementEmail', 'Sent BookNow Email',
   'Sent CheckAvailability Email', 'Sent EmailsTab Email', 'Sent GenerateProposal Email', 'Update Query',
@@ -48,6 +49,13 @@ SELECT unnest(ARRAY['Added New Client', 'Added New Traveller', 'Added Property',
 INSERT INTO RequestKeys (rqKey)
 SELECT unnest(ARRAY['User', 'EnquiryCode', 'PropertyName', 'QueryName', 'QueryType', 'ScheduleName', 'TemplateType',
   'SourceName', 'AssignedUser', 'ChangedAssignee', 'SelectedBuddy', 'SelectedRole', 'SelectedUser']);
+
+-- The dashboard's global query, and the one Resteam users start from, with the columns they show.
+INSERT INTO UserQueries (UserQueryId, QueryName, QueryType, CreatedDate) VALUES
+  (1, 'All enquiries', 'Global', localtimestamp), (2, '$All enquiries$', NULL, localtimestamp);
+INSERT INTO SelectedColumns (UserQueryId, ColumnSelected, CreatedDate)
+SELECT q, c, localtimestamp FROM unnest(ARRAY[1, 2]) q, unnest(ARRAY['enCode', 'usFullName', 'enClientName', 'enCDCompanyName',
+  'coName', 'ciDescription', 'disDateOfArrival', 'enEDNights', 'enProgress', 'enEDUserAssigned', 'enEDDateAdded']) c;
 
 -- Rows above were given explicit keys; move every identity past the highest key.
 DO $$

@@ -277,10 +277,14 @@ static class TSql
         {
             var o = new List<string>();
             string limit = null;
+            bool order = false; // in an ORDER BY list: each item sorts NULLs first ascending, last descending, as SQL Server does
+            void Nulls() => o.Add(o[^1].Equals("DESC", StringComparison.OrdinalIgnoreCase) ? "NULLS LAST" : "NULLS FIRST");
             for (int i = 0; i < xs.Count; i++)
             {
                 var x = xs[i];
                 var next = i + 1 < xs.Count ? xs[i + 1] : null;
+                if (order && (x.Is(",") || x.Is("OFFSET") || x.Is("FETCH") || x.Is("OPTION") || x.Is("FOR") || x.Is("ROWS"))) { Nulls(); order = x.Is(","); }
+                if (x.Is("ORDER") && next != null && next.Is("BY")) order = true;
                 if (x.Kids != null)
                 {
                     if (x.Kids.Count > 0 && x.Kids[0].Kind == K.Word && Hints.Contains(x.Kids[0].Text)) continue;
@@ -317,8 +321,17 @@ static class TSql
                     continue;
                 }
                 if (next?.Kids != null && Function(w, next.Kids) is string f) { o.Add(f); i++; continue; }
-                o.Add(w switch { "LIKE" => "ILIKE", "CURRENT_TIMESTAMP" => "LOCALTIMESTAMP", _ => x.Text });
+                if (w == "LIKE")
+                {
+                    // Text columns ignore case through a collation that PostgreSQL's LIKE refuses; ILIKE under "C" ignores case too.
+                    int left = o.Count - (o.Count > 1 && o[^1].Equals("NOT", StringComparison.OrdinalIgnoreCase) ? 2 : 1);
+                    if (left >= 0) o[left] += " COLLATE \"C\"";
+                    o.Add("ILIKE");
+                    continue;
+                }
+                o.Add(w == "CURRENT_TIMESTAMP" ? "LOCALTIMESTAMP" : x.Text);
             }
+            if (order) Nulls();
             if (limit != null) o.Add("LIMIT " + limit);
             return string.Join(" ", o);
         }
@@ -338,7 +351,7 @@ static class TSql
                 case "LEN": return $"length(rtrim(CAST({A(0)} AS text)))";
                 case "CHARINDEX":
                     if (args.Count > 2) throw new TdsError("The stand-in supports CHARINDEX with two arguments only.", 174);
-                    return $"strpos(lower(CAST({A(1)} AS text)), lower(CAST({A(0)} AS text)))";
+                    return $"strpos(lower(CAST({A(1)} AS text)) COLLATE \"C\", lower(CAST({A(0)} AS text)))";
                 case "IIF": return $"(CASE WHEN {A(0)} THEN {A(1)} ELSE {A(2)} END)";
                 case "COUNT": return $"CAST(count({List(kids)}) AS integer)";
                 case "COUNT_BIG": return $"count({List(kids)})";
