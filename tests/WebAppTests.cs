@@ -7,7 +7,6 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Web.Http;
-using DocumentFormat.OpenXml.Packaging;
 using Newtonsoft.Json;
 using velbeVo.Dal;
 using velbeVo.Dal.Models;
@@ -131,30 +130,70 @@ namespace velbeVo.Tests
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "api/R_Emails/" + id).StatusCode);
         }
 
+        /// <summary>Messages delivered to a mailbox of the Exchange stand-in's test root (made empty when new).</summary>
+        private static string[] Delivered(string address)
+        {
+            var inbox = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["ExchangeStandInRoot"], address, "Inbox"));
+            return inbox.GetFiles("*.eml").Select(f => System.IO.File.ReadAllText(f.FullName)).ToArray();
+        }
+
         [Fact]
-        public void ProposalEmailSendIsStoredWithItsWordCopy()
+        public void ProposalAndEmailsTabMailsAreSentOnceWithTheirFiles()
         {
             var enCode = NewEnquiry(Unique("Proposal"));
+            var client = Unique("client") + "@velbevo.local";
+            Delivered(client);
+            var file = Unique("rates") + ".txt";
+            new Common.BlobService().Upload(file, Encoding.UTF8.GetBytes("Rates attached"));
             using (var web = SignedInWebApp(new CookieContainer()))
             {
-                var body = new { emailRecord = new { seTo = "client@example.com;boss@example.com", seSubject = "Your stay", seBody = "<p>Riverside Apartments offer</p>", seEnquiryRef = enCode } };
+                var proposal = new { emailRecord = new { seTo = client + ";boss@example.com", seSubject = "Your stay", seBody = "<p>Riverside Apartments offer</p>", seEnquiryRef = enCode } };
                 var sent = web.PostAsync("api/R_EmailSends?userCode=admin&priority=L&isLinkSent=false&templateType=Generate%20Proposal",
-                    new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result;
+                    new StringContent(JsonConvert.SerializeObject(proposal), Encoding.UTF8, "application/json")).Result;
                 Assert.Equal(HttpStatusCode.Created, sent.StatusCode);
                 var emailSend = JsonConvert.DeserializeObject<EmailSend>(sent.Content.ReadAsStringAsync().Result);
-                Assert.Equal("client@example.com,boss@example.com", emailSend.seTo);
+                Assert.Equal(client + ",boss@example.com", emailSend.seTo);
                 Assert.Equal("[velbevo client proposal] Your stay", emailSend.seSubject);
-
-                EmailSendAttachment attachment;
                 using (var db = new velbeVoEntities())
-                {
-                    attachment = db.EmailSendAttachments.Single(a => a.seID == emailSend.ID);
                     Assert.Equal("30", db.Enquiries.Single(e => e.enCode == enCode).enProgress);
-                }
-                var docx = web.GetByteArrayAsync(attachment.seAttachmentsRelativePath.TrimStart('~', '/')).Result;
-                using (var document = WordprocessingDocument.Open(new System.IO.MemoryStream(docx), false))
-                    Assert.Contains("Riverside Apartments offer", document.MainDocumentPart.Document.Body.InnerText);
+
+                var reply = new { emailRecord = new { seTo = client, seSubject = "Your rates", seBody = "<p>See the rates</p>", seEnquiryRef = enCode, seAttachments = "1" }, parentMailAttachmentBlobPaths = new[] { file } };
+                Assert.Equal(HttpStatusCode.Created, web.PostAsync("api/R_EmailSends?userCode=admin&priority=L&isLinkSent=false&templateType=Emails%20Tab",
+                    new StringContent(JsonConvert.SerializeObject(reply), Encoding.UTF8, "application/json")).Result.StatusCode);
             }
+            using (var db = new velbeVoEntities())
+            {
+                // A queued mail whose attachment is missing, read after the two above: it stays queued.
+                db.EmailSends.Add(new EmailSend { seFrom = "enquiries@velbevo.local", seTo = Unique("stuck") + "@velbevo.local", seSubject = "Stuck", seAttachments = "1", seDateSent = DateTime.Now });
+                db.SaveChanges();
+            }
+
+            new ContinuousService.Common.Services.EmailSender().SendEmails();
+            new ContinuousService.Common.Services.EmailSender().SendEmails();
+
+            var mails = Delivered(client);
+            Assert.Equal(2, mails.Length);
+            var word = Assert.Single(mails, m => m.Contains("Your stay"));
+            Assert.Matches("Attachment_[0-9]+\\.docx", word);
+            Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("Rates attached")), Assert.Single(mails, m => m.Contains("Your rates")));
+        }
+
+        [Fact]
+        public void CsvScheduleRunMailsItsCsv()
+        {
+            var recipient = Unique("report") + "@velbevo.local";
+            var name = Unique("Schedule");
+            Delivered(recipient);
+            using (var web = SignedInWebApp(new CookieContainer()))
+                Assert.Equal("Success", web.PostAsync("QueriesSchedule/RunSchedule", new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    { "fromAddress", "enquiries@velbevo.local" }, { "user", "admin" }, { "qs_ScheduleName", name },
+                    { "qs_QueryName", "All enquiries" }, { "qs_Email", recipient }, { "qs_FileType", "CSV" },
+                })).Result.Content.ReadAsStringAsync().Result);
+
+            new ContinuousService.Common.Services.EmailSender().SendEmails();
+
+            Assert.Contains(name + ".csv", Assert.Single(Delivered(recipient)));
         }
 
         [Fact]

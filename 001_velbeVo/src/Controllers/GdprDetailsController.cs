@@ -99,7 +99,8 @@ namespace velbeVo.Controllers
                             List<GdprDetails> listGdprDetails = new List<GdprDetails>();
                             foreach (var enquireObject in enquires)
                             {
-                                var gdprObj = new GdprDetails { EnquiryRef = enquireObject.enCode.ToString(), TravellerEmail = enquireObject.enTREmailAddress, Source = SourceService.GetSourceName(enquireObject.enEDSourceCode), EnquiryStatus = enquireObject.enManualStatus, DepartureDate = enquireObject.enEDDepartureDate, FivestarRef = enquireObject.enECFiveStarRef };
+                                var gdprObj = new GdprDetails { EnquiryRef = enquireObject.enCode.ToString(), TravellerEmail = enquireObject.enTREmailAddress, Source = SourceService.GetSourceName(enquireObject.enEDSourceCode), EnquiryStatus = enquireObject.enManualStatus, DepartureDate = enquireObject.enEDDepartureDate, FivestarRef = enquireObject.enECFiveStarRef,
+                                    FileName = db.tbl_UserStatus.Where(x => x.Email == enquireObject.enTREmailAddress && x.FileName != null).OrderByDescending(x => x.ID).Select(x => x.FileName).FirstOrDefault() };
                                 listGdprDetails.Add(gdprObj);
                             }
 

@@ -429,13 +429,14 @@ namespace velbeVo.Controllers
                             string fileFullPath = ConfigurationManager.AppSettings["ImagesFolder"] + fileName;
                             LoggingManager.Info(fileFullPath);
                             System.IO.File.WriteAllBytes(fileFullPath, xmlbyte);
+                            new BlobService().Upload(fileName, xmlbyte);
                             stream.Close();
                             writer.Close();
                             res.FileName = fileName;
                             velbeVoEntities.SaveChanges();
                             GDPRs.Add(new GDPRData() { Email = email,
                                 FilePath = ConfigurationManager.AppSettings["ImagesLocalpath"] + "emailattachments/" + fileName,
-                                FileName = filename ,
+                                FileName = fileName,
                                 IsSelected = false
                             });
                         }

@@ -445,6 +445,7 @@ namespace velbeVo.Controllers
                 var contentBytes = br.ReadBytes((Int32)fileLength);
                 var path = "~/velbeVoImages/" + folderName + "/" + filename;
                 System.IO.File.WriteAllBytes(MapImagePath(path), contentBytes);
+                new BlobService().Upload(filename, contentBytes);
                 return path;
             }
             catch (Exception ex)
@@ -478,6 +479,7 @@ namespace velbeVo.Controllers
                         var contentBytes = br.ReadBytes((Int32)fileLength);
                         var path = "~/velbeVoImages/" + folderName + "/" + fileName;
                         System.IO.File.WriteAllBytes(MapImagePath(path), contentBytes);
+                        new BlobService().Upload(fileName, contentBytes);
                         filesName += (i > 0) ? "," + fileName : fileName;
                         LoggingManager.Info("Saved file " + fileName);
                     }

@@ -972,6 +972,7 @@ namespace velbeVo.Controllers
                             LoggingManager.Info("qs_FileType: " + scheduleObject.qs_FileType);
                             string csvPath = CreateDataTable(userQueryResult, scheduleObject.qs_ScheduleName);
                             string attachmentFileName = ReadDataFromUrl(csvPath);                            
+                            blobService.Upload(attachmentFileName, System.IO.File.ReadAllBytes(csvPath));
                             try
                             {
                                 System.IO.File.Delete(csvPath);

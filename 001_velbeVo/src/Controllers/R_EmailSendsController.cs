@@ -180,7 +180,7 @@ namespace velbeVo.Controllers
                             emailSend.seCC = emailSend.seCC.Replace(";", ",");
                         }
 
-                        if (Convert.ToBoolean(ConfigurationManager.AppSettings["SendTemplateAsAttachment"]))
+                        if (Convert.ToBoolean(ConfigurationManager.AppSettings["SendTemplateAsAttachment"]) && templateType == "Generate Proposal")
                         {
                             emailSend.seAttachments = (!String.IsNullOrEmpty((emailSend.seAttachments))) ? (Convert.ToInt32(emailSend.seAttachments) + 1).ToString() : "1";
                         }
@@ -319,6 +319,7 @@ namespace velbeVo.Controllers
             }
             // Under Mono HostingEnvironment.MapPath needs the request's HttpContext, which is gone after the awaits above.
             System.IO.File.WriteAllBytes(Path.Combine(HttpRuntime.AppDomainAppPath, relative.TrimStart('~', '/')), file);
+            new BlobService().Upload(fileName, file);
         }
 
         // DELETE: api/R_EmailSends/5

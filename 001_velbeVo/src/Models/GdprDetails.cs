@@ -19,6 +19,8 @@ namespace velbeVo.Models
         /// </summary>
         public Enquiry Enquiry { get; set; }
         public string FiveStarStatus { get; set; }
+        /// <summary>The traveller's latest GDPR data file (MatchFormApi/GetGDPRData), attached when a copy is sent.</summary>
+        public string FileName { get; set; }
 
     }
 }

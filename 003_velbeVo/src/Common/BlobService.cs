@@ -46,5 +46,12 @@ namespace velbeVo.Common
 
             return names.ToArray();
         }
+
+        /// <summary>Stores one file under its name and waits until it is stored (or its failure is logged).</summary>
+        public void Upload(string fileName, byte[] content)
+        {
+            var attachment = new AttachementUploadModel { FileName = fileName, MemoryBytes = new System.IO.MemoryStream(content) };
+            Task.Run(() => UploadReceivedAttachmentFromEmail(new List<AttachementUploadModel> { attachment }, 0)).Wait();
+        }
     }
 }

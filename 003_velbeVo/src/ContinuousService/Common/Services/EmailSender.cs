@@ -455,10 +455,9 @@ namespace velbeVo.ContinuousService.Common.Services
 
                         }
                         rdr.Close();
-                        // attachmentCount and actualCount still hold the values from the last row
-                        // read, not from every row. So both deletes run only when the last row's
-                        // declared and stored attachment counts matched.
-                        if (actualCount.ToString() == attachmentCount)
+                        // Only the rows sent in this pass are deleted; a row skipped for its
+                        // attachment count stays queued.
+                        if (ids.Count > 0)
                         {
                             // The IDs are numeric strings taken straight from the ID column.
                             // Attachment rows are deleted before their parent EmailSend rows.
