@@ -102,7 +102,7 @@ namespace velbeVo.Tests
             using (var db = new velbeVoEntities())
                 property = Shortlist(db, name);
 
-            var query = $"?enqref={property.prEnCode}&propertyId=101&token={Token}";
+            var query = $"/{property.prEnCode}/101/{Token}"; // as the links mailed to landlords and clients give them
             Assert.Contains(name + " cancel", Send("Properties/CancellationPolicy" + query));
             Assert.Contains(name + " offer", Send("Properties/OfferNotes" + query));
             Assert.Contains(name + " tax", Send("Properties/TaxNotes" + query));

@@ -126,6 +126,7 @@ namespace velbeVo.Tests
             var id = Read<Email>(created).ID;
 
             Assert.Equal(subject, Read<Email>(Send(HttpMethod.Get, "api/R_Emails/" + id)).Subject);
+            Assert.Equal(subject, Read<Email>(Send(HttpMethod.Get, "api/R_Emails?paramValue=" + id)).Subject);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Delete, "api/R_Emails/" + id).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "api/R_Emails/" + id).StatusCode);
         }
@@ -269,6 +270,83 @@ namespace velbeVo.Tests
             Entities.TrackingAPI.InsertTrackingRecord("New enquiry added from MatchForm", new Dictionary<string, string> { { "EnquiryCode", enCode } });
             using (var db = new velbeVoEntities())
                 Assert.True(db.RequestParameters.Any(p => p.rpRequestValue == enCode && p.UserRequest.Functionality.fnFunctionality == "New enquiry added from MatchForm"));
+        }
+
+        [Fact]
+        public void PriceIsSavedOnTheShortlistOfItsOwnEnquiry()
+        {
+            int first = NewEnquiry(Unique("Price")), second = NewEnquiry(Unique("Price"));
+            using (var db = new velbeVoEntities())
+            {
+                db.Properties.Add(new Property { prEnCode = first, prPropertyCode = 4711, prPrice = "100" });
+                db.Properties.Add(new Property { prEnCode = second, prPropertyCode = 4711, prPrice = "100" });
+                db.SaveChanges();
+            }
+            using (var web = SignedInWebApp(new CookieContainer()))
+                web.PostAsync("Properties/SavePrices", new StringContent(JsonConvert.SerializeObject(new { pricesList = new[] { new { prEnCode = second, prPropertyCode = 4711, prPrice = "250" } } }), Encoding.UTF8, "application/json")).Wait();
+            using (var db = new velbeVoEntities())
+                Assert.Equal(new[] { "100", "250" }, db.Properties.Where(p => p.prEnCode == first || p.prEnCode == second).OrderBy(p => p.prEnCode).Select(p => p.prPrice).ToArray());
+        }
+
+        [Fact]
+        public void MatchFormUpdatesNumbersAndDates()
+        {
+            var enCode = NewEnquiry(Unique("Form"));
+            using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
+                web.PostAsync("MatchFormApi/UpdateEnquiry", new FormUrlEncodedContent(new Dictionary<string, string>
+                    { { "enCode", enCode.ToString() }, { "enEDNights", "9" }, { "enEDDateOfArrival", "2027-03-01" } })).Wait();
+            using (var db = new velbeVoEntities())
+            {
+                var enquiry = db.Enquiries.Single(e => e.enCode == enCode);
+                Assert.Equal((9, new DateTime(2027, 3, 1)), (enquiry.enEDNights, enquiry.enEDDateOfArrival));
+            }
+        }
+
+        [Fact]
+        public void FormSubmitLeavesTheUpdatedEnquiryInTheIndex()
+        {
+            var enCode = NewEnquiry(Unique("Indexed"));
+            var name = Unique("Renamed");
+            using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
+                Assert.Contains("Success", web.PostAsync("MatchFormApi/FormSubmit", new FormUrlEncodedContent(new Dictionary<string, string>
+                    { { "Token", System.Configuration.ConfigurationManager.AppSettings["Token"] }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name } })).Result.Content.ReadAsStringAsync().Result);
+            Assert.Contains("\"enquiry_enCDLastName\": \"" + name + "\"", System.IO.File.ReadAllText("/var/tmp/velbevo/solr/enquiries/" + enCode + ".json"));
+        }
+
+        [Fact]
+        public void DuplicatedEnquiriesKeepTheirCity()
+        {
+            var enCode = NewEnquiry(Unique("Twin"));
+            using (var db = new velbeVoEntities())
+            {
+                db.Enquiries.Single(e => e.enCode == enCode).enEDCityCode = 1;
+                db.SaveChanges();
+            }
+            string copies;
+            using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
+                copies = web.GetStringAsync($"DuplicateEnquiryCreation/DuplicateEnquiries?enCode={enCode}&duplicatesCount=1&userName=admin&token=" + System.Configuration.ConfigurationManager.AppSettings["Token"]).Result;
+            var copy = int.Parse(System.Text.RegularExpressions.Regex.Match(copies, "[0-9]+").Value);
+            using (var db = new velbeVoEntities())
+                Assert.Equal(1, db.Enquiries.Single(e => e.enCode == copy).enEDCityCode);
+        }
+
+        [Fact]
+        public void ApprovedSourceIsConfirmedToATokenHolder()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/V_Sources?source=default");
+            request.Headers.Add("Token", System.Configuration.ConfigurationManager.AppSettings["Token"]);
+            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("admin"), new string[0]);
+            Assert.True(Read<bool>(Api.SendAsync(request).Result));
+            Assert.False(Read<bool>(Send(HttpMethod.Post, "api/V_Sources?source=default")));
+        }
+
+        [Fact]
+        public void AdminOnlyApiAnswersTheSignedInAdminOnly()
+        {
+            using (var web = SignedInWebApp(new CookieContainer()))
+                Assert.Contains(Read<List<V_DeadReasons>>(web.GetAsync("api/RV_DeadReasons").Result), r => r.drReason == "No reply after chasing");
+            using (var anonymous = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(WebApp) })
+                Assert.NotEqual(HttpStatusCode.OK, anonymous.GetAsync("api/RV_DeadReasons").Result.StatusCode);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System.Configuration;
+using System.Linq;
+using System.Security.Principal;
 using System.Web;
 using System.Web.Http;
 using System.Web.Mvc;
@@ -6,6 +8,7 @@ using System.Web.Routing;
 using SolrNet;
 using velbeVo.ActionFilters;
 using velbeVo.Common;
+using velbeVo.Dal.Services;
 using velbeVo.SearchLibrary.Solr.Entities;
 
 namespace velbeVo
@@ -23,6 +26,15 @@ namespace velbeVo
             GlobalFilters.Filters.Add(new PerformanceTestFilter());
             GlobalConfiguration.Configure(WebApiConfig.Register);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
+        }
+
+        /// <summary>The signed-in user's roles, read from the Users and UserRoles tables on every request.</summary>
+        protected void Application_PostAuthenticateRequest()
+        {
+            if (User != null && User.Identity.IsAuthenticated)
+            {
+                Context.User = new GenericPrincipal(User.Identity, UserService.GetAllRolesOfUser(User.Identity.Name).ToArray());
+            }
         }
     }
 
@@ -43,6 +55,8 @@ namespace velbeVo
         {
             routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
             routes.MapRoute("Dashboard", "", new { controller = "Partials", action = "Page1AdvancedSearchEnquiriesDashboard" });
+            // The property note links mailed to landlords and clients (PropertiesController).
+            routes.MapRoute("PropertyNotes", "Properties/{action}/{enqref}/{propertyId}/{token}", new { controller = "Properties" });
             routes.MapRoute("Default", "{controller}/{action}/{id}", new { action = "Index", id = UrlParameter.Optional });
         }
     }

@@ -1476,8 +1476,10 @@ namespace velbeVo.Controllers
                         enquiry.enEDDateLastActioned = dateLastActioned;
                         enquiry.enEDDateNextAction = dateNextAction;
                         // Save first, so that the client variable upsert, the search reindex and
-                        // the tracking record all work from the persisted enquiry. The closing and
-                        // progress values set above are written here.
+                        // the tracking record all work from the persisted enquiry. The enquiry
+                        // belongs to the caller's context, so its values are copied onto this
+                        // context's row, and the closing and progress values set above are written here.
+                        entities.Entry(entities.Enquiries.Find(enquiry.enCode)).CurrentValues.SetValues(enquiry);
                         entities.SaveChanges();
 
                         #region Update Client Variable Values

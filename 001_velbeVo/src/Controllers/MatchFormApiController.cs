@@ -356,7 +356,7 @@ namespace velbeVo.Controllers
                         item = item == null ? existingValue : item;
 
                         var prop = enquiry.GetType().GetProperty(field);
-                        prop.SetValue(enquiry, Convert.ChangeType(item, prop.PropertyType), null);
+                        prop.SetValue(enquiry, Convert.ChangeType(item, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType), null);
                     }
 
                     catch (Exception ex)

@@ -1024,7 +1024,7 @@ namespace velbeVo.Controllers
                 {
                     foreach (var price in pricesList)
                     {
-                        var property = dbcontext.Properties.FirstOrDefault(x => x.prPropertyCode == price.prPropertyCode);
+                        var property = dbcontext.Properties.FirstOrDefault(x => x.prPropertyCode == price.prPropertyCode && x.prEnCode == price.prEnCode);
                         if (property != null)
                         {
                             property.prPrice = price.prPrice;

@@ -30,7 +30,7 @@ namespace velbeVo.Controllers
                 using (var db = new velbeVoLazyDisabledEntities())
                 {
                     string query = System.Web.HttpUtility.UrlDecode(paramValue);
-                    return (db.Emails.SqlQuery("SELECT ID FROM Emails WITH(NOLOCK) WHERE ID = @id ", new SqlParameter("@id", (object)query ?? DBNull.Value))).AsQueryable().FirstOrDefault();
+                    return (db.Emails.SqlQuery("SELECT * FROM Emails WITH(NOLOCK) WHERE ID = @id ", new SqlParameter("@id", (object)query ?? DBNull.Value))).AsQueryable().FirstOrDefault();
                 }
             }
             catch (Exception ex)

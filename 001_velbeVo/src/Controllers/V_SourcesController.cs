@@ -200,7 +200,7 @@ namespace velbeVo.Controllers
                     {
                         // The name match ignores case because both sides are upper-cased, so "abc"
                         // and "ABC" both match; a null source throws, is logged, and gives false.
-                        if (entities.Sources.FirstOrDefault(x => x.soDescription.ToUpper() == source.ToUpper() && x.IsApproved) != null)
+                        if (entities.Sources.FirstOrDefault(x => x.soDescription.ToUpper() == source.ToUpper() && x.soIsApproved == true) != null)
                             return true;
                     }
                 }
