@@ -1431,7 +1431,9 @@ WITH p AS (
                CASE WHEN EnquiriesDashboard.actionRequiredStatus THEN '70' END,
                CASE WHEN EnquiriesDashboard.possibleDuplicatesStatus THEN '80' END] AS progress
 ), f AS (
-  SELECT v, count(*) OVER () AS total, to_jsonb(v) -> p.sortcol AS sortkey, p.descending
+  SELECT v, count(*) OVER () AS total, p.descending, -- text sorts without regard to case
+         CASE jsonb_typeof(to_jsonb(v) -> p.sortcol) WHEN 'string' THEN to_jsonb(lower(to_jsonb(v) ->> p.sortcol))
+              ELSE to_jsonb(v) -> p.sortcol END AS sortkey
   FROM V_EnquiriesDashboard v, p
   WHERE (p.search IS NULL OR v.enCode::text = p.search
          OR concat_ws(' ', v.enCDTitle, v.enCDFirstName, v.enCDLastName, v.enPrimaryContactName, v.enCDCompanyName, v.clCompanyName,
