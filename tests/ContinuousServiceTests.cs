@@ -28,7 +28,7 @@ namespace velbeVo.Tests
         private static string Folder(string address, string folder) =>
             Directory.CreateDirectory(Path.Combine(ConfigurationManager.AppSettings["ExchangeStandInRoot"], address, folder)).FullName;
 
-        private static string[] Messages(string address, string folder) =>
+        internal static string[] Messages(string address, string folder) =>
             Directory.GetFiles(Folder(address, folder), "*.eml").Select(File.ReadAllText).ToArray();
 
         /// <summary>The service's own mailbox with its filing folders and an empty inbox.</summary>

@@ -25,6 +25,7 @@ namespace velbeVo.Tests
     public class WebAppTests
     {
         private const string WebApp = "http://127.0.0.1:8080/";
+        private static readonly string Token = System.Configuration.ConfigurationManager.AppSettings["Token"];
 
         private static readonly HttpClient Api = CreateApi();
 
@@ -131,12 +132,8 @@ namespace velbeVo.Tests
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "api/R_Emails/" + id).StatusCode);
         }
 
-        /// <summary>Messages delivered to a mailbox of the Exchange stand-in's test root (made empty when new).</summary>
-        private static string[] Delivered(string address)
-        {
-            var inbox = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["ExchangeStandInRoot"], address, "Inbox"));
-            return inbox.GetFiles("*.eml").Select(f => System.IO.File.ReadAllText(f.FullName)).ToArray();
-        }
+        /// <summary>Messages delivered to a mailbox of the Exchange stand-in's test root; its folder is made when missing.</summary>
+        private static string[] Delivered(string address) => ContinuousServiceTests.Messages(address, "Inbox");
 
         [Fact]
         public void ProposalAndEmailsTabMailsAreSentOnceWithTheirFiles()
@@ -309,7 +306,7 @@ namespace velbeVo.Tests
             var name = Unique("Renamed");
             using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
                 Assert.Contains("Success", web.PostAsync("MatchFormApi/FormSubmit", new FormUrlEncodedContent(new Dictionary<string, string>
-                    { { "Token", System.Configuration.ConfigurationManager.AppSettings["Token"] }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name } })).Result.Content.ReadAsStringAsync().Result);
+                    { { "Token", Token }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name } })).Result.Content.ReadAsStringAsync().Result);
             Assert.Contains("\"enquiry_enCDLastName\": \"" + name + "\"", System.IO.File.ReadAllText("/var/tmp/velbevo/solr/enquiries/" + enCode + ".json"));
         }
 
@@ -324,7 +321,7 @@ namespace velbeVo.Tests
             }
             string copies;
             using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
-                copies = web.GetStringAsync($"DuplicateEnquiryCreation/DuplicateEnquiries?enCode={enCode}&duplicatesCount=1&userName=admin&token=" + System.Configuration.ConfigurationManager.AppSettings["Token"]).Result;
+                copies = web.GetStringAsync($"DuplicateEnquiryCreation/DuplicateEnquiries?enCode={enCode}&duplicatesCount=1&userName=admin&token=" + Token).Result;
             var copy = int.Parse(System.Text.RegularExpressions.Regex.Match(copies, "[0-9]+").Value);
             using (var db = new velbeVoEntities())
                 Assert.Equal(1, db.Enquiries.Single(e => e.enCode == copy).enEDCityCode);
@@ -334,7 +331,7 @@ namespace velbeVo.Tests
         public void ApprovedSourceIsConfirmedToATokenHolder()
         {
             var request = new HttpRequestMessage(HttpMethod.Post, "api/V_Sources?source=default");
-            request.Headers.Add("Token", System.Configuration.ConfigurationManager.AppSettings["Token"]);
+            request.Headers.Add("Token", Token);
             Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("admin"), new string[0]);
             Assert.True(Read<bool>(Api.SendAsync(request).Result));
             Assert.False(Read<bool>(Send(HttpMethod.Post, "api/V_Sources?source=default")));
