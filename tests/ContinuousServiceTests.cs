@@ -22,6 +22,9 @@ namespace velbeVo.Tests
     {
         private static readonly string Own = ConfigurationManager.AppSettings["email"];
 
+        /// <summary>The service's own mailbox, which EmailSender signs in to, is there before any test sends mail.</summary>
+        static ContinuousServiceTests() => Folder(Own, "Inbox");
+
         public ContinuousServiceTests() => SearchTests.InitIndex();
 
         /// <summary>A mailbox folder under the test root, made if missing.</summary>

@@ -12,7 +12,7 @@ using static velbeVo.Tests.TestSupport;
 namespace velbeVo.Tests
 {
     /// <summary>
-    /// The dashboard, booking, GDPR, landlord, program, property-note and query-schedule screens
+    /// The dashboard, booking, client, GDPR, landlord, program, property-note and query-schedule screens
     /// served by the running app on 127.0.0.1:8080 (started by tests/run.sh), signed in as admin.
     /// Each renders rows put into the database here; a view that does not compile answers 500.
     /// </summary>
@@ -172,6 +172,21 @@ namespace velbeVo.Tests
             }
 
             Assert.Contains("<td>" + name + "</td>", Send("QueriesSchedule/Index"));
+        }
+
+        [Fact]
+        public void ClientAndTravellerJoinTheStoredGroupWhoseNameDiffersInCaseAndSpaces()
+        {
+            var group = Unique("Gamma Group ");
+            Assert.Equal("Success", Send("Clients/AddNewClient", new Dictionary<string, string> { { "clClientName", group }, { "clLastName", group } }));
+            var sameGroup = " " + group.ToLowerInvariant().Replace(" ", "");
+            Assert.Equal("Success", Send("Clients/AddNewTraveller", new Dictionary<string, string> { { "trClientName", sameGroup }, { "trLastName", group } }));
+            using (var db = new velbeVoEntities())
+            {
+                var code = db.ClientGroups.Single(g => g.cgOrganisationName == group).cgCode;
+                Assert.Equal(code, db.Clients.Single(c => c.clLastName == group).clClientGroup);
+                Assert.Equal(code, db.Travellers.Single(t => t.trLastName == group).trClientGroup);
+            }
         }
     }
 }

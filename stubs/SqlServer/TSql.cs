@@ -352,6 +352,10 @@ static class TSql
                 case "CHARINDEX":
                     if (args.Count > 2) throw new TdsError("The stand-in supports CHARINDEX with two arguments only.", 174);
                     return $"strpos(lower(CAST({A(1)} AS text)) COLLATE \"C\", lower(CAST({A(0)} AS text)))";
+                case "REPLACE":
+                    // PostgreSQL's replace refuses the case-insensitive collation; a regular expression under "C" ignores case as T-SQL's does.
+                    string Plain(int k) => $"CAST({A(k)} AS text) COLLATE \"C\"";
+                    return $"(regexp_replace({Plain(0)}, regexp_replace({Plain(1)}, '([^[:alnum:][:space:]_])', '\\\\\\1', 'g'), replace({Plain(2)}, '\\', '\\\\'), 'gi') COLLATE ci)";
                 case "IIF": return $"(CASE WHEN {A(0)} THEN {A(1)} ELSE {A(2)} END)";
                 case "COUNT": return $"CAST(count({List(kids)}) AS integer)";
                 case "COUNT_BIG": return $"count({List(kids)})";
