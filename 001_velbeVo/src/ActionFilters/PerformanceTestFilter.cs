@@ -15,21 +15,23 @@ namespace velbeVo.ActionFilters
     /// </summary>
     public class PerformanceTestFilter : ActionFilterAttribute
     {
-        readonly Stopwatch _stopWatch = new Stopwatch();
+        private const string StopWatchKey = "PerformanceTestFilter.StopWatch";
 
         public override void OnActionExecuted(ActionExecutedContext filterContext)
         {
-            _stopWatch.Stop();
-            var executionTime = _stopWatch.ElapsedMilliseconds;
+            var stopWatch = (Stopwatch)filterContext.HttpContext.Items[StopWatchKey];
+            stopWatch.Stop();
+            var executionTime = stopWatch.ElapsedMilliseconds;
             Log(filterContext.RouteData, executionTime);
         }
 
         public override void OnActionExecuting(ActionExecutingContext filterContext)
         {
-            // Reset before Start so each request measures from zero rather than adding to the
-            // previous request's elapsed time.
-            _stopWatch.Reset();
-            _stopWatch.Start();
+            // Each request gets its own stopwatch so it measures from zero and is not shared
+            // with other requests.
+            var stopWatch = new Stopwatch();
+            filterContext.HttpContext.Items[StopWatchKey] = stopWatch;
+            stopWatch.Start();
         }
 
         private void Log(RouteData routeData, long executionTime)
