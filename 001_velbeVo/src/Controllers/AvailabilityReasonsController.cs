@@ -46,6 +46,14 @@ namespace velbeVo.Controllers
         }
 
 
+        private bool IsAdminRole()
+        {
+            var roleName = Request.Cookies["Role"];
+            if (roleName == null) return false;
+            var role = Server.HtmlEncode(roleName.Values[0]);
+            return role == "Admin" || role == "Senior Manager" || role == "SuperAdmin";
+        }
+
         /// <summary>
         /// Get AvailabilityReasons
         /// </summary>
@@ -148,6 +156,7 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Create([Bind(Include = "av_Id,av_Reason")] AvailabilityReason availabilityReason)
         {
+            if (!IsAdminRole()) return RedirectToAction("Login", "Account");
             if (ModelState.IsValid)
             {
                 try
@@ -224,6 +233,7 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Edit([Bind(Include = "av_Id,av_Reason")] AvailabilityReason availabilityReason)
         {
+            if (!IsAdminRole()) return RedirectToAction("Login", "Account");
             if (ModelState.IsValid)
             {
                 try
@@ -301,6 +311,7 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
+            if (!IsAdminRole()) return RedirectToAction("Login", "Account");
             try
             {
                 LoggingManager.Debug("DeleteConfirmed Availability of id: " + id);
