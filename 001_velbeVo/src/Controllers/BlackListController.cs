@@ -46,6 +46,18 @@ namespace velbeVo.Controllers
         }
 
         /// <summary>
+        /// Checks for Admin or SuperAdmin role
+        /// </summary>
+        /// <returns></returns>
+        private bool IsAdmin()
+        {
+            var roleName = Request.Cookies["Role"];
+            if (roleName == null) return false;
+            var role = Server.HtmlEncode(roleName.Values[0]);
+            return role == "Admin" || role == "SuperAdmin";
+        }
+
+        /// <summary>
         /// Get Blacked Emails
         /// </summary>
         /// <returns></returns>
@@ -102,6 +114,7 @@ namespace velbeVo.Controllers
         [HttpPost,ValidateAntiForgeryToken]
         public ActionResult Create([Bind(Include = "blId,blEmail,blStatus")] EmailsBlackList email)
         {
+            if (!IsAdmin()) return RedirectToAction("Login", "Account");
             if (ModelState.IsValid)
             {
                 try
@@ -220,6 +233,7 @@ namespace velbeVo.Controllers
         [HttpPost,ValidateAntiForgeryToken]
         public ActionResult Edit([Bind(Include = "blId,blEmail,blStatus")] EmailsBlackList email)
         {
+            if (!IsAdmin()) return RedirectToAction("Login", "Account");
             if (ModelState.IsValid)
             {
                 try
@@ -293,6 +307,7 @@ namespace velbeVo.Controllers
         [HttpPost, ActionName("Delete"),ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
+            if (!IsAdmin()) return RedirectToAction("Login", "Account");
             try
             {
                 LoggingManager.Debug("DeleteConfirmed BlackList of id: " + id);
