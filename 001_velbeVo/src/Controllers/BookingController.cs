@@ -406,9 +406,9 @@ namespace velbeVo.Controllers
                 using (var context = new velbeVoLazyDisabledEntities())
                 {
                     var validcardnumber = Regex.Replace(cardDetails.bkCardNo, @"\s+", "");
-                    //    saved as: "visa-12346-MM-YY-123"
+                    //    saved as: "visa-12346-MM-YY-"
                     var encryptedData = Encryption(cardDetails.bkCardType + "-" + validcardnumber + "-" +
-                                                   cardDetails.bkExpiryDate + "-" + cardDetails.bkSecurityCode);
+                                                   cardDetails.bkExpiryDate + "-");
                     LoggingManager.Info("Checking whether the encrypted data is null or not");
                     var gdpr = "not accepted";
                     if (cardDetails.bkGdpr)
