@@ -170,7 +170,7 @@ namespace velbeVo.Controllers
                         {
                             var result = streamReader.ReadToEnd();
                             var fwRes = JsonConvert.DeserializeObject<FivewinResponseEntity>(result);
-                            var jsonStr = JsonConvert.SerializeObject(fwRes.Response).Replace("\"[", "[").Replace("]\"", "]").Replace("\\", string.Empty);
+                            var jsonStr = fwRes.Response ?? "null";
                             var search_Results = JsonConvert.DeserializeObject<IEnumerable<ClientsSearch_Result>>(jsonStr);
                             if (search_Results != null)
                                 clientRecords = clientRecords.Union(search_Results);
@@ -267,7 +267,7 @@ namespace velbeVo.Controllers
                     {
                         var result = streamReader.ReadToEnd();
                         var fwRes = JsonConvert.DeserializeObject<FivewinResponseEntity>(result);
-                        var jsonStr = JsonConvert.SerializeObject(fwRes.Response).Replace("\"{", "{").Replace("}\"", "}").Replace("\\", string.Empty);
+                        var jsonStr = fwRes.Response;
                         var searchEntity = JsonConvert.DeserializeObject<FivewinReplClientEntity>(jsonStr);
 
                         fivewin_replClientEntity client = new fivewin_replClientEntity
@@ -340,9 +340,7 @@ namespace velbeVo.Controllers
                     {
                         var result = streamReader.ReadToEnd();
                         var fwRes = JsonConvert.DeserializeObject<FivewinResponseEntity>(result);
-                        var jsonStr = JsonConvert.SerializeObject(fwRes.Response).Replace("\"{", "{");
-                        jsonStr = jsonStr.Replace("}\"", "}");
-                        jsonStr = jsonStr.Replace("\\", string.Empty);
+                        var jsonStr = fwRes.Response;
                         var searchEntity = JsonConvert.DeserializeObject<ContactGroupEntity>(jsonStr);
                         var clientGroup = _context.ClientGroups.FirstOrDefault(x => x.cgOrganisationName == searchEntity.GroupName);
                         if (clientGroup != null)
