@@ -204,6 +204,7 @@ namespace velbeVo.Controllers
             return null;
         }
 
+        [NonAction]
         public void InsertTrackingEntries(int enCode, int prevRef, string userName)
         {
             try
@@ -228,6 +229,7 @@ namespace velbeVo.Controllers
             }
         }
 
+        [NonAction]
         public void PostDuplicateTrackingEntry(string enquiries, int enCode, int count, string userName)
         {
             LoggingManager.Info("Entered into CreateDuplicateEnquiries Method");
@@ -458,10 +460,14 @@ namespace velbeVo.Controllers
                             }
                             else
                             {
+                                if (resultEnquiries == "")
+                                {
+                                    return null;
+                                }
                                 break;
                             }
                         }
-                        PostDuplicateTrackingEntry(resultEnquiries, enCode, tempDupCount, userName);
+                        PostDuplicateTrackingEntry(resultEnquiries, enCode, tempDupCount - duplicatesCount, userName);
                         return Json(new { dataone = "Success", datatwo = resultEnquiries });
                     }
                 }
