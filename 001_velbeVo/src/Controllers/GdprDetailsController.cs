@@ -36,8 +36,7 @@ namespace velbeVo.Controllers
                 var roleCookie = Request.Cookies["Role"];
                 if (roleCookie != null)
                 {
-                    var role = Server.HtmlEncode(roleCookie.Values[0]);
-                    if (role == "Admin" || role == "SuperAdmin")
+                    if (User != null && User.Identity.IsAuthenticated && (User.IsInRole("Admin") || User.IsInRole("SuperAdmin")))
                     {
                         if (token == ConfigurationManager.AppSettings["Token"])
                         {
