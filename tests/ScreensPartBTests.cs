@@ -85,7 +85,7 @@ namespace velbeVo.Tests
                 Assert.Equal("<p>Kind regards ##UserFooter##</p>", created.gtHtml);
                 id = created.gtId;
             }
-            Assert.Contains("<p>Kind regards ##UserFooter##</p>", Get("GenericTemplateTags/Preview/" + id + "?userCode=admin"));
+            Assert.Contains("<p>Kind regards </p>", Get("GenericTemplateTags/Preview/" + id + "?userCode=admin"));
 
             Post("GenericTemplateTags/Edit/" + id, new Dictionary<string, string>
             {

@@ -98,6 +98,10 @@ namespace velbeVo.Controllers
     [ValidateInput(false)]
     public ActionResult Create([Bind(Include = "gtId,gtTagName,gtDescription,gtHtml,gtStatus,gtLanguage,gtLanguageCode")] GenericTemplatetag templateTag)
     {
+      if (!IsAdminCookie())
+      {
+        return RedirectToAction("Login", "Account");
+      }
       if (ModelState.IsValid)
       {
         try
@@ -195,6 +199,10 @@ namespace velbeVo.Controllers
     [ValidateInput(false)]
     public ActionResult Edit([Bind(Include = "gtId,gtTagName,gtDescription,gtHtml,gtStatus,gtLanguage,gtLanguageCode")] GenericTemplatetag templateTag)
     {
+      if (!IsAdminCookie())
+      {
+        return RedirectToAction("Login", "Account");
+      }
       if (ModelState.IsValid)
       {
         try
@@ -212,7 +220,7 @@ namespace velbeVo.Controllers
           ModelState.AddModelError("DuplicateError", "Cannot save, you are entering a duplicate description");
           LoggingManager.Error(ex);
         }
-        return RedirectToAction("Index");
+        return View(templateTag);
       }
       return View(templateTag);
     }
@@ -247,7 +255,7 @@ namespace velbeVo.Controllers
                 email = userFooter.usEmailFooter;
               }
 
-              string htmlHandled = "";
+              string htmlHandled = templateTags.gtHtml ?? "";
               if (templateTags.gtDescription == "Terms and Conditions")
               {
                 var enquiry = dbContext.Enquiries.OrderByDescending(x => x.enCode).FirstOrDefault(x => x.enProgress != "40");
@@ -262,6 +270,7 @@ namespace velbeVo.Controllers
               htmlHandled = htmlHandled.Replace("##TodayLong##", DateTime.Now.ToLongDateString());
               htmlHandled = htmlHandled.Replace("##TodayShort##", DateTime.Now.ToShortDateString());
 
+              templateTags.gtHtml = htmlHandled;
               return View(templateTags);
             }
             return RedirectToAction("Login", "Account");
@@ -311,11 +320,26 @@ namespace velbeVo.Controllers
       return View();
     }
 
+    private bool IsAdminCookie()
+    {
+      HttpCookie CheckCookie = Request.Cookies["Role"];
+      if (CheckCookie == null)
+      {
+        return false;
+      }
+      string RoleId = Server.HtmlEncode(CheckCookie.Values[0]);
+      return RoleId == "Admin" || RoleId == "SuperAdmin";
+    }
+
     [Authorize]
     [HttpPost, ActionName("Delete")]
     [ValidateAntiForgeryToken]
     public ActionResult DeleteConfirmed(int id)
     {
+      if (!IsAdminCookie())
+      {
+        return RedirectToAction("Login", "Account");
+      }
       try
       {
         LoggingManager.Info("DeleteConfirmed EmailTemplate of id: " + id);
