@@ -42,9 +42,13 @@ namespace velbeVo.Controllers
                     {
                         var jsonUrl = VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties/" + avpropertyId;
                         WebRequest Landlordrequest = WebRequest.Create(jsonUrl);
-                        var LandlordresponseHtml = Landlordrequest.GetResponse().GetResponseStream();
-                        StreamReader sr = new StreamReader(LandlordresponseHtml);
-                        String LandlordpropertyDetails = sr.ReadToEnd().Trim();
+                        String LandlordpropertyDetails;
+                        using (WebResponse LandlordwebResponse = Landlordrequest.GetResponse())
+                        using (var LandlordresponseHtml = LandlordwebResponse.GetResponseStream())
+                        using (StreamReader sr = new StreamReader(LandlordresponseHtml))
+                        {
+                            LandlordpropertyDetails = sr.ReadToEnd().Trim();
+                        }
                         var LandlordjsonResponse = JsonConvert.DeserializeObject<PropertyJsonEntity>(LandlordpropertyDetails);
                         return JsonConvert.SerializeObject(LandlordjsonResponse.ApartmentTypes);
                     }
@@ -72,9 +76,13 @@ namespace velbeVo.Controllers
 
                     var jsonUrl = VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties/" + propertyId;
                     WebRequest Landlordrequest = WebRequest.Create(jsonUrl);
-                    var LandlordresponseHtml = Landlordrequest.GetResponse().GetResponseStream();
-                    StreamReader sr = new StreamReader(LandlordresponseHtml);
-                    String LandlordpropertyDetails = sr.ReadToEnd().Trim();
+                    String LandlordpropertyDetails;
+                    using (WebResponse LandlordwebResponse = Landlordrequest.GetResponse())
+                    using (var LandlordresponseHtml = LandlordwebResponse.GetResponseStream())
+                    using (StreamReader sr = new StreamReader(LandlordresponseHtml))
+                    {
+                        LandlordpropertyDetails = sr.ReadToEnd().Trim();
+                    }
                     var jsonResponse = JsonConvert.DeserializeObject<PropertyJsonEntity>(LandlordpropertyDetails);
 
                     Property shortlistedProperties = dbContext.Properties.FirstOrDefault(x => x.prEnCode == enquiryRef && x.prPropertyCode == propertyId);
@@ -310,7 +318,7 @@ namespace velbeVo.Controllers
                             {
                                 LoggingManager.Info("Difference Between Dates Has Value");
                                 LoggingManager.Info("Difference Between Dates:" + differenceBetweenDates.Value.Minutes);
-                                shortlistedProperty.prHeldUntilUpdated = Math.Abs(differenceBetweenDates.Value.Minutes) > 1;
+                                shortlistedProperty.prHeldUntilUpdated = Math.Abs(differenceBetweenDates.Value.TotalMinutes) > 1;
                                 LoggingManager.Info("Boolean value of Held Until:" + shortlistedProperty.prHeldUntilUpdated.ToString());
                             }
                             else
@@ -492,7 +500,7 @@ namespace velbeVo.Controllers
                                 break;
                             }
                         }
-                        TrackingAPI.InsertTrackingRecord("LandLord Responded with NoAvailability", new Dictionary<string, string>() { { "PropertyName", shortlistedProperty.prName }, { "EnquiryCode", landlordEmail.avEnquiryRef.ToString() } });
+                        TrackingAPI.InsertTrackingRecord("LandLord Responded with NoAvailability", new Dictionary<string, string>() { { "PropertyName", shortlistedProperty?.prName }, { "EnquiryCode", landlordEmail.avEnquiryRef.ToString() } });
                         if (htmltext != "")
                         {
                             LoggingManager.Info("Exiting from UpdateLandLordEmailInformation method");
