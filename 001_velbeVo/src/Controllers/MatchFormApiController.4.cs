@@ -219,8 +219,8 @@ namespace velbeVo.Controllers
                 try
                 {
                     // Names are split on commas only and are not trimmed, so "A, B" sends " B"
-                    // with its leading space. Each piece is put into the query string as it is,
-                    // without URL encoding.
+                    // with its leading space. Each piece is URL encoded before it is put into the
+                    // query string.
                     List<string> propertyNameList = specificApartment.Split(new char[] {','}).ToList();
 
                     foreach (var propertyName in propertyNameList)
@@ -232,7 +232,7 @@ namespace velbeVo.Controllers
                             // Only the first of up to 10 name matches is used below, so an
                             // ambiguous name attaches whichever property the catalogue returns
                             // first.
-                            string propertyListUrl = VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties?propertyName=" + propertyName + "&limit=10";
+                            string propertyListUrl = VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties?propertyName=" + Uri.EscapeDataString(propertyName) + "&limit=10";
 
                             System.Net.WebRequest propertyListRequest = System.Net.WebRequest.Create(propertyListUrl);
                             // Assigning an empty WebProxy sends the request directly and bypasses
@@ -331,16 +331,16 @@ namespace velbeVo.Controllers
                     // before that field is overwritten with the new value, or the comparison below
                     // finds no change.
                     var previousApartment = enquiry.enEDSpecificApartment;
-                    var currentproperties = specificApartment.Split(new char[] { ',' }).ToList();
+                    var currentproperties = specificApartment.Split(new char[] { ',' }).Select(x => x.Trim()).ToList();
                     LoggingManager.Info("previousApartment" + previousApartment);
                     // Runs only when there was an earlier list and the new text differs. The match
                     // is exact, so a change in spacing alone still triggers it.
                     if (!string.IsNullOrWhiteSpace(previousApartment) && previousApartment != specificApartment)
                     {
                         LoggingManager.Info("specificApartment" + specificApartment);
-                        // Names are compared exactly against prName after splitting, without
-                        // trimming. For example, with "A, B" a property stored as "B" does not
-                        // match " B" and is flagged 0.
+                        // Names are trimmed after splitting and compared exactly against prName.
+                        // For example, with "A, B" a property stored as "B" matches "B" and stays
+                        // current.
                         var propertyList = entities.Properties.Where(x => x.prEnCode == enquiry.enCode
                          && (!currentproperties.Contains(x.prName))).ToList();
                         foreach (var propertyDetails in propertyList)
