@@ -70,7 +70,7 @@ namespace velbeVo.Controllers
         [HttpPost]
         public JsonResult GDPRFormSubmit(FormCollection collection)
         {
-            Task.Run(() => {
+            return new Func<JsonResult>(() => {
                 bool hasUnauthorisedAccess = false;
                 try
                 {
@@ -160,8 +160,7 @@ namespace velbeVo.Controllers
                         LoggingManager.Error(ex);
                     return Json(new { Result = "" });
                 }
-            });           
-            return Json(new { Result = "" });
+            }).Invoke();
         }
         private string GetFivewinData(string email)
         {
@@ -308,7 +307,7 @@ namespace velbeVo.Controllers
             {
                 if (userIDs != "")
                     userIDs = userIDs + ",";
-                var property = velbeVoEntities.Properties.Where(x => x.prEnCode == item.pdPrCode && x.prEnCode == item.pdEnCode && x.prSecureBookingStatus == true)?.FirstOrDefault();
+                var property = velbeVoEntities.Properties.Where(x => x.prPropertyCode == item.pdPrCode && x.prEnCode == item.pdEnCode && x.prSecureBookingStatus == true)?.FirstOrDefault();
                 userIDs = userIDs + "PaymentDetails.pdID." + item.pdID.ToString() + ".PaymentDetails.icCC." + (property != null ? "1" : "0");
             }
             LoggingManager.Info("Getting data from EmailSends");
@@ -409,7 +408,7 @@ namespace velbeVo.Controllers
                                 fivewin = fivewinResult + fivewin + "</FivewinData>";
                             }
                             var result = "<?xml version='1.0' encoding='UTF-8'?><GDPR_Data><Email>" + email + "</Email>"+ velbeVo + TAS + fivewin +"</GDPR_Data>";
-                            result = result.Replace("&", "&amp;");
+                            result = System.Text.RegularExpressions.Regex.Replace(result, "&(?!(amp|lt|gt|quot|apos);)", "&amp;");
                             MemoryStream stream = new MemoryStream();
                             XmlTextWriter writer = new XmlTextWriter(stream, Encoding.Unicode);
                             XmlDocument doc = new XmlDocument();
