@@ -54,15 +54,15 @@ namespace velbeVo.Controllers
                         var model = db.Users.FirstOrDefault(x => x.usID.ToString() == usId);
                         if (model != null)
                         {
-                            userString = userString + "<User>" + "<Code>" + model.usCode + "</Code>" +
-                                         "<Description>" + model.usDescription + "</Description>" +
-                                         "<FirstName>" + model.usFirstName + "</FirstName>" +
-                                         "<LastName>" + model.usLastName + "</LastName>" + "<Password>" +
-                                         model.usPassword + "</Password>" + "<Telephone1>" + model.usTelephone1 +
-                                         "</Telephone1>" + "<Telephone2>" + model.usTelephone2 + "</Telephone2>" +
-                                         "<HomeTelephone>" + model.usHomeTelephone + "</HomeTelephone>" +
-                                         "<MobileTelephone>" + model.usMobileTelephone + "</MobileTelephone>" +
-                                         "<EmailAddress>" + model.usEmailAddress + "</EmailAddress></User>";
+                            userString = userString + "<User>" + "<Code>" + EscapeXmlValue(model.usCode) + "</Code>" +
+                                         "<Description>" + EscapeXmlValue(model.usDescription) + "</Description>" +
+                                         "<FirstName>" + EscapeXmlValue(model.usFirstName) + "</FirstName>" +
+                                         "<LastName>" + EscapeXmlValue(model.usLastName) + "</LastName>" + "<Password>" +
+                                         EscapeXmlValue(model.usPassword) + "</Password>" + "<Telephone1>" + EscapeXmlValue(model.usTelephone1) +
+                                         "</Telephone1>" + "<Telephone2>" + EscapeXmlValue(model.usTelephone2) + "</Telephone2>" +
+                                         "<HomeTelephone>" + EscapeXmlValue(model.usHomeTelephone) + "</HomeTelephone>" +
+                                         "<MobileTelephone>" + EscapeXmlValue(model.usMobileTelephone) + "</MobileTelephone>" +
+                                         "<EmailAddress>" + EscapeXmlValue(model.usEmailAddress) + "</EmailAddress></User>";
                         }
                     }
                     else if (id.Contains("Enquiries.enCode"))
@@ -74,65 +74,65 @@ namespace velbeVo.Controllers
                         if (model != null)
                         {
                             enquiryString = enquiryString + "<Enquiry>" +
-                                            "<enCode>" + model.enCode + "</enCode>" +
+                                            "<enCode>" + EscapeXmlValue(model.enCode) + "</enCode>" +
                                              "<isCC>" + details[5] + "</isCC>" +
-                                            "<enCDTitle>" + model.enCDTitle + "</enCDTitle>" +
-                                                  "<enCDClientName>" + model.enCDClientName + "</enCDClientName>" +
-                                                  "<enCDFirstName>" + model.enCDFirstName + "</enCDFirstName>" +
-                                                  "<enCDMiddleName>" + model.enCDMiddleName + "</enCDMiddleName>" +
-                                                  "<enCDLastName>" + model.enCDLastName + "</enCDLastName>" +
-                                                  "<enCDCompanyName>" + model.enCDCompanyName + "</enCDCompanyName>" +
-                                                  "<enCDJobTitle>" + model.enCDJobTitle + "</enCDJobTitle>" +
-                                                  "<enCDTelephone1>" + model.enCDTelephone1 + "</enCDTelephone1>" +
-                                                  "<enCDTelephone2>" + model.enCDTelephone2 + "</enCDTelephone2>" +
-                                                  "<enCDTelephone3>" + model.enCDTelephone3 + "</enCDTelephone3>" +
-                                                  "<enCDSkype>" + model.enCDSkype + "</enCDSkype>" +
-                                                  "<enCDFaxNo>" + model.enCDFaxNo + "</enCDFaxNo>" +
-                                                  "<enCDEmailAddress>" + model.enCDEmailAddress + "</enCDEmailAddress>" +
-                                                  "<Address1>" + model.enCDAddress1 + "</Address1>" +
-                                                  "<Address2>" + model.enCDAddress2 + "</Address2>" +
-                                                  "<Address3>" + model.enCDAddress3 + "</Address3>" +
-                                                  "<Address4>" + model.enCDAddress4 + "</Address4>" +
-                                                  "<Address5>" + model.enCDAddress5 + "</Address5>" +
-                                                  "<enCDPostCode>" + model.enCDPostCode + "</enCDPostCode>" +
-                                                  "<enCDClientDescription>" + model.enCDClientDescription + "</enCDClientDescription>" +
+                                            "<enCDTitle>" + EscapeXmlValue(model.enCDTitle) + "</enCDTitle>" +
+                                                  "<enCDClientName>" + EscapeXmlValue(model.enCDClientName) + "</enCDClientName>" +
+                                                  "<enCDFirstName>" + EscapeXmlValue(model.enCDFirstName) + "</enCDFirstName>" +
+                                                  "<enCDMiddleName>" + EscapeXmlValue(model.enCDMiddleName) + "</enCDMiddleName>" +
+                                                  "<enCDLastName>" + EscapeXmlValue(model.enCDLastName) + "</enCDLastName>" +
+                                                  "<enCDCompanyName>" + EscapeXmlValue(model.enCDCompanyName) + "</enCDCompanyName>" +
+                                                  "<enCDJobTitle>" + EscapeXmlValue(model.enCDJobTitle) + "</enCDJobTitle>" +
+                                                  "<enCDTelephone1>" + EscapeXmlValue(model.enCDTelephone1) + "</enCDTelephone1>" +
+                                                  "<enCDTelephone2>" + EscapeXmlValue(model.enCDTelephone2) + "</enCDTelephone2>" +
+                                                  "<enCDTelephone3>" + EscapeXmlValue(model.enCDTelephone3) + "</enCDTelephone3>" +
+                                                  "<enCDSkype>" + EscapeXmlValue(model.enCDSkype) + "</enCDSkype>" +
+                                                  "<enCDFaxNo>" + EscapeXmlValue(model.enCDFaxNo) + "</enCDFaxNo>" +
+                                                  "<enCDEmailAddress>" + EscapeXmlValue(model.enCDEmailAddress) + "</enCDEmailAddress>" +
+                                                  "<Address1>" + EscapeXmlValue(model.enCDAddress1) + "</Address1>" +
+                                                  "<Address2>" + EscapeXmlValue(model.enCDAddress2) + "</Address2>" +
+                                                  "<Address3>" + EscapeXmlValue(model.enCDAddress3) + "</Address3>" +
+                                                  "<Address4>" + EscapeXmlValue(model.enCDAddress4) + "</Address4>" +
+                                                  "<Address5>" + EscapeXmlValue(model.enCDAddress5) + "</Address5>" +
+                                                  "<enCDPostCode>" + EscapeXmlValue(model.enCDPostCode) + "</enCDPostCode>" +
+                                                  "<enCDClientDescription>" + EscapeXmlValue(model.enCDClientDescription) + "</enCDClientDescription>" +
 
-                                                  "<enTRTitle>" + model.enTRTitle + "</enTRTitle>" +
-                                                  "<enTRClientName>" + model.enTRClientName + "</enTRClientName>" +
-                                                  "<enTRFirstName>" + model.enTRFirstName + "</enTRFirstName>" +
-                                                  "<enTRMiddleName>" + model.enTRMiddleName + "</enTRMiddleName>" +
-                                                  "<enTRLastName>" + model.enTRLastName + "</enTRLastName>" +
-                                                  "<enTRCompanyName>" + model.enTRCompanyName + "</enTRCompanyName>" +
-                                                  "<enTRJobTitle>" + model.enTRJobTitle + "</enTRJobTitle>" +
-                                                  "<enTRTelephone1>" + model.enTRTelephone1 + "</enTRTelephone1>" +
-                                                  "<enTRTelephone2>" + model.enTRTelephone2 + "</enTRTelephone2>" +
-                                                  "<enTRTelephone3>" + model.enTRTelephone3 + "</enTRTelephone3>" +
-                                                  "<enTRSkype>" + model.enTRSkype + "</enTRSkype>" +
-                                                  "<enTRFaxNo>" + model.enTRFaxNo + "</enTRFaxNo>" +
-                                                  "<enTREmailAddress>" + model.enTREmailAddress + "</enTREmailAddress>" +
-                                                  "<enTRAddress1>" + model.enTRAddress1 + "</enTRAddress1>" +
-                                                  "<enTRAddress2>" + model.enTRAddress2 + "</enTRAddress2>" +
-                                                  "<enTRAddress3>" + model.enTRAddress3 + "</enTRAddress3>" +
-                                                  "<enTRAddress4>" + model.enTRAddress4 + "</enTRAddress4>" +
-                                                  "<enTRAddress5>" + model.enTRAddress5 + "</enTRAddress5>" +
-                                                  "<enTRPostCode>" + model.enTRPostCode + "</enTRPostCode>" +
-                                                  "<enTRClientDescription>" + model.enTRClientDescription + "</enTRClientDescription>" +
+                                                  "<enTRTitle>" + EscapeXmlValue(model.enTRTitle) + "</enTRTitle>" +
+                                                  "<enTRClientName>" + EscapeXmlValue(model.enTRClientName) + "</enTRClientName>" +
+                                                  "<enTRFirstName>" + EscapeXmlValue(model.enTRFirstName) + "</enTRFirstName>" +
+                                                  "<enTRMiddleName>" + EscapeXmlValue(model.enTRMiddleName) + "</enTRMiddleName>" +
+                                                  "<enTRLastName>" + EscapeXmlValue(model.enTRLastName) + "</enTRLastName>" +
+                                                  "<enTRCompanyName>" + EscapeXmlValue(model.enTRCompanyName) + "</enTRCompanyName>" +
+                                                  "<enTRJobTitle>" + EscapeXmlValue(model.enTRJobTitle) + "</enTRJobTitle>" +
+                                                  "<enTRTelephone1>" + EscapeXmlValue(model.enTRTelephone1) + "</enTRTelephone1>" +
+                                                  "<enTRTelephone2>" + EscapeXmlValue(model.enTRTelephone2) + "</enTRTelephone2>" +
+                                                  "<enTRTelephone3>" + EscapeXmlValue(model.enTRTelephone3) + "</enTRTelephone3>" +
+                                                  "<enTRSkype>" + EscapeXmlValue(model.enTRSkype) + "</enTRSkype>" +
+                                                  "<enTRFaxNo>" + EscapeXmlValue(model.enTRFaxNo) + "</enTRFaxNo>" +
+                                                  "<enTREmailAddress>" + EscapeXmlValue(model.enTREmailAddress) + "</enTREmailAddress>" +
+                                                  "<enTRAddress1>" + EscapeXmlValue(model.enTRAddress1) + "</enTRAddress1>" +
+                                                  "<enTRAddress2>" + EscapeXmlValue(model.enTRAddress2) + "</enTRAddress2>" +
+                                                  "<enTRAddress3>" + EscapeXmlValue(model.enTRAddress3) + "</enTRAddress3>" +
+                                                  "<enTRAddress4>" + EscapeXmlValue(model.enTRAddress4) + "</enTRAddress4>" +
+                                                  "<enTRAddress5>" + EscapeXmlValue(model.enTRAddress5) + "</enTRAddress5>" +
+                                                  "<enTRPostCode>" + EscapeXmlValue(model.enTRPostCode) + "</enTRPostCode>" +
+                                                  "<enTRClientDescription>" + EscapeXmlValue(model.enTRClientDescription) + "</enTRClientDescription>" +
 
-                                                  "<enEDCityName>" + model.enEDCityName + "</enEDCityName>" +
+                                                  "<enEDCityName>" + EscapeXmlValue(model.enEDCityName) + "</enEDCityName>" +
 
-                                                  "<enED1Title>" + model.enED1Title + "</enED1Title>" +
-                                                  "<enED1FirstName>" + model.enED1FirstName + "</enED1FirstName>" +
-                                                  "<enED1LastName>" + model.enED1LastName + "</enED1LastName>" +
-                                                  "<enED1Age>" + model.enED1Age + "</enED1Age>" +
-                                                  "<enED1EmailAddress>" + model.enED1EmailAddress + "</enED1EmailAddress>" +
-                                                  "<enED1Relationship>" + model.enED1Relationship + "</enED1Relationship>" +
-                                                  "<enED2Title>" + model.enED2Title + "</enED2Title>" +
-                                                  "<enED2FirstName>" + model.enED2FirstName + "</enED2FirstName>" +
-                                                  "<enED2LastName>" + model.enED2LastName + "</enED2LastName>" +
-                                                  "<enED2Age>" + model.enED2Age + "</enED2Age>" +
-                                                  "<enED2EmailAddress>" + model.enED2EmailAddress + "</enED2EmailAddress>" +
-                                                  "<enED2Relationship>" + model.enED2Relationship + "</enED2Relationship>" +
-                                                  "<enEDLeadPassengerName>" + model.enEDLeadPassengerName + "</enEDLeadPassengerName>" +
+                                                  "<enED1Title>" + EscapeXmlValue(model.enED1Title) + "</enED1Title>" +
+                                                  "<enED1FirstName>" + EscapeXmlValue(model.enED1FirstName) + "</enED1FirstName>" +
+                                                  "<enED1LastName>" + EscapeXmlValue(model.enED1LastName) + "</enED1LastName>" +
+                                                  "<enED1Age>" + EscapeXmlValue(model.enED1Age) + "</enED1Age>" +
+                                                  "<enED1EmailAddress>" + EscapeXmlValue(model.enED1EmailAddress) + "</enED1EmailAddress>" +
+                                                  "<enED1Relationship>" + EscapeXmlValue(model.enED1Relationship) + "</enED1Relationship>" +
+                                                  "<enED2Title>" + EscapeXmlValue(model.enED2Title) + "</enED2Title>" +
+                                                  "<enED2FirstName>" + EscapeXmlValue(model.enED2FirstName) + "</enED2FirstName>" +
+                                                  "<enED2LastName>" + EscapeXmlValue(model.enED2LastName) + "</enED2LastName>" +
+                                                  "<enED2Age>" + EscapeXmlValue(model.enED2Age) + "</enED2Age>" +
+                                                  "<enED2EmailAddress>" + EscapeXmlValue(model.enED2EmailAddress) + "</enED2EmailAddress>" +
+                                                  "<enED2Relationship>" + EscapeXmlValue(model.enED2Relationship) + "</enED2Relationship>" +
+                                                  "<enEDLeadPassengerName>" + EscapeXmlValue(model.enEDLeadPassengerName) + "</enEDLeadPassengerName>" +
 
 
                                                   "</Enquiry>";
@@ -149,28 +149,28 @@ namespace velbeVo.Controllers
                             clientString = clientString +
                                            "<Client>" +
 
-                                           "<clTitle>" + model.clTitle + "</clTitle>" +
+                                           "<clTitle>" + EscapeXmlValue(model.clTitle) + "</clTitle>" +
 
-                                           "<clFirstName>" + model.clFirstName + "</clFirstName>" +
-                                           "<clLastName>" + model.clLastName + "</clLastName>" +
-                                           "<clMiddleName>" + model.clMiddleName + "</clMiddleName>" +
-                                           "<clCompanyName>" + model.clCompanyName + "</clCompanyName>" +
-                                           "<clJobTitle>" + model.clJobTitle + "</clJobTitle>" +
+                                           "<clFirstName>" + EscapeXmlValue(model.clFirstName) + "</clFirstName>" +
+                                           "<clLastName>" + EscapeXmlValue(model.clLastName) + "</clLastName>" +
+                                           "<clMiddleName>" + EscapeXmlValue(model.clMiddleName) + "</clMiddleName>" +
+                                           "<clCompanyName>" + EscapeXmlValue(model.clCompanyName) + "</clCompanyName>" +
+                                           "<clJobTitle>" + EscapeXmlValue(model.clJobTitle) + "</clJobTitle>" +
 
 
-                                           "<clAddress1>" + model.clAddress1 + "</clAddress1>" +
-                                           "<clAddress2>" + model.clAddress2 + "</clAddress2>" +
-                                           "<clAddress3>" + model.clAddress3 + "</clAddress3>" +
-                                           "<clAddress4>" + model.clAddress4 + "</clAddress4>" +
-                                           "<clAddress5>" + model.clAddress5 + "</clAddress5>" +
-                                           "<clPostCode>" + model.clPostCode + "</clPostCode>" +
+                                           "<clAddress1>" + EscapeXmlValue(model.clAddress1) + "</clAddress1>" +
+                                           "<clAddress2>" + EscapeXmlValue(model.clAddress2) + "</clAddress2>" +
+                                           "<clAddress3>" + EscapeXmlValue(model.clAddress3) + "</clAddress3>" +
+                                           "<clAddress4>" + EscapeXmlValue(model.clAddress4) + "</clAddress4>" +
+                                           "<clAddress5>" + EscapeXmlValue(model.clAddress5) + "</clAddress5>" +
+                                           "<clPostCode>" + EscapeXmlValue(model.clPostCode) + "</clPostCode>" +
 
-                                           "<clTelephone1>" + model.clTelephone1 + "</clTelephone1>" +
-                                           "<clTelephone2>" + model.clTelephone2 + "</clTelephone2>" +
-                                           "<clTelephone3>" + model.clTelephone3 + "</clTelephone3>" +
-                                           "<clFaxNo>" + model.clFaxNo + "</clFaxNo>" +
-                                           "<clEmailAddress>" + model.clEmailAddress + "</clEmailAddress>" +
-                                           "<clWholeName>" + model.clWholeName + "</clWholeName></Client>";
+                                           "<clTelephone1>" + EscapeXmlValue(model.clTelephone1) + "</clTelephone1>" +
+                                           "<clTelephone2>" + EscapeXmlValue(model.clTelephone2) + "</clTelephone2>" +
+                                           "<clTelephone3>" + EscapeXmlValue(model.clTelephone3) + "</clTelephone3>" +
+                                           "<clFaxNo>" + EscapeXmlValue(model.clFaxNo) + "</clFaxNo>" +
+                                           "<clEmailAddress>" + EscapeXmlValue(model.clEmailAddress) + "</clEmailAddress>" +
+                                           "<clWholeName>" + EscapeXmlValue(model.clWholeName) + "</clWholeName></Client>";
                         }
                     }
                     else if (id.Contains("Travellers.trCode"))
@@ -184,28 +184,28 @@ namespace velbeVo.Controllers
                             travellerString = travellerString +
                                               "<Traveller>" +
 
-                                              "<trTitle>" + model.trTitle + "</trTitle>" +
+                                              "<trTitle>" + EscapeXmlValue(model.trTitle) + "</trTitle>" +
 
-                                              "<trFirstName>" + model.trFirstName + "</trFirstName>" +
-                                              "<trLastName>" + model.trLastName + "</trLastName>" +
-                                              "<trMiddleName>" + model.trMiddleName + "</trMiddleName>" +
-                                              "<trCompanyName>" + model.trCompanyName + "</trCompanyName>" +
-                                              "<trJobTitle>" + model.trJobTitle + "</trJobTitle>" +
+                                              "<trFirstName>" + EscapeXmlValue(model.trFirstName) + "</trFirstName>" +
+                                              "<trLastName>" + EscapeXmlValue(model.trLastName) + "</trLastName>" +
+                                              "<trMiddleName>" + EscapeXmlValue(model.trMiddleName) + "</trMiddleName>" +
+                                              "<trCompanyName>" + EscapeXmlValue(model.trCompanyName) + "</trCompanyName>" +
+                                              "<trJobTitle>" + EscapeXmlValue(model.trJobTitle) + "</trJobTitle>" +
 
 
-                                              "<trAddress1>" + model.trAddress1 + "</trAddress1>" +
-                                              "<trAddress2>" + model.trAddress2 + "</trAddress2>" +
-                                              "<trAddress3>" + model.trAddress3 + "</trAddress3>" +
-                                              "<trAddress4>" + model.trAddress4 + "</trAddress4>" +
-                                              "<trAddress5>" + model.trAddress5 + "</trAddress5>" +
-                                              "<trPostCode>" + model.trPostCode + "</trPostCode>" +
+                                              "<trAddress1>" + EscapeXmlValue(model.trAddress1) + "</trAddress1>" +
+                                              "<trAddress2>" + EscapeXmlValue(model.trAddress2) + "</trAddress2>" +
+                                              "<trAddress3>" + EscapeXmlValue(model.trAddress3) + "</trAddress3>" +
+                                              "<trAddress4>" + EscapeXmlValue(model.trAddress4) + "</trAddress4>" +
+                                              "<trAddress5>" + EscapeXmlValue(model.trAddress5) + "</trAddress5>" +
+                                              "<trPostCode>" + EscapeXmlValue(model.trPostCode) + "</trPostCode>" +
 
-                                              "<trTelephone1>" + model.trTelephone1 + "</trTelephone1>" +
-                                              "<trTelephone2>" + model.trTelephone2 + "</trTelephone2>" +
-                                              "<trTelephone3>" + model.trTelephone3 + "</trTelephone3>" +
-                                              "<trFaxNo>" + model.trFaxNo + "</trFaxNo>" +
-                                              "<trEmailAddress>" + model.trEmailAddress + "</trEmailAddress>" +
-                                              "<trWholeName>" + model.trWholeName + "</trWholeName></Traveller>";
+                                              "<trTelephone1>" + EscapeXmlValue(model.trTelephone1) + "</trTelephone1>" +
+                                              "<trTelephone2>" + EscapeXmlValue(model.trTelephone2) + "</trTelephone2>" +
+                                              "<trTelephone3>" + EscapeXmlValue(model.trTelephone3) + "</trTelephone3>" +
+                                              "<trFaxNo>" + EscapeXmlValue(model.trFaxNo) + "</trFaxNo>" +
+                                              "<trEmailAddress>" + EscapeXmlValue(model.trEmailAddress) + "</trEmailAddress>" +
+                                              "<trWholeName>" + EscapeXmlValue(model.trWholeName) + "</trWholeName></Traveller>";
                         }
                     }
                     else if (id.Contains("EmailApartmentVerification.ID"))
@@ -218,7 +218,7 @@ namespace velbeVo.Controllers
                         {
 
                             propertyConfirmationString = propertyConfirmationString +
-                                                         "<Property>" + model.avPropertyName + "</Property>";
+                                                         "<Property>" + EscapeXmlValue(model.avPropertyName) + "</Property>";
 
                         }
                     }
@@ -231,21 +231,21 @@ namespace velbeVo.Controllers
                         {
                             clientgroupString = clientgroupString +
                                                 "<ClientGroup>" +
-                                                "<cgTitle>" + model.cgTitle + "</cgTitle>" +
-                                                "<cgFirstName>" + model.cgFirstName + "</cgFirstName>" +
-                                                "<cgLastName>" + model.cgLastName + "</cgLastName>" +
-                                                "<cgMiddleName>" + model.cgMiddleName + "</cgMiddleName>" +
-                                                "<cgAddress1>" + model.cgAddress1 + "</cgAddress1>" +
-                                                "<cgAddress2>" + model.cgAddress2 + "</cgAddress2>" +
-                                                "<cgAddress3>" + model.cgAddress3 + "</cgAddress3>" +
-                                                "<cgAddress4>" + model.cgAddress4 + "</cgAddress4>" +
-                                                "<cgAddress5>" + model.cgAddress5 + "</cgAddress5>" +
-                                                "<cgPostCode>" + model.cgPoCode + "</cgPostCode>" +
-                                                "<cgTelephone1>" + model.cgTelephone1 + "</cgTelephone1>" +
-                                                "<cgTelephone2>" + model.cgTelephone2 + "</cgTelephone2>" +
-                                                "<cgTelephone3>" + model.cgTelephone3 + "</cgTelephone3>" +
-                                                "<cgFaxNo>" + model.cgFaxNo + "</cgFaxNo>" +
-                                                "<cgEmailAddress>" + model.cgEmailAddress + "</cgEmailAddress>" +
+                                                "<cgTitle>" + EscapeXmlValue(model.cgTitle) + "</cgTitle>" +
+                                                "<cgFirstName>" + EscapeXmlValue(model.cgFirstName) + "</cgFirstName>" +
+                                                "<cgLastName>" + EscapeXmlValue(model.cgLastName) + "</cgLastName>" +
+                                                "<cgMiddleName>" + EscapeXmlValue(model.cgMiddleName) + "</cgMiddleName>" +
+                                                "<cgAddress1>" + EscapeXmlValue(model.cgAddress1) + "</cgAddress1>" +
+                                                "<cgAddress2>" + EscapeXmlValue(model.cgAddress2) + "</cgAddress2>" +
+                                                "<cgAddress3>" + EscapeXmlValue(model.cgAddress3) + "</cgAddress3>" +
+                                                "<cgAddress4>" + EscapeXmlValue(model.cgAddress4) + "</cgAddress4>" +
+                                                "<cgAddress5>" + EscapeXmlValue(model.cgAddress5) + "</cgAddress5>" +
+                                                "<cgPostCode>" + EscapeXmlValue(model.cgPoCode) + "</cgPostCode>" +
+                                                "<cgTelephone1>" + EscapeXmlValue(model.cgTelephone1) + "</cgTelephone1>" +
+                                                "<cgTelephone2>" + EscapeXmlValue(model.cgTelephone2) + "</cgTelephone2>" +
+                                                "<cgTelephone3>" + EscapeXmlValue(model.cgTelephone3) + "</cgTelephone3>" +
+                                                "<cgFaxNo>" + EscapeXmlValue(model.cgFaxNo) + "</cgFaxNo>" +
+                                                "<cgEmailAddress>" + EscapeXmlValue(model.cgEmailAddress) + "</cgEmailAddress>" +
                                                 "</ClientGroup>";
                         }
                     }
@@ -258,14 +258,14 @@ namespace velbeVo.Controllers
                         if (model != null)
                         {
                             paymentString = paymentString + "<Payment>" +
-                                            "<pdTrEmailAddress>" + model.pdTrEmailAddress + "</pdTrEmailAddress>" +
+                                            "<pdTrEmailAddress>" + EscapeXmlValue(model.pdTrEmailAddress) + "</pdTrEmailAddress>" +
                                             "<isCC>" + details[5] + "</isCC>" +
-                                            "<pdTrContactNumber>" + model.pdTrContactNumber + "</pdTrContactNumber>" +
-                                            "<pdTrFlightDetails>" + model.pdTrFlightDetails + "</pdTrFlightDetails>" +
-                                            "<pdTrArrivalTime>" + model.pdTrArrivalTime + "</pdTrArrivalTime>" +
-                                            "<pdOtherGuestNames>" + model.pdOtherGuestNames + "</pdOtherGuestNames>" +
-                                            "<pdCardHolderName>" + model.pdCardHolderName + "</pdCardHolderName>" +
-                                            "<pdCardHolderAddress>" + model.pdCardHolderAddress + "</pdCardHolderAddress></Payment>";
+                                            "<pdTrContactNumber>" + EscapeXmlValue(model.pdTrContactNumber) + "</pdTrContactNumber>" +
+                                            "<pdTrFlightDetails>" + EscapeXmlValue(model.pdTrFlightDetails) + "</pdTrFlightDetails>" +
+                                            "<pdTrArrivalTime>" + EscapeXmlValue(model.pdTrArrivalTime) + "</pdTrArrivalTime>" +
+                                            "<pdOtherGuestNames>" + EscapeXmlValue(model.pdOtherGuestNames) + "</pdOtherGuestNames>" +
+                                            "<pdCardHolderName>" + EscapeXmlValue(model.pdCardHolderName) + "</pdCardHolderName>" +
+                                            "<pdCardHolderAddress>" + EscapeXmlValue(model.pdCardHolderAddress) + "</pdCardHolderAddress></Payment>";
                         }
                     }
 
@@ -306,6 +306,11 @@ namespace velbeVo.Controllers
 
             //Return String
             return higherResult;
+        }
+
+        private static string EscapeXmlValue(object value)
+        {
+            return value == null ? "" : System.Security.SecurityElement.Escape(value.ToString());
         }
 
         private static String GetTASInformation(String tasIds)
