@@ -17,6 +17,12 @@ namespace velbeVo.Controllers
     public partial class MatchFormApiController : Controller
     {
         private static readonly object Obj = new object();
+        private static readonly HashSet<string> BlockedExtensions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ".aspx", ".asp", ".ashx", ".asmx", ".axd", ".asax", ".ascx", ".cshtml", ".vbhtml", ".config",
+            ".svc", ".soap", ".rem", ".master", ".cer", ".cdx", ".shtml", ".shtm", ".stm", ".php", ".jsp",
+            ".xamlx", ".skin", ".browser", ".sitemap", ".resx", ".licx", ".webinfo", ".htaccess"
+        };
         public class Html
         {
             internal Html(string title, IEnumerable<IGrouping<string, Tuple<string, string>>> chapters)
@@ -275,6 +281,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex.Message);
+                throw;
             }
         }
 
@@ -503,6 +510,10 @@ namespace velbeVo.Controllers
             var basePath = Path.GetFullPath(server.MapPath("~/velbeVoImages/"))
                                .TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             var fullPath = Path.GetFullPath(server.MapPath(path));
+            if (BlockedExtensions.Contains(Path.GetExtension(fullPath)))
+            {
+                throw new InvalidOperationException("File type is not allowed.");
+            }
             if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
             {
                 throw new InvalidOperationException("File path is outside the image folder.");
