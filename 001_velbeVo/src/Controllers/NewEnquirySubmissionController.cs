@@ -223,8 +223,7 @@ namespace velbeVo.Controllers
                         // An empty WebProxy has no address, so the request goes out directly
                         // rather than through the machine's default proxy.
                         request.Proxy = new WebProxy();
-                        var responseStream = request.GetResponse().GetResponseStream();
-
+                        using (var responseStream = request.GetResponse().GetResponseStream())
                         if (responseStream != null)
                         {
                             var jsonString = new StreamReader(responseStream).ReadToEnd().Trim();
@@ -845,7 +844,7 @@ namespace velbeVo.Controllers
                                           Uri.EscapeDataString(_strSpecificApartment ?? "") + "&limit=10";
                     var apiByNameRequest = WebRequest.Create(tasApiByNameUrl);
                     apiByNameRequest.Proxy = new WebProxy();
-                    var responseStream = apiByNameRequest.GetResponse().GetResponseStream();
+                    using (var responseStream = apiByNameRequest.GetResponse().GetResponseStream())
                     if (responseStream != null)
                     {
                         var jsonString = new StreamReader(responseStream).ReadToEnd().Trim();
@@ -866,7 +865,7 @@ namespace velbeVo.Controllers
                 var tasPopupUrl = VelbeVoConstants.TasUrl + "/propertyid" + strPropertyReference + "?popupClass=true";
                 var request = WebRequest.Create(VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties/" + strPropertyReference);
                 request.Proxy = new WebProxy();
-                var responseStream1 = request.GetResponse().GetResponseStream();
+                using (var responseStream1 = request.GetResponse().GetResponseStream())
                 if (responseStream1 != null)
                 {
                     var jsonString = new StreamReader(responseStream1).ReadToEnd().Trim();
