@@ -118,6 +118,8 @@ namespace velbeVo.Controllers
         {
             var logger = LogManager.GetLogger("ScriptsLog");
             logger.Info("creating new script");
+            if (!HasAdminRole())
+                return RedirectToAction("Login", "Account");
             if (ModelState.IsValid && program.pgSyntax != null && program.pgProgramName!=null && program.selectedrole!=null)
             {
                 try
@@ -269,6 +271,8 @@ namespace velbeVo.Controllers
             try
             {
                 logger.Info("Entered into Save Program Query method");
+                if (!HasAdminRole())
+                    return 0;
                 using (velbeVoEntities entities = new velbeVoLazyDisabledEntities())
                 {
                     string loggedInUser = "";
@@ -410,6 +414,8 @@ namespace velbeVo.Controllers
             try
             {
                 logger.Info("Entered into Initialize Or Stop Query Run method with isQueryInitialize as: " + isQueryInitialize);
+                if (!HasAdminRole())
+                    return "Failure";
                 string loggedInUser = "";
                 HttpCookie aCookieuser = Request.Cookies["UserName"];
                 if (aCookieuser != null)
@@ -451,6 +457,8 @@ namespace velbeVo.Controllers
             try
             {
                 logger.Info("Entered into Pause Or Resume Query Run method for programQueryId value " + programQueryId.ToString() + " with isQueryPaused " + isQueryPaused.ToString());
+                if (!HasAdminRole())
+                    return "Failure";
                 using (velbeVoEntities entities = new velbeVoLazyDisabledEntities())
                 {
                     var programQuery = entities.ProgramQueries.FirstOrDefault(x => x.pqId == programQueryId);
@@ -476,6 +484,8 @@ namespace velbeVo.Controllers
             try
             {
                 logger.Info("Entered into Run Program Query Method with programQueryId: " + programQueryId.ToString());
+                if (!HasAdminRole())
+                    return "Failure";
                 string loggedInUser = "";
                 HttpCookie aCookieuser = Request.Cookies["UserName"];
                 if (aCookieuser != null)
@@ -511,6 +521,16 @@ namespace velbeVo.Controllers
             return "Failure";
         }
 
+        private bool HasAdminRole()
+        {
+            HttpCookie aCookie = Request.Cookies["Role"];
+            if (aCookie == null)
+                return false;
+            var role = Server.HtmlEncode(aCookie.Values[0]);
+            return role == "Admin" || role == "SuperAdmin";
+        }
+
+        [NonAction]
         public string ResolveQuery(ProgramQuery programQuery, int programId)
         {
             var logger = LogManager.GetLogger("ScriptsLog");
@@ -624,6 +644,8 @@ namespace velbeVo.Controllers
             try
             {
                 logger.Info("entered into DeleteProgramQuery method with programId: " + programId);
+                if (!HasAdminRole())
+                    return;
                 string loggedInUser = "";
                 HttpCookie aCookieuser = Request.Cookies["UserName"];
                 if (aCookieuser != null)
@@ -747,6 +769,7 @@ namespace velbeVo.Controllers
             return null;
         }
 
+        [Authorize]
         public void RunScriptFromActionsTab(int encode, int programId,int propertyId)
         {
             var logger = LogManager.GetLogger("ScriptsLog");
@@ -851,6 +874,7 @@ namespace velbeVo.Controllers
             }
         }
 
+        [NonAction]
         public void InsertTrackingEntryForDuplicateRequest(int enCode, int duplicatesCount,string userName)
         {
             var logger = LogManager.GetLogger("ScriptsLog");
@@ -876,6 +900,7 @@ namespace velbeVo.Controllers
                 logger.Error("Error occurred in InsertTrackingEntryForDuplicateRequest with exception: " + exc);
             }
         }
+        [NonAction]
         public void PostDuplicateTrackingEntry(string enquiries, int enCode, int count, string userName)
         {
             var logger = LogManager.GetLogger("ScriptsLog");
