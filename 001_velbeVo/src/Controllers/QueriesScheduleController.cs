@@ -1154,9 +1154,9 @@ namespace velbeVo.Controllers
                         {
 
                             string value = dr[i].ToString();
-                            if (value.Contains(","))
+                            if (value.Contains(",") || value.Contains("\""))
                             {
-                                value = String.Concat("\"", value, "\"");
+                                value = String.Concat("\"", value.Replace("\"", "\"\""), "\"");
                                 sw.Write(value);
                             }
                             else if (value.Contains("\n"))
@@ -1937,7 +1937,7 @@ namespace velbeVo.Controllers
                                         where key.Key == columnHeader
                                         select key.Value).FirstOrDefault();
 
-                        htmlBuilder.Append(value);
+                        htmlBuilder.Append(HttpUtility.HtmlEncode(value));
                         htmlBuilder.Append("</TD>");
                     }
                     htmlBuilder.Append("</TR>\n");
