@@ -32,6 +32,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw;
             }
             return null;
         }
