@@ -134,13 +134,14 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 // After a failed save, a missing row is reported as 404. Any other failure is
-                // logged and still answered with 204.
+                // logged and answered with 500.
                 if (!CityExists(id))
                 {
                     return NotFound();
                 }
 
                 Common.LoggingManager.Error(ex);
+                return InternalServerError();
             }
 
             return StatusCode(HttpStatusCode.NoContent);
@@ -173,10 +174,10 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 Common.LoggingManager.Error(ex);
+                return InternalServerError();
             }
 
-            // This runs even if the save threw, so the client can get 201 for a city that was not
-            // stored.
+            // This runs only when the save succeeded.
             return CreatedAtRoute("DefaultApi", new { id = city.ciCode }, city);
         }
 
