@@ -109,6 +109,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    return InternalServerError();
                 }
             }
 
@@ -135,6 +136,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                return InternalServerError();
             }
             return CreatedAtRoute("DefaultApi", new { id = clientGroup.cgCode }, clientGroup);
         }
