@@ -99,6 +99,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    return InternalServerError();
                 }
             }
             return StatusCode(HttpStatusCode.NoContent);
@@ -124,6 +125,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                return InternalServerError();
             }
             return CreatedAtRoute("DefaultApi", new { id = codedNote.cnCode }, codedNote);
         }
