@@ -47,6 +47,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw new HttpResponseException(HttpStatusCode.InternalServerError);
             }
             return null;
         }
@@ -106,6 +107,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    return InternalServerError();
                 }
             }
             return StatusCode(HttpStatusCode.NoContent);
@@ -205,9 +207,11 @@ namespace velbeVo.Controllers
                         //If Check Availability email then send a copy to the supply chain mailbox
                         if (priority == "M" && templateType == "Check Availability")
                         {
-                            emailSend.seTo = "supplychain@company.example";
-                            emailSend.seDisplayTo = "supplychain@company.example";
-                            velbeVoEntities.EmailSends.Add(emailSend);
+                            var supplyChainCopy = (EmailSend)velbeVoEntities.Entry(emailSend).CurrentValues.ToObject();
+                            supplyChainCopy.ID = 0;
+                            supplyChainCopy.seTo = "supplychain@company.example";
+                            supplyChainCopy.seDisplayTo = "supplychain@company.example";
+                            velbeVoEntities.EmailSends.Add(supplyChainCopy);
                             await velbeVoEntities.SaveChangesAsync();
                         }
 
@@ -288,12 +292,14 @@ namespace velbeVo.Controllers
                     catch (Exception ex)
                     {
                         LoggingManager.Error(ex);
+                        return InternalServerError();
                     }
                 }
             }
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                return InternalServerError();
             }
             return null;
         }
