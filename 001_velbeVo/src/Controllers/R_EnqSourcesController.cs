@@ -131,6 +131,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    return InternalServerError();
                 }
             }
             return StatusCode(HttpStatusCode.NoContent);
