@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
@@ -85,7 +86,7 @@ namespace velbeVo.Controllers
 
                     if (returnEnquiry.enCDTelephone1 != null && returnEnquiry.enCDTelephone1.ToUpper().Contains("FAX:"))
                     {
-                        string[] splitCDTelphone = returnEnquiry.enCDTelephone1.Split(new[] {"fax:"}, StringSplitOptions.None);
+                        string[] splitCDTelphone = Regex.Split(returnEnquiry.enCDTelephone1, "fax:", RegexOptions.IgnoreCase);
                         returnEnquiry.enCDTelephone1 = splitCDTelphone[0];
                         returnEnquiry.enCDFaxNo = splitCDTelphone[1];
                     }
@@ -96,7 +97,7 @@ namespace velbeVo.Controllers
 
                     if (returnEnquiry.enTRTelephone1 != null && returnEnquiry.enTRTelephone1.ToUpper().Contains("FAX:"))
                     {
-                        string[] splittr1 = returnEnquiry.enTRTelephone1.Split(new[] {"fax:"}, StringSplitOptions.None);
+                        string[] splittr1 = Regex.Split(returnEnquiry.enTRTelephone1, "fax:", RegexOptions.IgnoreCase);
                         returnEnquiry.enTRTelephone1 = splittr1[0];
                         returnEnquiry.enTRFaxNo = splittr1[1];
                     }
@@ -263,6 +264,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw;
             }
         }
 
