@@ -33,6 +33,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw new HttpResponseException(HttpStatusCode.InternalServerError);
             }
             return null;
         }
