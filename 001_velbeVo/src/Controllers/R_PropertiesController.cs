@@ -329,6 +329,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw;
             }
         }
 
@@ -464,6 +465,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    return InternalServerError();
                 }
             }
 
@@ -500,6 +502,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                return InternalServerError();
             }
 
             return CreatedAtRoute("DefaultApi", new { id = property.ID }, property);
