@@ -120,6 +120,10 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Create([Bind(Include = "rciCode,rciDescription,rciStatus")] SelrovanCity selrovanCity)
         {
+            if (!HasManagingRole())
+            {
+                return RedirectToAction("Login", "Account");
+            }
             if (ModelState.IsValid)
             {
                 try
@@ -182,6 +186,10 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Edit([Bind(Include = "rciCode,rciDescription,rciStatus")] SelrovanCity selrovanCity)
         {
+            if (!HasManagingRole())
+            {
+                return RedirectToAction("Login", "Account");
+            }
             if (ModelState.IsValid)
             {
                 try
@@ -244,6 +252,10 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
+            if (!HasManagingRole())
+            {
+                return RedirectToAction("Login", "Account");
+            }
             try
             {
                 LoggingManager.Info("DeleteConfirmed Selrovan City of id: " + id);
@@ -260,6 +272,16 @@ namespace velbeVo.Controllers
                 LoggingManager.Error(ex);
             }
             return RedirectToAction("Index");
+        }
+        private bool HasManagingRole()
+        {
+            HttpCookie userRoleCookie = HttpContext.Request.Cookies["Role"];
+            if (userRoleCookie == null)
+            {
+                return false;
+            }
+            string userRole = System.Web.HttpContext.Current.Server.HtmlEncode(userRoleCookie.Values[0]);
+            return userRole == "Admin" || userRole == "Senior Manager" || userRole == "SuperAdmin";
         }
         protected override void Dispose(bool disposing)
         {
