@@ -145,6 +145,10 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Create([Bind(Include = "soCode,soDescription,soStatus,soAffiliate,soWhiteLabelCode,soLanguageCode,PrioritySource,ReadOnly,IsApproved")] Source source)
         {
+            if (!HasSourceRole())
+            {
+                return RedirectToAction("Login", "Account");
+            }
             try
             {
                 Common.LoggingManager.Info("Create Source");
@@ -231,6 +235,10 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Edit([Bind(Include = "soCode,soDescription,soStatus,soAffiliate,soWhiteLabelCode,soLanguageCode,PrioritySource,ReadOnly,IsApproved")] Source source)
         {
+            if (!HasSourceRole())
+            {
+                return RedirectToAction("Login", "Account");
+            }
             try
             {
                 Common.LoggingManager.Info("Edit Source");
@@ -310,6 +318,10 @@ namespace velbeVo.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
+            if (!HasSourceRole())
+            {
+                return RedirectToAction("Login", "Account");
+            }
             try
             {
                 Common.LoggingManager.Info("Delete Source of id: " + id);
@@ -349,6 +361,17 @@ namespace velbeVo.Controllers
                 Common.LoggingManager.Error(ex);
                 return null;
             }
+        }
+
+        private bool HasSourceRole()
+        {
+            var cookieRole = Request.Cookies["Role"];
+            if (cookieRole == null)
+            {
+                return false;
+            }
+            var role = Server.HtmlEncode(cookieRole.Values[0]);
+            return role == "Admin" || role == "Senior Manager" || role == "SuperAdmin";
         }
 
         protected override void Dispose(bool disposing)
