@@ -786,7 +786,7 @@ namespace velbeVo.Controllers
                                $"-{enquiryDetails.CardType}" +
                                $"-{cardNumber}" +
                                $"-{enquiryDetails.ExpiryDate}" +
-                               $"-{enquiryDetails.SecurityCode}");
+                               $"-");
 
                 if (encryptedData != null)
                 {
@@ -1117,7 +1117,7 @@ namespace velbeVo.Controllers
             {
                 LoggingManager.Error(e);
                 LoggingManager.Error("Error occured while loading enquiry");
-                return null;
+                throw;
             }
         }
 
