@@ -29,6 +29,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw;
             }
             return null;
 
