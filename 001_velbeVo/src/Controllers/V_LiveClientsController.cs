@@ -26,6 +26,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw;
             }
             return null;
             
@@ -90,6 +91,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    throw;
                 }
             }
             return StatusCode(HttpStatusCode.NoContent);
