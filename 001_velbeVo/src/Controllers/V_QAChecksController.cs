@@ -111,6 +111,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    return InternalServerError();
                 }
             }
             return StatusCode(HttpStatusCode.NoContent);
@@ -142,6 +143,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    return InternalServerError();
                 }
             }
             return CreatedAtRoute("DefaultApi", new { id = v_QAChecks.qaCode }, v_QAChecks);
