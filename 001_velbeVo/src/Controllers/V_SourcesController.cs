@@ -112,10 +112,10 @@ namespace velbeVo.Controllers
                     return NotFound();
                 }
                 LoggingManager.Error(ex);
+                return InternalServerError();
             }
 
-            // Also reached after a logged failure on an existing row, so 204 by itself does not
-            // prove the save happened.
+            // Reached only when the save succeeded.
             return StatusCode(HttpStatusCode.NoContent);
         }
 
@@ -139,16 +139,16 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 // A failed insert whose key already exists is reported as 409; any other failure
-                // falls through to the 201 below.
+                // is logged and reported as 500.
                 if (V_SourcesExists(v_Sources.soCode))
                 {
                     return Conflict();
                 }
                 LoggingManager.Error(ex);
+                return InternalServerError();
             }
 
-            // soCode here is whatever the save left in it, or the value from the body if the save
-            // failed.
+            // soCode here is whatever the save left in it.
             return CreatedAtRoute("DefaultApi", new { id = v_Sources.soCode }, v_Sources);
         }
 
