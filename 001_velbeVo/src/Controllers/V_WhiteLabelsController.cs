@@ -35,9 +35,8 @@ namespace velbeVo.Controllers
             {
                 LoggingManager.Error(ex);
             }
-            // Reached only after a logged exception; the caller then gets null, not an error
-            // status.
-            return null;
+            // Reached only after a logged exception; the caller then gets an error status.
+            throw new HttpResponseException(HttpStatusCode.InternalServerError);
         }
 
         // GET: api/V_WhiteLabels/5
@@ -93,13 +92,14 @@ namespace velbeVo.Controllers
             }
             catch (Exception ex)
             {
-                // A missing row gives 404 with nothing logged; other failures are logged and still
-                // end in 204.
+                // A missing row gives 404 with nothing logged; other failures are logged and end
+                // in 500.
                 if (!V_WhiteLabelsExists(id))
                 {
                     return NotFound();
                 }
                 LoggingManager.Error(ex);
+                return InternalServerError();
             }
 
             return StatusCode(HttpStatusCode.NoContent);
@@ -125,16 +125,16 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 // A failure on a key that already exists gives 409; any other failure is logged
-                // and still ends in 201.
+                // and ends in 500.
                 if (V_WhiteLabelsExists(v_WhiteLabels.wlCode))
                 {
                     return Conflict();
                 }
                 LoggingManager.Error(ex);
+                return InternalServerError();
             }
 
-            // The location uses the wlCode left after the save, or the body value if the save
-            // failed.
+            // The location uses the wlCode left after the save.
             return CreatedAtRoute("DefaultApi", new { id = v_WhiteLabels.wlCode }, v_WhiteLabels);
         }
 
