@@ -37,6 +37,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw new HttpResponseException(HttpStatusCode.InternalServerError);
             }
             return null;
         }
@@ -56,6 +57,7 @@ namespace velbeVo.Controllers
             catch (Exception ex)
             {
                 LoggingManager.Error(ex);
+                throw new HttpResponseException(HttpStatusCode.InternalServerError);
             }
             return null;
         }
