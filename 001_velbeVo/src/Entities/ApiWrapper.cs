@@ -14,7 +14,7 @@ namespace velbeVo.Entities
     /// </summary>
     public class ApiWrapper
     {
-        private const string BaseApiURL = "http://api-uat.example/#/";
+        private const string BaseApiURL = "http://api-uat.example/";
 
         /// <summary>
         /// Created once and reused by every call so each request does not open a new client.
