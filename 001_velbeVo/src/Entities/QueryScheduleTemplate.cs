@@ -264,7 +264,7 @@ namespace velbeVo.Entities
                                 new SelectedColumns { ColumnSelected = "enEDSpecificApartment" },
                                 new SelectedColumns { ColumnSelected = "enEDMaxDistance" },
                                 new SelectedColumns { ColumnSelected = "enEDDesiredLocation" },
-                                new SelectedColumns { ColumnSelected = "enEDDesiredLocationInf" },
+                                new SelectedColumns { ColumnSelected = "enEDDesiredLocationInfo" },
                                 new SelectedColumns { ColumnSelected = "enEDOrderRef" },
                                 new SelectedColumns { ColumnSelected = "enEDTripType" },
                                 new SelectedColumns { ColumnSelected = "atDescription" },
@@ -508,12 +508,12 @@ namespace velbeVo.Entities
                     minArrivalDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
                     maxArrivalDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
                 }
-                // Moves back one month first, then moves to the 1st using today's day number. The
+                // Moves to the 1st of this month using today's day number, then back one month. The
                 // end date is that 1st plus one month minus one day.
                 if (userQueryClientEntity.enArrivalValue == "last month")
                 {
                     DateTime today = DateTime.Now;
-                    DateTime firstOfThisMonth = today.AddMonths(-1).AddDays(1 - today.Day);
+                    DateTime firstOfThisMonth = today.AddDays(1 - today.Day).AddMonths(-1);
                     DateTime lastDayOfTheMonth = firstOfThisMonth.AddMonths(1).AddDays(-1);
                     minArrivalDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
                     maxArrivalDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
@@ -665,11 +665,11 @@ namespace velbeVo.Entities
                     minDepartureDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
                     maxDepartureDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
                 }
-                // Moves back one month, then to the 1st, then ends one day before the next 1st.
+                // Moves to the 1st, then back one month, then ends one day before the next 1st.
                 if (userQueryClientEntity.enDepartureValue == "last month")
                 {
                     DateTime today = DateTime.Now;
-                    DateTime firstOfThisMonth = today.AddMonths(-1).AddDays(1 - today.Day);
+                    DateTime firstOfThisMonth = today.AddDays(1 - today.Day).AddMonths(-1);
                     DateTime lastDayOfTheMonth = firstOfThisMonth.AddMonths(1).AddDays(-1);
                     minDepartureDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
                     maxDepartureDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
@@ -824,7 +824,7 @@ namespace velbeVo.Entities
                 if (userQueryClientEntity.enClosedDateValue == "last month")
                 {
                     DateTime today = DateTime.Now;
-                    DateTime firstOfThisMonth = today.AddMonths(-1).AddDays(1 - today.Day);
+                    DateTime firstOfThisMonth = today.AddDays(1 - today.Day).AddMonths(-1);
                     DateTime lastDayOfTheMonth = firstOfThisMonth.AddMonths(1).AddDays(-1);
                     minClosedDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
                     maxClosedDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
@@ -979,7 +979,7 @@ namespace velbeVo.Entities
                 if (userQueryClientEntity.enDateAddedvalue == "last month")
                 {
                     DateTime today = DateTime.Now;
-                    DateTime firstOfThisMonth = today.AddMonths(-1).AddDays(1 - today.Day);
+                    DateTime firstOfThisMonth = today.AddDays(1 - today.Day).AddMonths(-1);
                     DateTime lastDayOfTheMonth = firstOfThisMonth.AddMonths(1).AddDays(-1);
                     minAddedDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
                     maxAddedDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
