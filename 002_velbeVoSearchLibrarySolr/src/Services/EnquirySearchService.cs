@@ -24,11 +24,11 @@ namespace velbeVo.SearchLibrary.Solr.Services
             var enquiriesSearchResults = new EnquirySearchResultsEntity();
             var solrQueryList = new List<AbstractSolrQuery>();
 
-            if (enquirySearchInputEntity.SearchText.All(char.IsDigit))
+            if (enquirySearchInputEntity.SearchText != null && enquirySearchInputEntity.SearchText.All(char.IsDigit))
             {
                 if (!string.IsNullOrWhiteSpace(enquirySearchInputEntity.SearchText))
                 {
-                    if (int.Parse(enquirySearchInputEntity.SearchText) > 0)
+                    if (enquirySearchInputEntity.SearchText.Any(c => c != '0'))
                     {
                         var solrQuery = new SolrQueryByField("enquiry_enCode", enquirySearchInputEntity.SearchText) { Quoted = true };
 
@@ -126,7 +126,7 @@ namespace velbeVo.SearchLibrary.Solr.Services
                         var solrQuery = new SolrQueryByField("enquiry_enEDUserAssigned", fullName) { Quoted = false };
                         if (usSolrQuery != null)
                         {
-                            usSolrQuery = usSolrQuery || solrQuery;
+                            usSolrQuery = usSolrQuery && solrQuery;
                         }
                         else
                         {
@@ -148,7 +148,7 @@ namespace velbeVo.SearchLibrary.Solr.Services
                     {
                         if (usSolrQuery != null)
                         {
-                            usSolrQuery = usSolrQuery || new SolrQueryInList("enquiry_enEDUserAssigned", users)
+                            usSolrQuery = usSolrQuery && new SolrQueryInList("enquiry_enEDUserAssigned", users)
                                                       .Not();
                         }
                         else
@@ -366,16 +366,16 @@ namespace velbeVo.SearchLibrary.Solr.Services
 
             if (!string.IsNullOrWhiteSpace(enquirySearchInputEntity.propertyName))
             {
-                var enRelatedPropertyName = new SolrQueryInList("enquiry_relatedPropertyNames",
-                    RegularExpression(enquirySearchInputEntity.propertyName));
+                var enRelatedPropertyName = new SolrQueryByField("enquiry_relatedPropertyNames",
+                    RegularExpression(EscapeQueryValue(enquirySearchInputEntity.propertyName))) { Quoted = false };
 
                 solrQueryList.Add(enRelatedPropertyName);
             }
 
             if (!string.IsNullOrWhiteSpace(enquirySearchInputEntity.privateNotes))
             {
-                var enRelatedPropertyPrivateNotes = new SolrQueryInList("enquiry_relatedPropertyPrivateNotes",
-                    RegularExpression(enquirySearchInputEntity.privateNotes));
+                var enRelatedPropertyPrivateNotes = new SolrQueryByField("enquiry_relatedPropertyPrivateNotes",
+                    RegularExpression(EscapeQueryValue(enquirySearchInputEntity.privateNotes))) { Quoted = false };
 
                 solrQueryList.Add(enRelatedPropertyPrivateNotes);
             }
@@ -1151,7 +1151,7 @@ namespace velbeVo.SearchLibrary.Solr.Services
             if (enquirySearchInputEntity.enDateAddedvalue == ">=" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enDateAddedDate))
             {
-                var enEDDateAdded = new SolrQueryByRange<DateTime?>("enquiry_enEDDateAdded", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDateAddedDate), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateOfArrivalTo));
+                var enEDDateAdded = new SolrQueryByRange<DateTime?>("enquiry_enEDDateAdded", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDateAddedDate), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateAddedTo));
 
                 solrQueryList.Add(enEDDateAdded);
             }
@@ -1160,7 +1160,7 @@ namespace velbeVo.SearchLibrary.Solr.Services
             if (enquirySearchInputEntity.enDateAddedvalue == "<=" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enDateAddedDate))
             {
-                var enEDDateAdded = new SolrQueryByRange<DateTime?>("enquiry_enEDDateAdded", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateOfArrivalFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDateAddedDate));
+                var enEDDateAdded = new SolrQueryByRange<DateTime?>("enquiry_enEDDateAdded", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateAddedFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDateAddedDate));
 
                 solrQueryList.Add(enEDDateAdded);
             }
