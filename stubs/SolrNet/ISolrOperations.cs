@@ -14,6 +14,9 @@ namespace SolrNet
         /// <summary>Deletes the documents with these unique keys.</summary>
         void Delete(IEnumerable<string> ids);
 
+        /// <summary>Deletes every document that the query matches.</summary>
+        void Delete(AbstractSolrQuery query);
+
         void Commit();
 
         /// <summary>The first 10 matched documents.</summary>

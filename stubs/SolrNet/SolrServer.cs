@@ -83,6 +83,12 @@ namespace SolrNet
             }
         }
 
+        public void Delete(AbstractSolrQuery query)
+        {
+            var keyField = uniqueKey.GetCustomAttribute<SolrFieldAttribute>().FieldName;
+            Delete(ReadAll().Where(d => query.Matches(d.Value)).Select(d => FirstValue(d.Value, keyField)).ToList());
+        }
+
         public void Commit()
         {
             // Add and Delete write through to the folder, so there is nothing left to commit.

@@ -386,10 +386,10 @@ namespace velbeVo.SearchLibrary.Solr.Services
             LoggingManager.Debug("Entered into ClearAllEnquiries Method");
             ISolrOperations<EnquirySolrEntity> solr = ServiceLocator.Current.GetInstance<ISolrOperations<EnquirySolrEntity>>();
             // The "*:*" query only returns the rows SolrNet fetches by default, not necessarily
-            // every document. Only the EnCodes of the returned documents are deleted.
+            // every document. Deletion uses the "*:*" query itself, so every document is removed.
             SolrQueryResults<EnquirySolrEntity> enquiries = solr.Query(new SolrQuery("*:*"));
 
-            solr.Delete(enquiries.Select(x=>x.EnCode.ToString()).ToList());
+            solr.Delete(new SolrQuery("*:*"));
             solr.Commit();
         }
     }
