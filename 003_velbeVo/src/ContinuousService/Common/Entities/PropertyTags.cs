@@ -266,8 +266,14 @@ namespace velbeVo.ContinuousService.Common.Entities
                             property.prCity = enqProp.prCity;
                             property.prCountry = enqProp.prCountry;
                             property.prTelephoneNumber = enqProp.prTelephoneNumber;
-                            // This reads prHeldUntilDate from the reused instance, not from
-                            // enqProp.
+                            property.prHeldUntilDate = enqProp.prHeldUntilDate;
+                            property.prEnCode = enqProp.prEnCode;
+                            property.prEarlyTerminationPolicy = enqProp.prEarlyTerminationPolicy;
+                            property.prSecurityDeposit = enqProp.prSecurityDeposit;
+                            property.prParking = enqProp.prParking;
+                            property.prPaymentTerms = enqProp.prPaymentTerms;
+                            property.prDepositPolicy = enqProp.prDepositPolicy;
+                            property.prChainName = enqProp.prChainName;
                             var heldUntilDate = Utilities.ConvertToDateTimeString(property.prHeldUntilDate);
 
                             property.prClientRequestedDate = enqProp.prClientRequestedDate;
