@@ -22,9 +22,8 @@ namespace velbeVo.ContinuousService.Common.Models
                 logger.Info("entered into ScriptEngineBaseNode method");
                 SaveAuditRecord = saveAuditRecord;
 
-                // SequenceOrder is read here, but the parent's loop below overwrites OrderNumber
-                // after this constructor returns, so the attribute value does not survive for
-                // child nodes.
+                // SequenceOrder is read here, and the parent's loop below keeps this value for
+                // child nodes that declare the attribute, numbering only the others.
                 if (xmlNode.Attributes?["SequenceOrder"] != null)
                 {
                     // Convert.ToInt32 throws on non-numeric text. That is caught by the outer
@@ -46,7 +45,11 @@ namespace velbeVo.ContinuousService.Common.Models
                         var node = ScriptEngineService.ConvertXmlNodeToScriptEngineNode(childNode);
                         if (node != null)
                         {
-                            node.OrderNumber = count++;
+                            var position = count++;
+                            if (childNode.Attributes?["SequenceOrder"] == null)
+                            {
+                                node.OrderNumber = position;
+                            }
                         }
 
                         if (node != null)
