@@ -40,8 +40,7 @@ namespace velbeVo.ContinuousService.Common.Models
         {
             var enCode = int.Parse(EnquiryReference);
             // count is decremented per copy while count1 keeps the requested number for the
-            // summary record; a negative count never reaches zero and only stops when the source
-            // enquiry is missing.
+            // summary record; a zero or negative count makes no copies.
             int count = int.Parse(DuplicatesCount);
             var count1 = int.Parse(DuplicatesCount);
             var username = "AutoUser";
@@ -51,7 +50,7 @@ namespace velbeVo.ContinuousService.Common.Models
             var db = new velbeVoEntities();
             ILog _log = LogManager.GetLogger("ScriptsLog");
             _log.Info("Entered into GetActionTabScripts Method");
-            while (count != 0)
+            while (count > 0)
             {
                 // The source is re-read on every pass; if it does not exist the loop breaks before
                 // any copy is made, and the summary is still written with no references.
