@@ -226,22 +226,23 @@ namespace velbeVo.ContinuousService.Common.Models
                     logger.Info("Entering into SourceEqualsTo");
                     try
                     {
-                        // Each listed source replaces the set with the enquiries matching that
-                        // source, so successive sources intersect; "A,B" keeps only those matching
-                        // both, which is empty when they differ. Unknown names are skipped.
+                        // Each listed source adds the enquiries matching that source, so
+                        // successive sources combine; "A,B" keeps those matching either. Unknown
+                        // names are skipped.
                         var sourcesList = operands[1].OperandValue.Split(',');
                         logger.Info("Total number of sources in list is: " + sourcesList.Length);
+                        var allEnquiries = scriptContext.AllEnquiries;
+                        var enquiries = new List<Enquiry>();
                         foreach (var source in sourcesList)
                         {
-                            var enquiries = new List<Enquiry>();
                             int? sourceCode = SourceService.GetSourceId(source.Trim());
                             if (sourceCode != null && sourceCode != 0)
                             {
                                 // A null AllEnquiries makes this List constructor throw, and the
                                 // catch then nulls the set.
-                                foreach (var filteredSource in new List<Enquiry>(scriptContext.AllEnquiries?.Where(x => x.enEDSourceCode == sourceCode)))
+                                foreach (var filteredSource in new List<Enquiry>(allEnquiries?.Where(x => x.enEDSourceCode == sourceCode)))
                                 {
-                                    if (filteredSource != null)
+                                    if (filteredSource != null && !enquiries.Contains(filteredSource))
                                     {
                                         enquiries.Add(filteredSource);
                                     }
@@ -476,10 +477,9 @@ namespace velbeVo.ContinuousService.Common.Models
                     logger.Info("Entered into is multiple comparision");
                     logger.Info("right hand value is: "+ rightHandOperand);
                     logger.Info("left hand value is: "+ leftHandOperand);
-                    // This is a case-insensitive substring test, not a list membership test: "ON"
-                    // is found in "LONDON,PARIS". An empty left side is always contained, and a
-                    // null right side throws.
-                    bool containsValue = rightHandOperand.ToUpper().Contains(leftHandOperand.ToUpper());
+                    // This is a case-insensitive list membership test over the comma-separated
+                    // entries of the right side; a null right side throws.
+                    bool containsValue = rightHandOperand.ToUpper().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()).Contains((leftHandOperand ?? string.Empty).ToUpper().Trim());
                     logger.Info("checking whether " + rightHandOperand.ToUpper() + " contains " + leftHandOperand.ToUpper() +" is: "+containsValue);
                     return containsValue;
                 }
