@@ -47,14 +47,17 @@ namespace velbeVo.ContinuousService.Common.Models
                                 scriptContext.VelbeVoEntities.EmailApartmentVerifications.FirstOrDefault(x =>
                                     x.avPropertyId == property.prPropertyCode
                                     && x.avEnquiryRef == scriptContext.CurrentEnquiry.enCode);
-                            // LandlordChaseAudit is only changed when a verification row exists.
-                            // Otherwise it keeps its value from an earlier property or run, so
-                            // children should not assume it belongs to this property.
+                            // LandlordChaseAudit is looked up when a verification row exists.
+                            // Otherwise it is cleared, so it never belongs to another property.
                             if (scriptContext.EmailApartmentVerification != null)
                             {
                                 scriptContext.LandlordChaseAudit =
                                 scriptContext.VelbeVoEntities.LandlordChaseAudits.FirstOrDefault(x =>
                                 x.lc_VerificationId == scriptContext.EmailApartmentVerification.ID);
+                            }
+                            else
+                            {
+                                scriptContext.LandlordChaseAudit = null;
                             }
 
                             logger.Info("shortlisted properties count in loop is: " + scriptContext.ShortlistedProperties.Count);
