@@ -87,11 +87,12 @@ namespace velbeVo.ContinuousService.Common.Models
 
                                             _logger.Info("executing the property " + scriptContext.Property?.prName + " from actions tab for enquiry " + filteredEnquiry.enCode);
                                             scriptContext.EmailApartmentVerification = scriptContext.VelbeVoEntities.EmailApartmentVerifications.FirstOrDefault(x => x.avEnquiryRef == filteredEnquiry.enCode && x.avPropertyId == scriptContext.PropertyId);
-                                            // LandlordChaseAudit is only set when a verification
-                                            // is found; otherwise it keeps the value from an
-                                            // earlier enquiry.
+                                            // LandlordChaseAudit is only looked up when a verification
+                                            // is found; otherwise it is cleared for this enquiry.
                                             if (scriptContext.EmailApartmentVerification != null)
                                                 scriptContext.LandlordChaseAudit = scriptContext.VelbeVoEntities.LandlordChaseAudits.FirstOrDefault(x => x.lc_VerificationId == scriptContext.EmailApartmentVerification.ID);
+                                            else
+                                                scriptContext.LandlordChaseAudit = null;
                                         }
                                         else
                                         {
@@ -101,10 +102,9 @@ namespace velbeVo.ContinuousService.Common.Models
                                             var programQuery = new velbeVoEntities().ProgramQueries.FirstOrDefault(x => x.pqProgramId == scriptContext.ProgramId);
                                             if (programQuery != null)
                                             {
-                                                // When the program is not running or is paused, only
-                                                // the context lookups are skipped; member.Execute
-                                                // below still runs for this enquiry, with Property
-                                                // and the other fields left from the previous one.
+                                                // When the program is not running or is paused, the
+                                                // context lookups and member.Execute below are
+                                                // skipped for this enquiry.
                                                 if (programQuery.pqIsRunning == true && programQuery.pqIsPaused != true)
                                                 {
                                                     scriptContext.Property = scriptContext.VelbeVoEntities.Properties.FirstOrDefault(x => x.prEnCode == filteredEnquiry.enCode);
@@ -112,10 +112,13 @@ namespace velbeVo.ContinuousService.Common.Models
                                                     scriptContext.EmailApartmentVerification = scriptContext.VelbeVoEntities.EmailApartmentVerifications.FirstOrDefault(x => x.avEnquiryRef == filteredEnquiry.enCode);
                                                     if (scriptContext.EmailApartmentVerification != null)
                                                         scriptContext.LandlordChaseAudit = scriptContext.VelbeVoEntities.LandlordChaseAudits.FirstOrDefault(x => x.lc_VerificationId == scriptContext.EmailApartmentVerification.ID);
+                                                    else
+                                                        scriptContext.LandlordChaseAudit = null;
                                                 }
                                                 else
                                                 {
                                                     _logger.Info("Exiting from ScriptEngineRunForEachEnquiry as the program query with id: " + programQuery.pqProgramId + " is not in running state");
+                                                    continue;
                                                 }
                                             }
                                         }
