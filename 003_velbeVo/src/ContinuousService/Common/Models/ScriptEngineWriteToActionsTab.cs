@@ -58,14 +58,11 @@ namespace velbeVo.ContinuousService.Common.Models
                             }
                             log.Info("logged in user is: " + scriptContext.LoggedInUser);
 
-                            // The "$CurrentDate$" marker switches the wording to "has sent". This
-                            // assignment overwrites the property, so on this node's next run Value
-                            // no longer equals the marker and the "has updated" wording with the
-                            // old timestamp is used.
+                            // The "$CurrentDate$" marker switches the wording to "has sent". The
+                            // configured Value is kept, so every run of this node uses that wording.
                             if (Value == "$CurrentDate$")
                             {
                                 log.Info("value in writeToActionsTab is: " + Value);
-                                Value = DateTime.Now.ToString();
                                 // The entry text carries a UTC time, e.g. "05 Mar 2024 14:07:09
                                 // UTC", while the record's own date and time fields use local
                                 // time.
