@@ -707,12 +707,12 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
 
                         if (inputText.EndsWith("$Enquiry$.$IsLandlordResponseSatisfactory$", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            // The commission text is stripped to digits before comparing, so "10%"
-                            // gives 10, which passes the "> 8" test. Text with no digits makes
-                            // int.Parse throw, and the raw input is returned. The apartment type
+                            // The commission text is stripped to digits and dots before comparing, so "10%"
+                            // gives 10, which passes the "> 8" test, and "7.5%" gives 7.5. Text with no digits makes
+                            // decimal.Parse throw, and the raw input is returned. The apartment type
                             // must also equal the one looked up for the enquiry.
                             if (_scriptContext.Property.prCommissionIncludedUpdated == true &&
-                                int.Parse(Regex.Replace(_scriptContext.Property.prCommissionIncluded, "[^\\d]", "")) > 8 &&
+                                decimal.Parse(Regex.Replace(_scriptContext.Property.prCommissionIncluded, "[^\\d.]", ""), System.Globalization.CultureInfo.InvariantCulture) > 8 &&
                                 ApartmentTypeService.GetApartmentType(_scriptContext.CurrentEnquiry.enEDApartmentTypeCode) == _scriptContext.Property.prApartmentType)
                             {
                                 return "True";
@@ -1255,9 +1255,10 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                             if (endIndex > 0)
                                 time = time.Substring(0, endIndex);
 
-                            // Only the hour part is used, so "9AM" resolves to "09:00". A value
-                            // with minutes such as "930AM" is read as 930 whole hours.
-                            var res = TimeSpan.FromHours(int.Parse(time)).ToString("hh':'mm");
+                            // Only the hour part is used, so "9AM" resolves to "09:00" and "12AM"
+                            // to "00:00". A value with minutes such as "930AM" is read as 930
+                            // whole hours, taken modulo 12.
+                            var res = TimeSpan.FromHours(int.Parse(time) % 12).ToString("hh':'mm");
                             log.Info("Resolved time = " + res);
                             return res;
                         }
@@ -1269,10 +1270,9 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                             if (endIndex > 0)
                                 time = time.Substring(0, endIndex);
 
-                            // PM adds 12 hours, so "3PM" resolves to "15:00". For "12PM", 24 hours
-                            // is one whole day, and the "hh" format shows only the hours part,
-                            // giving "00:00".
-                            var res = TimeSpan.FromHours(int.Parse(time) + 12).ToString("hh':'mm");
+                            // PM adds 12 hours, so "3PM" resolves to "15:00". For "12PM", the hour
+                            // is taken modulo 12 first, giving "12:00".
+                            var res = TimeSpan.FromHours(int.Parse(time) % 12 + 12).ToString("hh':'mm");
                             log.Info("Resolved time = " + res);
                             return res;
                         }
@@ -1771,31 +1771,31 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
 
                     if (landlordChaseAudit != null)
                     {
-                        // This has the same shape as LandlordChases. The second block is gated on
-                        // lc_Chase1, but it measures from lc_ClientProposalChase1.
-                        if (landlordChaseAudit.lc_Chase1 == null)
+                        // This has the same shape as LandlordChases, using the client proposal
+                        // send and chase times.
+                        if (landlordChaseAudit.lc_ClientProposalChase1 == null)
                         {
-                            if (landlordChaseAudit.lc_CheckAvailabilityDateSent != null)
+                            if (landlordChaseAudit.lc_ClientProposalDateSent != null)
                             {
                                 if (_scriptContext.DifferenceType.ToUpper().Contains("HRS"))
                                 {
-                                    result = (DateTime.Now - (DateTime)landlordChaseAudit.lc_CheckAvailabilityDateSent).Hours;
+                                    result = (DateTime.Now - (DateTime)landlordChaseAudit.lc_ClientProposalDateSent).Hours;
                                 }
 
                                 else if (_scriptContext.DifferenceType.ToUpper().Contains("MINS"))
                                 {
-                                    result = (DateTime.Now - (DateTime)landlordChaseAudit.lc_CheckAvailabilityDateSent).Minutes;
+                                    result = (DateTime.Now - (DateTime)landlordChaseAudit.lc_ClientProposalDateSent).Minutes;
                                 }
 
                                 else
                                 {
-                                    result = (DateTime.Now - (DateTime)landlordChaseAudit.lc_CheckAvailabilityDateSent).Minutes;
+                                    result = (DateTime.Now - (DateTime)landlordChaseAudit.lc_ClientProposalDateSent).Minutes;
                                 }
                             }
                         }
-                        if (landlordChaseAudit.lc_Chase2 == null)
+                        if (landlordChaseAudit.lc_ClientProposalChase2 == null)
                         {
-                            if (landlordChaseAudit.lc_Chase1 != null)
+                            if (landlordChaseAudit.lc_ClientProposalChase1 != null)
                             {
                                 // The HRS and MINS values are TimeSpan components, so a gap of 3 h
                                 // 5 min gives 3 or 5, not a total.
