@@ -330,10 +330,15 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                                     // An empty WebProxy is assigned to the request, replacing
                                     // whatever default proxy it would otherwise have.
                                     request.Proxy = new WebProxy();
-                                    var sr = new StreamReader(request.GetResponse().GetResponseStream());
+                                    string responseText;
+                                    using (var response = request.GetResponse())
+                                    using (var sr = new StreamReader(response.GetResponseStream()))
+                                    {
+                                        responseText = sr.ReadToEnd();
+                                    }
                                     enquiryLogger.Info("getting property details");
                                     var resultValue =
-                                        JsonConvert.DeserializeObject<PropertyJsonEntity>(sr.ReadToEnd().Trim());
+                                        JsonConvert.DeserializeObject<PropertyJsonEntity>(responseText.Trim());
                                     if (resultValue != null)
                                     {
                                         enquiryLogger.Info("property details are not null");
