@@ -8,6 +8,7 @@ using velbeVo.WindowsService.Services;
 using CommonServiceLocator;
 using SolrNet;
 using System;
+using System.Data.Entity;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -219,6 +220,12 @@ namespace velbeVo.ContinuousService.Common.Services
                         catch (Exception ex)
                         {
                             LoggingManager.Error("Error occured in enquiry foreach: " + ex);
+                            // Changes still pending from this enquiry are dropped so later saves
+                            // in the batch do not carry them.
+                            foreach (var entry in di.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
+                            {
+                                entry.State = EntityState.Detached;
+                            }
                         }
                     }
                     LoggingManager.Debug("Exited from SendAutomatedEmail Method");
