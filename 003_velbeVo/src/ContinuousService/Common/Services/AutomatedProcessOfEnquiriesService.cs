@@ -181,11 +181,11 @@ namespace velbeVo.ContinuousService.Common.Services
                     {
                         LoggingManager.Debug("Check availability was already sent to the landlord with enqref: " + enquiry.enCode + " and with property ref: " + property.prPropertyCode);
                         LoggingManager.Debug("Checking whether the landlord response is satisfied/not");
-                        // Every non-digit character is stripped before parsing. "10%" becomes 10
-                        // and passes; "8%" becomes 8 and fails. "8.5%" becomes 85 and passes. A
-                        // value with no digits makes int.Parse throw. The catch below logs it, and
-                        // neither branch runs on that pass.
-                        if (property.prCommissionIncludedUpdated == true && int.Parse(Regex.Replace(property.prCommissionIncluded, "[^\\d]", "")) > 8
+                        // Every character other than digits and the decimal point is stripped before
+                        // parsing. "10%" becomes 10 and passes; "8%" becomes 8 and fails. "8.5%" becomes
+                        // 8.5 and passes. A value with no digits makes decimal.Parse throw. The catch
+                        // below logs it, and neither branch runs on that pass.
+                        if (property.prCommissionIncludedUpdated == true && decimal.Parse(Regex.Replace(property.prCommissionIncluded, "[^\\d.]", ""), System.Globalization.CultureInfo.InvariantCulture) > 8
                             && (ApartmentTypeService.GetApartmentType(enquiry.enEDApartmentTypeCode) == property.prApartmentType))
                         {
                             LoggingManager.Debug("Satisfied with landlord response");
