@@ -59,6 +59,8 @@ namespace velbeVo.ContinuousService.Common.Services
 
                                 LoggingManager.Info($"started executing script {programName} at {DateTime.UtcNow.ToString("dd MMM yyyy HH:mm:ss")}");
 
+                                try
+                                {
                                 if (programQuery.pqProgramId.HasValue)
                                 {
                                     var scriptContext = new ScriptContext()
@@ -80,11 +82,16 @@ namespace velbeVo.ContinuousService.Common.Services
                                     scriptEngineService.ExecuteAutomatedJobs(programQuery.pqQuery, scriptContext);
                                     if (scriptContext.CanExecutableNow)
                                     {
-                                        // This is persisted by the SaveChanges on line 86 in the
-                                        // same context. When the script reports it cannot run now,
+                                        // This is persisted by the SaveChanges after the catch in
+                                        // the same context. When the script reports it cannot run now,
                                         // the next run date stays unchanged.
                                         programQuery.pqNextRunDate = scriptContext.UpdatedNextRunDate;
                                     }
+                                }
+                                }
+                                catch (Exception ex)
+                                {
+                                    LoggingManager.Error($"Error occurred while executing script {programName}: " + ex);
                                 }
 
                                 program.pgRun = false;
