@@ -82,6 +82,14 @@ namespace velbeVo.WindowsService.Services
 					catch (Exception ex)
 					{
 						LoggingManager.Error("Error occurred while applying ColorCoding for enquiry: " + enquiry.enCode.ToString() + "is" + ex);
+						try
+						{
+							velbeVoDb.Entry(enquiry).Reload();
+						}
+						catch (Exception reloadEx)
+						{
+							LoggingManager.Error("Error occurred while reloading enquiry: " + enquiry.enCode.ToString() + "is" + reloadEx);
+						}
 					}
 				}
 			}
