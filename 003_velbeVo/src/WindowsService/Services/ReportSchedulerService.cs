@@ -146,21 +146,22 @@ namespace velbeVo.WindowsService.Services
                         var recurNoOfDays = ConvertToInt(queryScheduleEntity.qs_da_RecurNoOfDays);
                         LoggingManager.Info("recurNoOfDays = " + recurNoOfDays);
                         // With a recurrence of 5 days and 10 days since the start, 10 % 5 = 0, so
-                        // the schedule runs. At 11 days it does not. A recurrence of 0 would throw
-                        // DivideByZeroException, so the value must be a positive whole number or
-                        // non-numeric. A non-numeric value gives null, and the every-weekday flag
-                        // then decides.
-                        if (recurNoOfDays != null && (noOfDaysFromStart % recurNoOfDays) == 0)
+                        // the schedule runs. At 11 days it does not. A recurrence of 0 is treated
+                        // like a missing value. A non-numeric value gives null, and the
+                        // every-weekday flag then decides.
+                        if (recurNoOfDays != null && recurNoOfDays != 0 && (noOfDaysFromStart % recurNoOfDays) == 0)
                         {
                             LoggingManager.Info("noOfDaysFromStart % recurNoOfDays == 0");
                             return true;
                         }
                         // This is reached only when the day count is not a multiple of the
                         // recurrence, or the recurrence is missing. When the flag is set, it
-                        // returns true whatever today's day of the week is.
+                        // returns true on Monday to Friday.
                         if (queryScheduleEntity.qs_da_EveryWeekDay.HasValue)
                         {
-                            if (queryScheduleEntity.qs_da_EveryWeekDay.Value)
+                            if (queryScheduleEntity.qs_da_EveryWeekDay.Value
+                                && DateTime.Today.DayOfWeek != DayOfWeek.Saturday
+                                && DateTime.Today.DayOfWeek != DayOfWeek.Sunday)
                             {
                                 LoggingManager.Info("queryScheduleEntity.qs_da_EveryWeekDay.HasValue && queryScheduleEntity.qs_da_EveryWeekDay.Value");
                                 return true;
