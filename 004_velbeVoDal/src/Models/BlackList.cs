@@ -20,7 +20,7 @@ namespace velbeVo.Dal.Models
 
         [DisplayName("Email")]
         [Required(ErrorMessage = "This property is mandatory")]
-        [StringLength(25, ErrorMessage = "Must not exceed 255 characters")]
+        [StringLength(255, ErrorMessage = "Must not exceed 255 characters")]
         public string blEmail { get; set; }
 
         [DisplayName("Status (L=Live, D=Deleted, I=Ignore)")]
