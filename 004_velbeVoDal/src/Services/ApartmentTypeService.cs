@@ -47,6 +47,7 @@ namespace velbeVo.Dal.Services
 
         public static velbeVo.Dal.Models.ApartmentType AddApartmentType(string enEDApartmentType)
         {
+            PopulateApartmentTypes();
             using (velbeVoEntities velbeVoEntities = new velbeVoLazyDisabledEntities())
             {
                 var newApartmentType = new ApartmentType()
