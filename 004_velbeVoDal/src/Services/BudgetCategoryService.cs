@@ -85,6 +85,7 @@ namespace velbeVo.Dal.Services
 
         public static Currency AddCurrency(string currencyName)
         {
+            PopulateCurrencyId();
             using (velbeVoEntities velbeVoEntities = new velbeVoLazyDisabledEntities())
             {
                 var currency = new Currency()
@@ -122,6 +123,7 @@ namespace velbeVo.Dal.Services
 
         public static velbeVo.Dal.Models.BudgetCategory AddBudgetCategeory(string enEDBudgetCategory)
         {
+            PopulateBudgetCategories();
             using (velbeVoEntities velbeVoEntities = new velbeVoLazyDisabledEntities())
             {
                 var newbudgetCategory = new BudgetCategory()
