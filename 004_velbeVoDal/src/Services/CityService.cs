@@ -59,6 +59,7 @@ namespace velbeVo.Dal.Services
         /// </summary>
         public static velbeVo.Dal.Models.City AddCity(int? enEdCountryCode, string enEdCityName)
         {
+            PopulateCities();
             using (velbeVoEntities velbeVoEntities = new velbeVoLazyDisabledEntities())
             {
                 var newCity = new City()
