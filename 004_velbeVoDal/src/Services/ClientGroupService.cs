@@ -73,7 +73,10 @@ namespace velbeVo.Dal.Services
                 velbeVoEntities.SaveChanges();
 
                 // Stays cached until ClearCache or process restart.
-                _clientGroups.Add(newClientGroup);
+                if (_clientGroups.Count == 0)
+                    PopulateClientGroups();
+                else
+                    _clientGroups.Add(newClientGroup);
 
                 return newClientGroup;
             }
