@@ -102,6 +102,7 @@ namespace velbeVo.Dal.Services
 
         public static Source AddSource(string enEDSource)
         {
+            PopulateSources();
             using (var context = new velbeVoLazyDisabledEntities())
             {
                 var source = new Source
