@@ -77,6 +77,10 @@ namespace velbeVo.Controllers
     [ValidateAntiForgeryToken]
     public ActionResult Create(GuestServiceReason guestServiceReason)
     {
+      if (!IsAdminCookie())
+      {
+        return RedirectToAction("Login", "Account");
+      }
       if (ModelState.IsValid)
       {
         try
@@ -172,6 +176,10 @@ namespace velbeVo.Controllers
     [ValidateAntiForgeryToken]
     public ActionResult Edit(GuestServiceReason guestServiceReason)
     {
+      if (!IsAdminCookie())
+      {
+        return RedirectToAction("Login", "Account");
+      }
       if (ModelState.IsValid)
       {
         try
@@ -232,6 +240,10 @@ namespace velbeVo.Controllers
     [ValidateAntiForgeryToken]
     public ActionResult DeleteConfirmed(int id)
     {
+      if (!IsAdminCookie())
+      {
+        return RedirectToAction("Login", "Account");
+      }
       try
       {
         LoggingManager.Debug("DeleteConfirmed GuestServiceReason of id: " + id);
@@ -251,6 +263,17 @@ namespace velbeVo.Controllers
         LoggingManager.Error(ex);
       }
       return RedirectToAction("Index");
+    }
+
+    private bool IsAdminCookie()
+    {
+      HttpCookie CheckCookie = Request.Cookies["Role"];
+      if (CheckCookie == null)
+      {
+        return false;
+      }
+      string RoleId = Server.HtmlEncode(CheckCookie.Values[0]);
+      return RoleId == "Admin" || RoleId == "SuperAdmin";
     }
   }
 }
