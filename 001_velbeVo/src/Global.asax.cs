@@ -35,6 +35,13 @@ namespace velbeVo
             {
                 Context.User = new GenericPrincipal(User.Identity, UserService.GetAllRolesOfUser(User.Identity.Name).ToArray());
             }
+
+            // The Role cookie that the screens check counts only when it names one of the signed-in user's roles.
+            var roleCookie = Request.Cookies["Role"];
+            if (roleCookie != null && !(User != null && User.Identity.IsAuthenticated && User.IsInRole(roleCookie.Value)))
+            {
+                Request.Cookies.Remove("Role");
+            }
         }
     }
 
