@@ -424,7 +424,7 @@ namespace velbeVo.Controllers
             try
             {
                 var cardNumber = Regex.Replace(enquiryDetails.CardNumber, @"\s+", "");
-                var cardDetails = enquiryDetails.CardholderName + "-" + enquiryDetails.CardhorderBillingAddress + "-" + enquiryDetails.CardType + "-" + cardNumber + "-" + enquiryDetails.ExpiryDate + "-" + enquiryDetails.SecurityCode;
+                var cardDetails = enquiryDetails.CardholderName + "-" + enquiryDetails.CardhorderBillingAddress + "-" + enquiryDetails.CardType + "-" + cardNumber + "-" + enquiryDetails.ExpiryDate + "-";
                 var encryptedValue = Encryption(cardDetails);
 
                 if (encryptedValue != null)
