@@ -187,7 +187,7 @@ namespace velbeVo.ContinuousService.Common.Entities
                         template = template.Replace("##FlightDate##", convertFiveStar_Flight_Date);
                         template = template.Replace("##ArrivalFrom##", enquiry.enECArrivingFrom);
                         template = template.Replace("##TransferRequired##", (!enquiry.enECTransferRequired.HasValue) ? "" : enquiry.enECTransferRequired.ToString());
-                        template = template.Replace("##TransferBookingInfo##", (!enquiry.enED1PrimaryContact.HasValue) ? "" : enquiry.enED1PrimaryContact.ToString());
+                        template = template.Replace("##TransferBookingInfo##", enquiry.enECTransferBookingInfo);
                         template = template.Replace("##LeadPassengerName##", enquiry.enTRTitle + " " + enquiry.enTRFirstName + " " + enquiry.enTRLastName);
                         template = template.Replace("##BookingNotes##", enquiry.enECBookingNotes);
                         template = template.Replace("##Salutation##", enquiry.enPrimarySalutation);
