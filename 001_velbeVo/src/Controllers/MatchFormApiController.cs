@@ -43,7 +43,7 @@ namespace velbeVo.Controllers
                                 details.Add(collectionDetails);
                             }
 
-                            var serialized = JsonConvert.SerializeObject(details);
+                            var serialized = JsonConvert.SerializeObject(details.Where(x => !string.Equals(x.FieldName, "CardNumber", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(x.FieldName, "SecurityCode", StringComparison.InvariantCultureIgnoreCase)).ToList());
                             var subject = "Booking details of FormSubmit method at " + DateTime.UtcNow.ToString("dd MMM yyyy HH:mm:ss");
                             LoggingManager.Info("subject is:" + subject);
                             SendBookingDetails(serialized, subject);
