@@ -12,6 +12,7 @@ using System.Data.Entity;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
@@ -113,7 +114,7 @@ namespace velbeVo.Controllers
                     {
                         if (resultJson.enCDTelephone1.ToUpper().Contains("FAX:"))
                         {
-                            string[] faxnoArray = resultJson.enCDTelephone1.Split(new string[] { "fax:" }, StringSplitOptions.None);
+                            string[] faxnoArray = Regex.Split(resultJson.enCDTelephone1, "fax:", RegexOptions.IgnoreCase);
                             resultJson.enCDTelephone1 = faxnoArray[0];
                             resultJson.enCDFaxNo = faxnoArray[1];
                         }
@@ -122,7 +123,7 @@ namespace velbeVo.Controllers
                     {
                         if (resultJson.enTRTelephone1.ToUpper().Contains("FAX:"))
                         {
-                            string[] faxnoArray = resultJson.enTRTelephone1.Split(new string[] { "fax:" }, StringSplitOptions.None);
+                            string[] faxnoArray = Regex.Split(resultJson.enTRTelephone1, "fax:", RegexOptions.IgnoreCase);
                             resultJson.enTRTelephone1 = faxnoArray[0];
                             resultJson.enTRFaxNo = faxnoArray[1];
                         }
