@@ -1039,7 +1039,7 @@ namespace velbeVo.WindowsService.Services
                             },
                             new SelectedColumns
                             {
-                                ColumnSelected = "enEDDesiredLocationInf"
+                                ColumnSelected = "enEDDesiredLocationInfo"
                             },
                             new SelectedColumns
                             {
