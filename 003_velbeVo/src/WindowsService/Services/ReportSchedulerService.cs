@@ -1386,11 +1386,11 @@ namespace velbeVo.WindowsService.Services
                     if (!Convert.IsDBNull(dr[i]))
                     {
                         string value = dr[i].ToString();
-                        // A value containing a comma is wrapped in double quotes so it stays one
-                        // field. Its content is written as it is.
-                        if (value.Contains(','))
+                        // A value containing a comma or a double quote is wrapped in double quotes
+                        // so it stays one field, with each double quote inside it doubled.
+                        if (value.Contains(',') || value.Contains('"'))
                         {
-                            value = "\"" + value + "\"";
+                            value = "\"" + value.Replace("\"", "\"\"") + "\"";
                             sw.Write(value);
                         }
                         else if (value.Contains("\n"))
