@@ -188,7 +188,8 @@ namespace velbeVo.Tests
                 {
                     pqProgramId = programId, pqRunIntialized = true, pqIsRunning = true, pqIsPaused = false, pqUserId = 1,
                     pqQuery = "<Run><Schedule Frequency=\"1\" Time=\"00:00\"><RunForEachEnquiry Token=\"" + ConfigurationManager.AppSettings["ScriptToken"] + "\">" +
-                              "<Filters><Equals><Operand>velbeVoEnqRef</Operand><Operand>" + enCode + "</Operand></Equals></Filters>" +
+                              "<Filters><Equals><Operand>velbeVoEnqRef</Operand><Operand>" + enCode + "</Operand></Equals>" +
+                              "<Equals><Operand>SourceEqualsTo</Operand><Operand>ALL,DEFAULT</Operand></Equals></Filters>" +
                               "<Update TableName=\"Enquiry\" ColumnName=\"enManualStatus\" ValueToBeUpdated=\"Chased\" />" +
                               "<WriteToLog ColumnName=\"enManualStatus\" ColumnBeforeUpdate=\"New\" UpdatedColumnValue=\"Chased\" />" +
                               "</RunForEachEnquiry></Schedule></Run>"

@@ -57,6 +57,8 @@ namespace velbeVo.Tests
 
             var assigned = search.SearchAndGetResults(new EnquirySearchInputEntity { SearchText = last, usFullName = "admin" });
             Assert.Equal(2, assigned.SearchResultsEnquiriesCount);
+            var anyUser = search.SearchAndGetResults(new EnquirySearchInputEntity { SearchText = last, usFullName = "All Users,No User" });
+            Assert.Equal(3, anyUser.SearchResultsEnquiriesCount);
             var byCode = search.SearchAndGetResults(new EnquirySearchInputEntity { SearchText = third.ToString(), enNewStatus = true });
             Assert.Equal(last, Assert.Single(byCode.EnquirySearchResults).EnCdLastName);
 

@@ -306,8 +306,14 @@ namespace velbeVo.Tests
             var name = Unique("Renamed");
             using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
                 Assert.Contains("Success", web.PostAsync("MatchFormApi/FormSubmit", new FormUrlEncodedContent(new Dictionary<string, string>
-                    { { "Token", Token }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name } })).Result.Content.ReadAsStringAsync().Result);
+                    { { "Token", Token }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name }, { "CardNumber", "4111 1111 1111 1111" } })).Result.Content.ReadAsStringAsync().Result);
             Assert.Contains("\"enquiry_enCDLastName\": \"" + name + "\"", System.IO.File.ReadAllText("/var/tmp/velbevo/solr/enquiries/" + enCode + ".json"));
+            using (var db = new velbeVoEntities())
+            {
+                var bookingDetails = db.EmailSends.Where(e => e.seSubject.StartsWith("Booking details") && e.seBody.Contains(name)).Select(e => e.seBody).ToList();
+                Assert.NotEmpty(bookingDetails);
+                Assert.DoesNotContain(bookingDetails, body => body.Contains("4111"));
+            }
         }
 
         [Fact]
