@@ -72,7 +72,7 @@ namespace velbeVo.ContinuousService.Common.Services
                                         VelbeVoEntities = dataContext,
                                         ProgramName = programName
                                     };
-                                    // The filter on line 39 already requires this flag to be true.
+                                    // The query of program queries above already requires this flag to be true.
                                     if (programQuery.pqRunIntialized != null)
                                     {
                                         scriptContext.RunInitialized = programQuery.pqRunIntialized.Value;
@@ -400,7 +400,7 @@ namespace velbeVo.ContinuousService.Common.Services
 
                                     var enquiryObj = dataContext.Enquiries.FirstOrDefault(x => x.enCode == enquiry.enCode);
 
-                                    // The check at line 346 ignores case, but this rewrite needs
+                                    // The check at the top of this method ignores case, but this rewrite needs
                                     // the exact spelling. templateType stays rewritten for all
                                     // later enquiries in the loop.
                                     if (templateType == "$AssigneeEmailTemplate$")
