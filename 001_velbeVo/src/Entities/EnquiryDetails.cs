@@ -447,7 +447,7 @@ namespace velbeVo.Entities
                     template = template.Replace("##FlightDate##", enquiry.enECFlightDateFormat?.Replace(" 00:00", ""));
                     template = template.Replace("##ArrivalFrom##", enquiry.enECArrivingFrom);
                     template = template.Replace("##TransferRequired##", !enquiry.enECTransferRequired.HasValue ? "" : enquiry.enECTransferRequired.ToString());
-                    template = template.Replace("##TransferBookingInfo##", Convert.ToString(enquiry.enECTransferBookingInfo));
+                    template = template.Replace("##TransferBookingInfo##", enquiry.enECTransferBookingInfo);
                     template = template.Replace("##LeadPassengerName##", enquiry.enTRTitle + " " + enquiry.enTRFirstName + " " + enquiry.enTRLastName);
                     template = template.Replace("##BookingNotes##", enquiry.enECBookingNotes);
                     template = template.Replace("##Salutation##", enquiry.enPrimarySalutation);
