@@ -61,33 +61,33 @@ namespace velbeVo.ContinuousService.Common.Services
 
                                 try
                                 {
-                                if (programQuery.pqProgramId.HasValue)
-                                {
-                                    var scriptContext = new ScriptContext()
+                                    if (programQuery.pqProgramId.HasValue)
                                     {
-                                        ProgramId = programQuery.pqProgramId.Value,
-                                        CurrentProgramQuery = null,
-                                        NextRunDate = programQuery.pqNextRunDate ?? DateTime.MinValue,
-                                        AllEnquiries = allEnquiries,
-                                        VelbeVoEntities = dataContext,
-                                        ProgramName = programName
-                                    };
-                                    // The query of program queries above already requires this flag to be true.
-                                    if (programQuery.pqRunIntialized != null)
-                                    {
-                                        scriptContext.RunInitialized = programQuery.pqRunIntialized.Value;
-                                    }
+                                        var scriptContext = new ScriptContext()
+                                        {
+                                            ProgramId = programQuery.pqProgramId.Value,
+                                            CurrentProgramQuery = null,
+                                            NextRunDate = programQuery.pqNextRunDate ?? DateTime.MinValue,
+                                            AllEnquiries = allEnquiries,
+                                            VelbeVoEntities = dataContext,
+                                            ProgramName = programName
+                                        };
+                                        // The query of program queries above already requires this flag to be true.
+                                        if (programQuery.pqRunIntialized != null)
+                                        {
+                                            scriptContext.RunInitialized = programQuery.pqRunIntialized.Value;
+                                        }
 
-                                    var scriptEngineService = new ScriptEngineService();
-                                    scriptEngineService.ExecuteAutomatedJobs(programQuery.pqQuery, scriptContext);
-                                    if (scriptContext.CanExecutableNow)
-                                    {
-                                        // This is persisted by the SaveChanges after the catch in
-                                        // the same context. When the script reports it cannot run now,
-                                        // the next run date stays unchanged.
-                                        programQuery.pqNextRunDate = scriptContext.UpdatedNextRunDate;
+                                        var scriptEngineService = new ScriptEngineService();
+                                        scriptEngineService.ExecuteAutomatedJobs(programQuery.pqQuery, scriptContext);
+                                        if (scriptContext.CanExecutableNow)
+                                        {
+                                            // This is persisted by the SaveChanges after the catch in
+                                            // the same context. When the script reports it cannot run now,
+                                            // the next run date stays unchanged.
+                                            programQuery.pqNextRunDate = scriptContext.UpdatedNextRunDate;
+                                        }
                                     }
-                                }
                                 }
                                 catch (Exception ex)
                                 {
