@@ -513,9 +513,9 @@ namespace velbeVo.Entities
                 if (userQueryClientEntity.enArrivalValue == "last month")
                 {
                     DateTime today = DateTime.Now;
-                    DateTime firstOfThisMonth = today.AddDays(1 - today.Day).AddMonths(-1);
-                    DateTime lastDayOfTheMonth = firstOfThisMonth.AddMonths(1).AddDays(-1);
-                    minArrivalDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
+                    DateTime firstOfLastMonth = today.AddDays(1 - today.Day).AddMonths(-1);
+                    DateTime lastDayOfTheMonth = firstOfLastMonth.AddMonths(1).AddDays(-1);
+                    minArrivalDate = Utilities.GetTheDateTimeParsed(firstOfLastMonth.ToString("dd-MM-yyyy"));
                     maxArrivalDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
                 }
 
@@ -669,9 +669,9 @@ namespace velbeVo.Entities
                 if (userQueryClientEntity.enDepartureValue == "last month")
                 {
                     DateTime today = DateTime.Now;
-                    DateTime firstOfThisMonth = today.AddDays(1 - today.Day).AddMonths(-1);
-                    DateTime lastDayOfTheMonth = firstOfThisMonth.AddMonths(1).AddDays(-1);
-                    minDepartureDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
+                    DateTime firstOfLastMonth = today.AddDays(1 - today.Day).AddMonths(-1);
+                    DateTime lastDayOfTheMonth = firstOfLastMonth.AddMonths(1).AddDays(-1);
+                    minDepartureDate = Utilities.GetTheDateTimeParsed(firstOfLastMonth.ToString("dd-MM-yyyy"));
                     maxDepartureDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
                 }
 
@@ -824,9 +824,9 @@ namespace velbeVo.Entities
                 if (userQueryClientEntity.enClosedDateValue == "last month")
                 {
                     DateTime today = DateTime.Now;
-                    DateTime firstOfThisMonth = today.AddDays(1 - today.Day).AddMonths(-1);
-                    DateTime lastDayOfTheMonth = firstOfThisMonth.AddMonths(1).AddDays(-1);
-                    minClosedDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
+                    DateTime firstOfLastMonth = today.AddDays(1 - today.Day).AddMonths(-1);
+                    DateTime lastDayOfTheMonth = firstOfLastMonth.AddMonths(1).AddDays(-1);
+                    minClosedDate = Utilities.GetTheDateTimeParsed(firstOfLastMonth.ToString("dd-MM-yyyy"));
                     maxClosedDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
                 }
 
@@ -979,9 +979,9 @@ namespace velbeVo.Entities
                 if (userQueryClientEntity.enDateAddedvalue == "last month")
                 {
                     DateTime today = DateTime.Now;
-                    DateTime firstOfThisMonth = today.AddDays(1 - today.Day).AddMonths(-1);
-                    DateTime lastDayOfTheMonth = firstOfThisMonth.AddMonths(1).AddDays(-1);
-                    minAddedDate = Utilities.GetTheDateTimeParsed(firstOfThisMonth.ToString("dd-MM-yyyy"));
+                    DateTime firstOfLastMonth = today.AddDays(1 - today.Day).AddMonths(-1);
+                    DateTime lastDayOfTheMonth = firstOfLastMonth.AddMonths(1).AddDays(-1);
+                    minAddedDate = Utilities.GetTheDateTimeParsed(firstOfLastMonth.ToString("dd-MM-yyyy"));
                     maxAddedDate = Utilities.GetTheDateTimeParsed(lastDayOfTheMonth.ToString("dd-MM-yyyy"));
                 }
 
