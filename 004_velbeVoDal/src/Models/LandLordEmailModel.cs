@@ -107,73 +107,73 @@ namespace velbeVo.Dal.Models
         {
             // Each AppendLine ends its entry with Environment.NewLine, so the result ends with a
             // trailing newline.
-            StringBuilder cz = new StringBuilder();
-            cz.AppendLine("ID=" + this.ID.ToString());
+            StringBuilder text = new StringBuilder();
+            text.AppendLine("ID=" + this.ID.ToString());
             // Joining a null string with + gives an empty string, not an exception. A missing
             // address or subject therefore prints as a bare "name=" line.
-            cz.AppendLine("avFrom=" + avFrom);
-            cz.AppendLine("avDisplayTo=" + avDisplayTo);
-            cz.AppendLine("avTo=" + avTo);
-            cz.AppendLine("avCC=" + avCC);
-            cz.AppendLine("avBCC=" + avBCC);
-            cz.AppendLine("avSubject=" + avSubject);
+            text.AppendLine("avFrom=" + avFrom);
+            text.AppendLine("avDisplayTo=" + avDisplayTo);
+            text.AppendLine("avTo=" + avTo);
+            text.AppendLine("avCC=" + avCC);
+            text.AppendLine("avBCC=" + avBCC);
+            text.AppendLine("avSubject=" + avSubject);
             // The whole body is written unchanged. It may hold line breaks of its own, so one
             // field can span several output lines and the text cannot be read back as one
             // "name=value" pair per line.
-            cz.AppendLine("avBody=" + avBody);
-            cz.AppendLine("avAttachments=" + avAttachments);
-            cz.AppendLine("avEnquiryRef=" + avEnquiryRef.ToString());
-            cz.AppendLine("avDraft=" + avDraft.ToString());
-            cz.AppendLine("avActionRequired=" + avActionRequired.ToString());
-            cz.AppendLine("avUserAssigned=" + avUserAssigned);
+            text.AppendLine("avBody=" + avBody);
+            text.AppendLine("avAttachments=" + avAttachments);
+            text.AppendLine("avEnquiryRef=" + avEnquiryRef.ToString());
+            text.AppendLine("avDraft=" + avDraft.ToString());
+            text.AppendLine("avActionRequired=" + avActionRequired.ToString());
+            text.AppendLine("avUserAssigned=" + avUserAssigned);
             // A nullable value with no value converts to an empty string, so an unset date prints
             // as "avDateSent=" with nothing after it. The same holds for every DateTime? and int?
             // line below.
-            cz.AppendLine("avDateSent=" + avDateSent.ToString());
-            cz.AppendLine("avPageName=" + avPageName);
-            cz.AppendLine("avDateFrom=" + avDateFrom.ToString());
-            cz.AppendLine("avDateTo=" + avDateTo.ToString());
-            cz.AppendLine("avDateHeldUntil=" + avDateHeldUntil.ToString());
-            cz.AppendLine("avDateAccepted=" + avDateAccepted.ToString());
-            cz.AppendLine("avTimeAccepted=" + avTimeAccepted.ToString());
-            cz.AppendLine("avDayRate=" + avDayRate);
-            cz.AppendLine("avCancellationPolicy=" + avCancellationPolicy);
-            cz.AppendLine("avComments=" + avComments);
-            cz.AppendLine("avPropertyName=" + avPropertyName);
-            cz.AppendLine("avAlternativeAccommodation=" + avAlternativeAccommodation);
-            cz.AppendLine("avTCAccepted=" + avTCAccepted.ToString());
-            cz.AppendLine("avLandLordEmailAddress=" + avLandLordEmailAddress);
-            cz.AppendLine("avPropertyId=" + avPropertyId.ToString());
-            cz.AppendLine("prEncode=" + prEncode.ToString());
-            cz.AppendLine("prLongDescription=" + prLongDescription);
-            cz.AppendLine("prOfferDetails=" + prOfferDetails);
-            cz.AppendLine("prTaxIncluded=" + prTaxIncluded);
-            cz.AppendLine("enEDLeadPassengerName=" + enEDLeadPassengerName);
-            cz.AppendLine("coName=" + coName);
-            cz.AppendLine("coCity=" + coCity);
-            cz.AppendLine("enEDTotalPassengers=" + enEDTotalPassengers);
-            cz.AppendLine("enEDDateOfArrival=" + enEDDateOfArrival.ToString());
-            cz.AppendLine("enEDDepartureDate=" + enEDDepartureDate.ToString());
-            cz.AppendLine("enEDNights=" + enEDNights.ToString());
-            cz.AppendLine("atDescription=" + atDescription);
-            cz.AppendLine("atDescriptionWhenOther=" + atDescriptionWhenOther);
-            cz.AppendLine("prTaxAppliedAllNights=" + prTaxAppliedAllNights);
-            cz.AppendLine("prTaxNotes=" + prTaxNotes);
-            cz.AppendLine("prCommissionIncluded=" + prCommissionIncluded);
-            cz.AppendLine("prCommissionIncludedWhenOther=" + prCommissionIncludedWhenOther);
-            cz.AppendLine("prHolderName=" + prHolderName);
-            cz.AppendLine("prInternalReference=" + prInternalReference);
-            cz.AppendLine("prTelephoneNumber=" + prTelephoneNumber);
-            cz.AppendLine("prCurrency=" + prCurrency);
-            cz.AppendLine("prTaxRate=" + prTaxRate);
-            cz.AppendLine("prLowestRate=" + prLowestRate);
-            cz.AppendLine("enEDApartmentType=" + enEDApartmentType);
-            cz.AppendLine("enEDTimeOfArrival=" + enEDTimeOfArrival);
-            cz.AppendLine("bcDescription=" + bcDescription);
-            cz.AppendLine("seFrom=" + seFrom);
-            cz.AppendLine("heldUntilInDays=" + heldUntilInDays);
+            text.AppendLine("avDateSent=" + avDateSent.ToString());
+            text.AppendLine("avPageName=" + avPageName);
+            text.AppendLine("avDateFrom=" + avDateFrom.ToString());
+            text.AppendLine("avDateTo=" + avDateTo.ToString());
+            text.AppendLine("avDateHeldUntil=" + avDateHeldUntil.ToString());
+            text.AppendLine("avDateAccepted=" + avDateAccepted.ToString());
+            text.AppendLine("avTimeAccepted=" + avTimeAccepted.ToString());
+            text.AppendLine("avDayRate=" + avDayRate);
+            text.AppendLine("avCancellationPolicy=" + avCancellationPolicy);
+            text.AppendLine("avComments=" + avComments);
+            text.AppendLine("avPropertyName=" + avPropertyName);
+            text.AppendLine("avAlternativeAccommodation=" + avAlternativeAccommodation);
+            text.AppendLine("avTCAccepted=" + avTCAccepted.ToString());
+            text.AppendLine("avLandLordEmailAddress=" + avLandLordEmailAddress);
+            text.AppendLine("avPropertyId=" + avPropertyId.ToString());
+            text.AppendLine("prEncode=" + prEncode.ToString());
+            text.AppendLine("prLongDescription=" + prLongDescription);
+            text.AppendLine("prOfferDetails=" + prOfferDetails);
+            text.AppendLine("prTaxIncluded=" + prTaxIncluded);
+            text.AppendLine("enEDLeadPassengerName=" + enEDLeadPassengerName);
+            text.AppendLine("coName=" + coName);
+            text.AppendLine("coCity=" + coCity);
+            text.AppendLine("enEDTotalPassengers=" + enEDTotalPassengers);
+            text.AppendLine("enEDDateOfArrival=" + enEDDateOfArrival.ToString());
+            text.AppendLine("enEDDepartureDate=" + enEDDepartureDate.ToString());
+            text.AppendLine("enEDNights=" + enEDNights.ToString());
+            text.AppendLine("atDescription=" + atDescription);
+            text.AppendLine("atDescriptionWhenOther=" + atDescriptionWhenOther);
+            text.AppendLine("prTaxAppliedAllNights=" + prTaxAppliedAllNights);
+            text.AppendLine("prTaxNotes=" + prTaxNotes);
+            text.AppendLine("prCommissionIncluded=" + prCommissionIncluded);
+            text.AppendLine("prCommissionIncludedWhenOther=" + prCommissionIncludedWhenOther);
+            text.AppendLine("prHolderName=" + prHolderName);
+            text.AppendLine("prInternalReference=" + prInternalReference);
+            text.AppendLine("prTelephoneNumber=" + prTelephoneNumber);
+            text.AppendLine("prCurrency=" + prCurrency);
+            text.AppendLine("prTaxRate=" + prTaxRate);
+            text.AppendLine("prLowestRate=" + prLowestRate);
+            text.AppendLine("enEDApartmentType=" + enEDApartmentType);
+            text.AppendLine("enEDTimeOfArrival=" + enEDTimeOfArrival);
+            text.AppendLine("bcDescription=" + bcDescription);
+            text.AppendLine("seFrom=" + seFrom);
+            text.AppendLine("heldUntilInDays=" + heldUntilInDays);
 
-            return cz.ToString();
+            return text.ToString();
         }
 
     }
