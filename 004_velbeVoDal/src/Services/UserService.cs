@@ -13,11 +13,11 @@ namespace velbeVo.Dal.Services
         public static IList<string> Login(string userName, string password)
         {
             RefreshAllRoles();
-            string storedProcName = "SELECT * FROM Users where usCode=@usCode AND usPassword=@usPassword AND usStatus='L'";
+            string query = "SELECT * FROM Users where usCode=@usCode AND usPassword=@usPassword AND usStatus='L'";
             using (SqlConnection connection = new SqlConnection(ConnectionString))
             {
                 connection.Open();
-                using (SqlCommand command = new SqlCommand(storedProcName, connection))
+                using (SqlCommand command = new SqlCommand(query, connection))
                 {
                     command.Parameters.AddWithValue("usCode", userName);
                     command.Parameters.AddWithValue("usPassword", password);
