@@ -13,7 +13,7 @@ namespace velbeVo.Dal.Services
     {
         private static readonly Object Obj = new Object();
         private static ConcurrentBag<BudgetCategory> _budgetCategories= new ConcurrentBag<BudgetCategory>();
-        private static ConcurrentBag<Currency> _currencyName = new ConcurrentBag<Currency>();
+        private static ConcurrentBag<Currency> _currencies = new ConcurrentBag<Currency>();
 
         static void PopulateBudgetCategories()
         {
@@ -31,9 +31,9 @@ namespace velbeVo.Dal.Services
         }
 
         /// <summary>
-        /// Reloads currencies on every call, with no empty check, unlike PopulateCurrencyId.
+        /// Reloads currencies on every call, with no empty check, unlike PopulateCurrencies.
         /// </summary>
-        private static void PopulateCurrencyCategories()
+        private static void ReloadCurrencies()
         {
             lock (Obj)
             {
@@ -41,20 +41,20 @@ namespace velbeVo.Dal.Services
                 // try to load after disposal.
                 using (velbeVoEntities db = new velbeVoEntities())
                 {
-                    _currencyName = new ConcurrentBag<Currency>(db.Currencies.ToList());
+                    _currencies = new ConcurrentBag<Currency>(db.Currencies.ToList());
                 }
             }
         }
 
-        private static void PopulateCurrencyId()
+        private static void PopulateCurrencies()
         {
-            if (_currencyName.Count == 0)
+            if (_currencies.Count == 0)
             {
                 lock (Obj)
                 {
                     using (velbeVoEntities db = new velbeVoEntities())
                     {
-                        _currencyName =
+                        _currencies =
                             new ConcurrentBag<Currency>(db.Currencies.ToList());
                     }
                 }
@@ -72,20 +72,20 @@ namespace velbeVo.Dal.Services
         /// </summary>
         public static string GetCurrencyName(Int32? enEDBudgetCurrency)
         {
-            PopulateCurrencyCategories();
-            return _currencyName.Where(x => x.cu_Id == enEDBudgetCurrency).Select(x => x.cu_Currencies).FirstOrDefault();
+            ReloadCurrencies();
+            return _currencies.Where(x => x.cu_Id == enEDBudgetCurrency).Select(x => x.cu_Currencies).FirstOrDefault();
         }
 
         public static int GetCurrencyId(string currencyName)
         {
-            PopulateCurrencyId();
+            PopulateCurrencies();
             // Returns 0 when no currency has this name, so 0 means "not found" to callers.
-            return _currencyName.Where(x => x.cu_Currencies == currencyName).Select(x => x.cu_Id).FirstOrDefault();
+            return _currencies.Where(x => x.cu_Currencies == currencyName).Select(x => x.cu_Id).FirstOrDefault();
         }
 
         public static Currency AddCurrency(string currencyName)
         {
-            PopulateCurrencyId();
+            PopulateCurrencies();
             using (velbeVoEntities velbeVoEntities = new velbeVoLazyDisabledEntities())
             {
                 var currency = new Currency()
@@ -97,7 +97,7 @@ namespace velbeVo.Dal.Services
 
                 // If another thread reloads the cache concurrently, this addition can be lost with
                 // the replaced bag.
-                _currencyName.Add(currency);
+                _currencies.Add(currency);
 
                 return currency;
             }
