@@ -39,10 +39,10 @@ namespace velbeVo.ContinuousService.Common.Models
         public override void Execute(ScriptContext scriptContext)
         {
             var enCode = int.Parse(EnquiryReference);
-            // count is decremented per copy while count1 keeps the requested number for the
+            // count is decremented per copy while requestedCount keeps the requested number for the
             // summary record; a zero or negative count makes no copies.
             int count = int.Parse(DuplicatesCount);
-            var count1 = int.Parse(DuplicatesCount);
+            var requestedCount = int.Parse(DuplicatesCount);
             var username = "AutoUser";
             // Comma-separated "#code" list of the new enquiries, e.g. "#501, #502" after two
             // copies, written into the summary tracking record.
@@ -124,20 +124,20 @@ namespace velbeVo.ContinuousService.Common.Models
                     // Tracking failures are caught and logged inside InsertTrackingEntries, so
                     // they do not stop the copy.
                     InsertTrackingEntries(enquiry.enCode, enq.enCode, username);
-                    var enquiry1 = db.Enquiries.FirstOrDefault(x => x.enCode == enquiry.enCode);
+                    var savedCopy = db.Enquiries.FirstOrDefault(x => x.enCode == enquiry.enCode);
                     // Properties are read from the source enquiry, so every copy gets the same set
                     // of proposals, not copies of copies.
                     var properties = db.Properties.Where(x => x.prEnCode == enq.enCode).ToList();
-                    if (enquiry1 != null)
+                    if (savedCopy != null)
                     {
                         // The first entry has no leading separator; later ones are appended as ",
                         // #code".
-                        enquiries = enquiries == "" ? "#" + enquiry1.enCode.ToString() : enquiries + ", #" + enquiry1.enCode.ToString();
+                        enquiries = enquiries == "" ? "#" + savedCopy.enCode.ToString() : enquiries + ", #" + savedCopy.enCode.ToString();
                         foreach (var prop in properties)
                         {
                             var property = new Dal.Models.Property()
                             {
-                                prEnCode = enquiry1.enCode,
+                                prEnCode = savedCopy.enCode,
                                 prCurrentProposal = prop.prCurrentProposal,
                                 prTASID = prop.prTASID,
                                 prFiveWinID = prop.prFiveWinID,
@@ -209,8 +209,8 @@ namespace velbeVo.ContinuousService.Common.Models
                         }
                         var service = new SolrService();
                         // The copy is indexed only after its properties are saved.
-                        service.AddEnquiry(enquiry1.enCode);
-                        // count only goes down when the re-read copy is found; if enquiry1 were
+                        service.AddEnquiry(savedCopy.enCode);
+                        // count only goes down when the re-read copy is found; if savedCopy were
                         // null the loop would make another copy on the next pass.
                         count--;
                     }
@@ -222,9 +222,9 @@ namespace velbeVo.ContinuousService.Common.Models
                 }
             }
 
-            // Reports the requested count (count1), not the number actually created, against the
+            // Reports the requested count (requestedCount), not the number actually created, against the
             // source enquiry.
-            PostDuplicateTrackingEntry(enquiries, enCode, count1, username);
+            PostDuplicateTrackingEntry(enquiries, enCode, requestedCount, username);
         }
         /// <summary>
         /// Writes one summary tracking record on the source enquiry; exceptions are logged and

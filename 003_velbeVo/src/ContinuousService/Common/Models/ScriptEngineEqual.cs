@@ -123,10 +123,10 @@ namespace velbeVo.ContinuousService.Common.Models
                         {
                             // Each reference is looked up separately, so the result follows list
                             // order, and a reference given twice appears twice.
-                            var FirstEnquiry = scriptContext.AllEnquiries.FirstOrDefault(x => x.enCode == enquiry);
-                            if (FirstEnquiry != null)
+                            var matchedEnquiry = scriptContext.AllEnquiries.FirstOrDefault(x => x.enCode == enquiry);
+                            if (matchedEnquiry != null)
                             {
-                                enquiries.Add(FirstEnquiry);
+                                enquiries.Add(matchedEnquiry);
                             }
                             else
                             {
@@ -240,11 +240,11 @@ namespace velbeVo.ContinuousService.Common.Models
                             {
                                 // A null AllEnquiries makes this List constructor throw, and the
                                 // catch then nulls the set.
-                                foreach (var filteredSource in new List<Enquiry>(allEnquiries?.Where(x => x.enEDSourceCode == sourceCode)))
+                                foreach (var sourceEnquiry in new List<Enquiry>(allEnquiries?.Where(x => x.enEDSourceCode == sourceCode)))
                                 {
-                                    if (filteredSource != null && !enquiries.Contains(filteredSource))
+                                    if (sourceEnquiry != null && !enquiries.Contains(sourceEnquiry))
                                     {
-                                        enquiries.Add(filteredSource);
+                                        enquiries.Add(sourceEnquiry);
                                     }
                                 }
                                 scriptContext.AllEnquiries = enquiries.ToList().AsQueryable();
@@ -272,11 +272,11 @@ namespace velbeVo.ContinuousService.Common.Models
                             {
                                 // Successive exclusions stack, so "A,B" keeps enquiries whose
                                 // source is neither A nor B.
-                                foreach (var filteredSource in new List<Enquiry>(scriptContext.AllEnquiries?.Where(x => x.enEDSourceCode != sourceCode)))
+                                foreach (var sourceEnquiry in new List<Enquiry>(scriptContext.AllEnquiries?.Where(x => x.enEDSourceCode != sourceCode)))
                                 {
-                                    if (filteredSource != null)
+                                    if (sourceEnquiry != null)
                                     {
-                                        enquiries.Add(filteredSource);
+                                        enquiries.Add(sourceEnquiry);
                                     }
                                 }
                                 scriptContext.AllEnquiries = enquiries.ToList().AsQueryable();

@@ -21,10 +21,10 @@ namespace velbeVo.ContinuousService.Common.Models
         public ScriptEngineExcludeDate(XmlNode xmlNode, Action<string, int> saveAuditRecord)
             : base(xmlNode, saveAuditRecord)
         {
-            var fieldValueSource = xmlNode.Attributes?["PropertyType"];
-            if (fieldValueSource != null)
+            var propertyTypeAttribute = xmlNode.Attributes?["PropertyType"];
+            if (propertyTypeAttribute != null)
             {
-                _propertyType = fieldValueSource.Value;
+                _propertyType = propertyTypeAttribute.Value;
             }
         }
         public override void Execute(ScriptContext scriptContext)

@@ -30,7 +30,7 @@ namespace velbeVo.ContinuousService.Common.Models
             {
                 scriptContext.LoggedInUser = "Auto User";
             }
-            var filteringEnquiries = Children.Where(x => (x is ScriptEngineFilters)).ToList();
+            var filterNodes = Children.Where(x => (x is ScriptEngineFilters)).ToList();
             // A missing or empty Token attribute never runs any child; it only logs and writes an
             // audit record against the program.
             if (!string.IsNullOrEmpty(Token))
@@ -46,19 +46,19 @@ namespace velbeVo.ContinuousService.Common.Models
                         // Filter children all run first, whatever their position among the
                         // children, so that FilteredEnquiries is filled before any other child
                         // reads it.
-                        foreach (var x in filteringEnquiries)
+                        foreach (var x in filterNodes)
                         {
                             _logger.Debug($"Started Executing Filtering - the Child of Script Engine Service with Order Number :: {x.OrderNumber}");
                             x.Execute(scriptContext);
                             _logger.Debug($"Fininshed Executing Filtering - the Child of Script Engine Service with Order Number :: {x.OrderNumber}");
                         }
 
-                        var MembersOfNode = Children.Where(x => !(x is ScriptEngineFilters)).ToList();
+                        var otherNodes = Children.Where(x => !(x is ScriptEngineFilters)).ToList();
                         _logger.Info("running script engine for fetched enquiries");
                         // The loop is child-outer, enquiry-inner: each non-filter child runs over
                         // every filtered enquiry before the next child starts, not all children
                         // per enquiry.
-                        foreach (var member in MembersOfNode)
+                        foreach (var member in otherNodes)
                         {
                             try
                             {

@@ -35,7 +35,7 @@ namespace velbeVo.ContinuousService.Common.Models
             {
                 scriptContext.LoggedInUser = "Auto User";
             }
-            List<IScriptEngineNode> IScriptEngineNodeList = Children.Where(x => x is ScriptEngineFilters).ToList();
+            List<IScriptEngineNode> filterNodes = Children.Where(x => x is ScriptEngineFilters).ToList();
             if (!string.IsNullOrEmpty(Token))
             {
                 try
@@ -47,7 +47,7 @@ namespace velbeVo.ContinuousService.Common.Models
                     {
                         // Filters must run before the other children because they fill
                         // FilteredEmails and FilteredEnquiries, which the loops below read.
-                        foreach (var child in IScriptEngineNodeList)
+                        foreach (var child in filterNodes)
                         {
                             logger.Debug(string.Format("Started Executing Filtering - the Child of Script Engine Service with Order Number :: {0}", child.OrderNumber));
                             child.Execute(scriptContext);

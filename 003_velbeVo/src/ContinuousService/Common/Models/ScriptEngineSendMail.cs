@@ -84,10 +84,10 @@ namespace velbeVo.ContinuousService.Common.Models
                 // A program with no ProgramQueries row does nothing and logs nothing. Only a row
                 // that is running and not paused lets the step continue, so pausing the query
                 // stops further mail on the next step.
-                var isRecordExists = new velbeVoEntities().ProgramQueries.FirstOrDefault(x => x.pqProgramId == scriptContext.ProgramId);
-                if (isRecordExists != null)
+                var programQuery = new velbeVoEntities().ProgramQueries.FirstOrDefault(x => x.pqProgramId == scriptContext.ProgramId);
+                if (programQuery != null)
                 {
-                    if (isRecordExists.pqIsRunning == true && isRecordExists.pqIsPaused != true)
+                    if (programQuery.pqIsRunning == true && programQuery.pqIsPaused != true)
                     {
                         // The templated mail depends on FilteredEnquiries being non-null, while
                         // SendEmail itself only checks the current enquiry and template.
@@ -109,7 +109,7 @@ namespace velbeVo.ContinuousService.Common.Models
                     }
                     else
                     {
-                        log.Info("Exiting from ScriptEngineSendMail as query with id: " + isRecordExists.pqProgramId + " is not in running state");
+                        log.Info("Exiting from ScriptEngineSendMail as query with id: " + programQuery.pqProgramId + " is not in running state");
                     }
                 }
 
@@ -254,7 +254,7 @@ namespace velbeVo.ContinuousService.Common.Models
                                     // automated flag is cleared.
                                     var emailMessage = "Email  " + toAddress + " is in blacked emails list. So mail hasn't send and opening the enqref: " + currentEnquiry.enCode;
                                     saveAuditRecord(emailMessage, programId);
-                                    var scriptErrorLog = new EmailSend
+                                    var alertEmail = new EmailSend
                                     {
                                         seFrom = AppSettings.StrDefaultFromEmailAddress,
                                         seTo = ConfigurationManager.AppSettings["ScriptToAddress"],
@@ -263,7 +263,7 @@ namespace velbeVo.ContinuousService.Common.Models
                                         seSubject = "Enq: #<" + currentEnquiry.enCode + ">#",
                                         seBody = "Please process the enquiry ref: #" + currentEnquiry.enCode + " manually as the email address " + toAddress + " is blacklisted"
                                     };
-                                    context.EmailSends.Add(scriptErrorLog);
+                                    context.EmailSends.Add(alertEmail);
 
                                     // The enquiry is modified here, but only this context is
                                     // saved. The flag is persisted only if the enquiry is tracked
@@ -277,7 +277,7 @@ namespace velbeVo.ContinuousService.Common.Models
                                 log.Info("ToAddress is invalid" + toAddress);
                                 // The guest's subject and body are forwarded to staff so the
                                 // content can be sent by hand.
-                                var scriptErrorLog = new EmailSend
+                                var alertEmail = new EmailSend
                                 {
                                     seFrom = AppSettings.StrDefaultFromEmailAddress,
                                     seTo = ConfigurationManager.AppSettings["FivewinNotificationMail"],
@@ -287,7 +287,7 @@ namespace velbeVo.ContinuousService.Common.Models
                                     seBody = "Unable to send mail to - " + toAddress + ". Please process the mail manually \n"
                                              + template.etTemplate
                                 };
-                                context.EmailSends.Add(scriptErrorLog);
+                                context.EmailSends.Add(alertEmail);
                                 context.SaveChanges();
 
                             }
@@ -329,8 +329,8 @@ namespace velbeVo.ContinuousService.Common.Models
 
                     // This only checks that the row exists. The running and paused checks were
                     // already made by Execute.
-                    var isQueryExists = context.ProgramQueries.FirstOrDefault(x => x.pqProgramId == programId);
-                    if (isQueryExists != null)
+                    var programQuery = context.ProgramQueries.FirstOrDefault(x => x.pqProgramId == programId);
+                    if (programQuery != null)
                     {
                         log.Debug("toAddress : " + toAddress);
                         if (!string.IsNullOrWhiteSpace(toAddress))

@@ -43,8 +43,8 @@ namespace velbeVo.ContinuousService.Common.Models
                     log.Info("Column is: " + Action);
                     log.Info("Value is: " + Value);
 
-                    var isRecordExists = new velbeVoEntities().ProgramQueries.FirstOrDefault(x => x.pqProgramId == scriptContext.ProgramId);
-                    if (isRecordExists != null && isRecordExists.pqIsRunning == true && isRecordExists.pqIsPaused != true)
+                    var programQuery = new velbeVoEntities().ProgramQueries.FirstOrDefault(x => x.pqProgramId == scriptContext.ProgramId);
+                    if (programQuery != null && programQuery.pqIsRunning == true && programQuery.pqIsPaused != true)
                     {
                         if (scriptContext.CurrentEnquiry != null)
                         {

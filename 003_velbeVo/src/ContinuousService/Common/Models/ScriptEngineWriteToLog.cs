@@ -31,7 +31,7 @@ namespace velbeVo.ContinuousService.Common.Models
             {
                 logger.Info("Entered into ScriptEngine WriteToLog");
                 var resolutionService = new ResolutionService(scriptContext);
-                var value1 = resolutionService.Resolve(ColumnBeforeUpdate);
+                var valueBeforeUpdate = resolutionService.Resolve(ColumnBeforeUpdate);
                 if (UpdatedColumnValue == "$CurrentDate$")
                 {
                     UpdatedColumnValue = DateTime.Now.ToString();
@@ -44,7 +44,7 @@ namespace velbeVo.ContinuousService.Common.Models
                         string message;
                         logger.Info("started executing ScriptEngineWriteToLog");
                         ProgramAudit programAudit;
-                        if (value1 == " ")
+                        if (valueBeforeUpdate == " ")
                         {
                             if (scriptContext.LoggedInUser == null)
                             {
@@ -71,11 +71,11 @@ namespace velbeVo.ContinuousService.Common.Models
                             {
                                 scriptContext.LoggedInUser = "Auto User";
                             }
-                            message = scriptContext.LoggedInUser.ToUpper() + " has updated the column " + ColumnName + " from " + value1 + " to " +
+                            message = scriptContext.LoggedInUser.ToUpper() + " has updated the column " + ColumnName + " from " + valueBeforeUpdate + " to " +
                                       UpdatedColumnValue + " for enquiry " + scriptContext.CurrentEnquiry.enCode + " at " + DateTime.Now;
                             programAudit = new ProgramAudit()
                             {
-                                paDescription = scriptContext.LoggedInUser.ToUpper() + " has updated the column " + ColumnName + " from " + value1 + " to " +
+                                paDescription = scriptContext.LoggedInUser.ToUpper() + " has updated the column " + ColumnName + " from " + valueBeforeUpdate + " to " +
                                                 UpdatedColumnValue + " for enquiry " + scriptContext.CurrentEnquiry.enCode,
                                 paCreatedDate = DateTime.Now,
                                 paProgramId = scriptContext.ProgramId

@@ -53,7 +53,7 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
             return false;
         }
     }
-    public class ExecuteOnConditionService1
+    public class ExecuteOnConditionService
     {
         public bool CanExecute(XmlNode xmlDocumentFirstChild, ScriptContext scriptContext, Action<string> action)
         {

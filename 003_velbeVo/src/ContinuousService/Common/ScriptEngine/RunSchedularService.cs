@@ -19,10 +19,10 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
         {
             // Frequency and Time are resolved against the current context, so their values can
             // come from the script rather than being fixed in the markup.
-            ResolutionService resoultionService = new ResolutionService(scriptContext);
+            ResolutionService resolutionService = new ResolutionService(scriptContext);
 
-            string scheduleFrequency = resoultionService.Resolve(xmlNode, "Frequency");
-            string scheduleTime = resoultionService.Resolve(xmlNode, "Time");
+            string scheduleFrequency = resolutionService.Resolve(xmlNode, "Frequency");
+            string scheduleTime = resolutionService.Resolve(xmlNode, "Time");
 
             ILog logger = LogManager.GetLogger("ScriptsLog");
 
