@@ -105,7 +105,7 @@ namespace velbeVo.ContinuousService.Common.Services
         static string _processedFolderId = string.Empty;
         static string _spamFolderId = string.Empty;
         static string _duplicateFolderId = string.Empty;
-        private ExchangeService _initializeExchangeService;
+        private ExchangeService _exchangeService;
         private Folder _rootfolder;
         private ISolrOperations<EnquirySolrEntity> _solr;
 
@@ -114,7 +114,7 @@ namespace velbeVo.ContinuousService.Common.Services
             LoggingManager.Info("EmailsReceiver: ping at ..." + System.DateTime.Now.ToString("h:mm:ss tt"));
 
             var offset = 0;
-            var pv = 0;
+            var intDuplicate = 0;
 
             try
             {
@@ -128,10 +128,10 @@ namespace velbeVo.ContinuousService.Common.Services
 
                 FetchFolderIdentifiersIfNotAlreadyExist();
 
-                var findResults = Retry.Do(() => ReadEmails(offset, _initializeExchangeService), TimeSpan.FromSeconds(10),
+                var findResults = Retry.Do(() => ReadEmails(offset, _exchangeService), TimeSpan.FromSeconds(10),
                     20);
                 LoggingManager.Info("Found " + findResults.Items.Count + " emails.");
-                var emailMessages = findResults.Items.Select(item => GetEmailMessage(_initializeExchangeService, item));
+                var emailMessages = findResults.Items.Select(item => GetEmailMessage(_exchangeService, item));
                 
                 foreach (var emailMessage in emailMessages)
                 {
@@ -220,11 +220,11 @@ namespace velbeVo.ContinuousService.Common.Services
                            var isValidDuplicate = IsValidDuplicateEmail(datArrivalDate, country);
                            LoadClient(intCountryCode, intTimeZone);
                            LoadTraveller(intCountryCode, intTimeZone);
-                           enquiryReference = LoadEnquiryIntoVelbevo(isValidDuplicate, pv, strTimeAdded, intCountryCode,
+                           enquiryReference = LoadEnquiryIntoVelbevo(isValidDuplicate, intDuplicate, strTimeAdded, intCountryCode,
                                intTimeZone,
                                intSourceCode, intCityCode, datArrivalDate, datDepartureDate, intNights, intAdults, intPax,
                                intChildren, intApartmentTypeCode, intBudgetCategoryCode, emailHash);
-                           var emailSend = SendAcknowledgementMail(_initializeExchangeService, enquiryReference, country,
+                           var emailSend = SendAcknowledgementMail(_exchangeService, enquiryReference, country,
                                intSourceCode);
 
                            InsertTrackingRecords(datNextActionDate, strNextActionTime, emailMessage, enquiryReference, emailSend, emailMessageSubject);
@@ -1562,18 +1562,18 @@ namespace velbeVo.ContinuousService.Common.Services
                 TraceEnabled = false,
                 TraceFlags = TraceFlags.All
             };
-            _initializeExchangeService = emailService;
+            _exchangeService = emailService;
             try
             {
-                _initializeExchangeService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                _exchangeService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
             }
             catch (AutodiscoverLocalException ex)
             {
-                _initializeExchangeService.Url = new Uri(@"https://connect.emailsrvr.com");
+                _exchangeService.Url = new Uri(@"https://connect.emailsrvr.com");
                 LoggingManager.Error(ex);
             }
 
-            return _initializeExchangeService;
+            return _exchangeService;
         }
 
         private void LoadClient(int countryCode, int timeZone)
@@ -2244,7 +2244,7 @@ namespace velbeVo.ContinuousService.Common.Services
                                     if (!string.IsNullOrWhiteSpace(sourceCodeName) && !string.IsNullOrEmpty(strSource))
                                     {
 
-                                        var isMatching = new Regex(sourceCodeName).Match(strSource);
+                                        var sourceMatch = new Regex(sourceCodeName).Match(strSource);
                                         var isSourceSame = Regex.Match(sourceCodeName, "^" + strSource + "$").Success;
                                         if (isSourceSame)
                                         {
@@ -2253,7 +2253,7 @@ namespace velbeVo.ContinuousService.Common.Services
                                             strSubject = sqldDataReader[3].ToString();
                                             isExactMatch = true;
                                         }
-                                        else if (isMatching.Success)
+                                        else if (sourceMatch.Success)
                                         {
                                             LoggingManager.Debug("Source Match Success");
                                             strBody = sqldDataReader[2].ToString();

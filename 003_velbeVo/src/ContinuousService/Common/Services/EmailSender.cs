@@ -23,7 +23,7 @@ namespace velbeVo.ContinuousService.Common.Services
     public class EmailSender
     {
         private CloudStorageAccount _storageAccount;
-        private ExchangeService _initializeExchangeService;
+        private ExchangeService _exchangeService;
 
         public void SendEmails()
         {
@@ -36,7 +36,7 @@ namespace velbeVo.ContinuousService.Common.Services
                 // the bind are retried up to 50 times, 1 ms apart. If every attempt fails, control
                 // jumps to the outermost catch, which writes a marker file, and no email is
                 // processed in this run. InitializeExchangeService also stores the service in
-                // _initializeExchangeService, and every EmailMessage below is created on that
+                // _exchangeService, and every EmailMessage below is created on that
                 // stored instance.
                 Retry.Do(() => Folder.Bind(Retry.Do(InitializeExchangeService, TimeSpan.FromMilliseconds(1), 50), WellKnownFolderName.MsgFolderRoot), TimeSpan.FromMilliseconds(1), 50).Load();
 
@@ -89,13 +89,13 @@ namespace velbeVo.ContinuousService.Common.Services
                                 var timeNow = DateTime.Now.AddHours(2).ToString("h:mm tt");
                                 LoggingManager.Info("InitializeExchangeService");
                                 LoggingManager.Info("Email Subject is: " + strSubject + " at " + DateTime.UtcNow.ToString("dd MMM yyyy HH:mm:ss"));
-                                var email = new EmailMessage(_initializeExchangeService);
+                                var email = new EmailMessage(_exchangeService);
                                 if (strCameFrom == "no_reply@noreply-mailer.example")
                                 {
                                     // The credentials are set on the shared service the message
                                     // was built on. Each branch overwrites them, so the account
                                     // chosen for one row never carries over to the next.
-                                    _initializeExchangeService.Credentials = new WebCredentials(AppSettings.StrNoReplyEmail, AppSettings.StrNoReplyPassword);
+                                    _exchangeService.Credentials = new WebCredentials(AppSettings.StrNoReplyEmail, AppSettings.StrNoReplyPassword);
                                     strDallaviaDisplayFrom = strCameFrom;
                                 }
                                 else if (strCameFrom == "unattendedmailbox@unattended-mailbox.example")
@@ -103,7 +103,7 @@ namespace velbeVo.ContinuousService.Common.Services
                                     var strdontReplyEmail = ConfigurationManager.AppSettings["DontReplyEmail"];
                                     var strdontReplyPassword = ConfigurationManager.AppSettings["DontReplyPassword"];
 
-                                    _initializeExchangeService.Credentials = new WebCredentials(strdontReplyEmail, strdontReplyPassword);
+                                    _exchangeService.Credentials = new WebCredentials(strdontReplyEmail, strdontReplyPassword);
                                     strDallaviaDisplayFrom = strCameFrom;
                                 }
                                 else
@@ -111,7 +111,7 @@ namespace velbeVo.ContinuousService.Common.Services
                                     // Any other sender is sent from, and shown as, the configured
                                     // default account. strDallaviaDisplayFrom then keeps its
                                     // initial value.
-                                    _initializeExchangeService.Credentials = new WebCredentials(AppSettings.StrEmailExchangeEmail, AppSettings.StrEmailExchangePassword);
+                                    _exchangeService.Credentials = new WebCredentials(AppSettings.StrEmailExchangeEmail, AppSettings.StrEmailExchangePassword);
                                     strCameFrom = AppSettings.StrEmailExchangeEmail;
                                 }
                                 
@@ -194,9 +194,9 @@ namespace velbeVo.ContinuousService.Common.Services
                                             // by the decoded name. If one attachment fails to
                                             // download, only that attachment is logged and left
                                             // out, and the message is still sent without it.
-                                            var filetBlob = ConfigurationManager.AppSettings["ImagePath"] + fileName;
-                                            var filetBlobContent = ReadDataFromUrl(filetBlob);
-                                            email.Attachments.AddFileAttachment(fileName, filetBlobContent);
+                                            var fileUrl = ConfigurationManager.AppSettings["ImagePath"] + fileName;
+                                            var fileContent = ReadDataFromUrl(fileUrl);
+                                            email.Attachments.AddFileAttachment(fileName, fileContent);
                                         }
                                     }
                                     catch (Exception ex)
@@ -594,7 +594,7 @@ namespace velbeVo.ContinuousService.Common.Services
         /// </summary>
         ExchangeService InitializeExchangeService()
         {
-            _initializeExchangeService = new ExchangeService(ExchangeVersion.Exchange2007_SP1)
+            _exchangeService = new ExchangeService(ExchangeVersion.Exchange2007_SP1)
             {
                 Credentials = new WebCredentials(AppSettings.StrEmailExchangeEmail, AppSettings.StrEmailExchangePassword),
                 TraceEnabled = false,
@@ -602,15 +602,15 @@ namespace velbeVo.ContinuousService.Common.Services
             };
             try
             {
-                _initializeExchangeService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                _exchangeService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
             }
             catch (AutodiscoverLocalException)
             {
-                _initializeExchangeService.Url = new Uri("https://autodiscover.emailsrvr.com");
+                _exchangeService.Url = new Uri("https://autodiscover.emailsrvr.com");
                 LoggingManager.Info("Autodiscover...");
             }
 
-            return (_initializeExchangeService);
+            return (_exchangeService);
         }
 
         /// <summary>
