@@ -108,7 +108,7 @@ namespace velbeVo.ContinuousService.Common.Entities
                     // page.
                     var pageName = GetRandomString(50);
                     var cityname = CityService.GetCityName(enquiry.enEDCityCode);
-                    var countrycode = CountryService.GetCountryName(enquiry.enEDCountryCode);
+                    var countryName = CountryService.GetCountryName(enquiry.enEDCountryCode);
 
                     if (!string.IsNullOrWhiteSpace(template))
                     {
@@ -178,7 +178,7 @@ namespace velbeVo.ContinuousService.Common.Entities
                         // Arrival and departure are written as two-digit month, day and year, such
                         // as "MMddyy". They go through ToString and Parse, so this step depends on
                         // the current culture round-tripping the value.
-                        template = template.Replace("##PropertiesSearchUrl##", ConfigurationManager.AppSettings["TasUrl"] + "/search/" + countrycode + "/" + cityname + "#/adults-" + enquiry.enEDNoAdultPassengers + "/arrival-" + DateTime.Parse(enquiry.enEDDateOfArrival.ToString()).ToString("MMddyy") + "_and_departure-" + DateTime.Parse(enquiry.enEDDepartureDate.ToString()).ToString("MMddyy"));
+                        template = template.Replace("##PropertiesSearchUrl##", ConfigurationManager.AppSettings["TasUrl"] + "/search/" + countryName + "/" + cityname + "#/adults-" + enquiry.enEDNoAdultPassengers + "/arrival-" + DateTime.Parse(enquiry.enEDDateOfArrival.ToString()).ToString("MMddyy") + "_and_departure-" + DateTime.Parse(enquiry.enEDDepartureDate.ToString()).ToString("MMddyy"));
                         template = template.Replace("##PropertyChainName##", property.prChainName);
                     }
                     // EmailAddress is the Reservations contact's e-mail. It is empty when the
@@ -512,18 +512,18 @@ namespace velbeVo.ContinuousService.Common.Entities
                         // Only templates with status "L" that have a source are considered.
                         if (template.etSoCode != null && sourceName != null && template.etStatus == "L")
                         {
-                            var str1 = SourceService.GetSourceName(template.etSoCode).ToUpper();
-                            if (str1.Any())
+                            var templateSourceName = SourceService.GetSourceName(template.etSoCode).ToUpper();
+                            if (templateSourceName.Any())
                             {
                                 // The template's source name is used as a regex pattern against
                                 // the enquiry's source name. For a partial match, the pattern only
                                 // needs to occur somewhere in the name.
-                                var match = new System.Text.RegularExpressions.Regex(str1).Match(sourceName);
+                                var match = new System.Text.RegularExpressions.Regex(templateSourceName).Match(sourceName);
 
                                 // Here the roles are reversed: the enquiry's source name is the
                                 // pattern and must match the whole template source name. If names
                                 // contain regex characters, they are read as pattern syntax.
-                                if (System.Text.RegularExpressions.Regex.Match(str1, "^" + sourceName + "$").Success)
+                                if (System.Text.RegularExpressions.Regex.Match(templateSourceName, "^" + sourceName + "$").Success)
                                 {
                                     LoggingManager.Debug("Source exact Match Success");
                                     Id = template.ID;

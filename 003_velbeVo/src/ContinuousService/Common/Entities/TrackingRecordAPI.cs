@@ -58,14 +58,14 @@ namespace velbeVo.ContinuousService.Common.Entities
                         // Keys not found in RequestKeys are dropped without a log entry.
                         if (requestKeyId != null && userReqId != null)
                         {
-                            var nuw = new RequestParameter
+                            var requestParameter = new RequestParameter
                             {
                                 rpRequestKey = (int)requestKeyId,
                                 rpRequestValue = pair.Value,
                                 rpUserRequestID = (int)userReqId
                             };
 
-                            context.RequestParameters.Add(nuw);
+                            context.RequestParameters.Add(requestParameter);
                             // Each parameter is saved on its own, so a failure part way keeps the
                             // earlier parameters.
                             context.SaveChanges();

@@ -269,9 +269,9 @@ namespace velbeVo.ContinuousService.Common.Models
                     {
                         // Convert.ToInt32 of a null count gives 0, so Take yields nothing. A
                         // non-numeric count throws and ends the whole method.
-                        var listOfIdses = JsonConvert.DeserializeObject<List<ListOfIds>>(streamReader.ReadToEnd()).Take(Convert.ToInt32(scriptContext.PropertiesCount));
+                        var propertyIds = JsonConvert.DeserializeObject<List<ListOfIds>>(streamReader.ReadToEnd()).Take(Convert.ToInt32(scriptContext.PropertiesCount));
                         log.Info("processing properties list...");
-                        foreach (var item in listOfIdses)
+                        foreach (var item in propertyIds)
                         {
                             // Each property has its own try, so one failed detail lookup skips
                             // only that property and the loop goes on.

@@ -25,15 +25,15 @@ namespace velbeVo.ContinuousService.Common.Services
             {
                 LoggingManager.Debug("Entered into SendAutomatedEmail Method");
 
-                using (var di = new velbeVo.Dal.velbeVoLazyDisabledEntities())
+                using (var db = new velbeVo.Dal.velbeVoLazyDisabledEntities())
                 {
                     // Loaded fully up front so later SaveChanges calls on the same context do not
                     // run while this result set is still being read.
-                    var GetActionRequiredEnquiriesDetails = di.GetActionRequiredEnquiries().ToList();
+                    var actionRequiredEnquiries = db.GetActionRequiredEnquiries().ToList();
                     
-                    LoggingManager.Debug("Enquiry Details Count is " + GetActionRequiredEnquiriesDetails.Count.ToString());
+                    LoggingManager.Debug("Enquiry Details Count is " + actionRequiredEnquiries.Count.ToString());
                     
-                    foreach (var enquiry in GetActionRequiredEnquiriesDetails)
+                    foreach (var enquiry in actionRequiredEnquiries)
                     {
                         // Each enquiry has its own try block. A failure on one enquiry is logged
                         // and the loop moves on, so one bad row never stops the rest of the batch.
@@ -46,7 +46,7 @@ namespace velbeVo.ContinuousService.Common.Services
                             var SourceName = SourceService.GetSourceName(enquiry.enEDSourceCode).ToUpper();
                             // This query runs again for every enquiry. Filtering on status "L" and
                             // on the source happens in memory in the loop below.
-                            var EmailTemplateDetails = di.EmailTemplates.Where(x => x.etTemplateType.ToUpper().Trim() == "ASSIGNEE EMAIL").ToList();
+                            var EmailTemplateDetails = db.EmailTemplates.Where(x => x.etTemplateType.ToUpper().Trim() == "ASSIGNEE EMAIL").ToList();
 
                             // An exact source match ends the search at once. A partial match only
                             // records its template and keeps looking, so a later exact match can
@@ -95,7 +95,7 @@ namespace velbeVo.ContinuousService.Common.Services
                             {
                                 // Stays null if the user code has no matching row. The message
                                 // then goes to the reservations team address.
-                                EmailID = di.Users.FirstOrDefault(x => x.usCode == user)?.usEmailAddress;
+                                EmailID = db.Users.FirstOrDefault(x => x.usCode == user)?.usEmailAddress;
                             }
 
                             // A matched template that is blank is treated the same as no match,
@@ -130,7 +130,7 @@ namespace velbeVo.ContinuousService.Common.Services
                                 // the source named "DEFAULT". If none exists, the body stays null
                                 // and the message is still queued with an empty body.
                                 int? soDefaultCode = SourceService.GetSourceId("DEFAULT");
-                                EmailTemplateDescription = di.EmailTemplates.FirstOrDefault(x => x.etSoCode == (soDefaultCode) && x.etTemplateType.ToUpper() == "ASSIGNEE EMAIL" && x.etStatus == "L")?.etTemplate;
+                                EmailTemplateDescription = db.EmailTemplates.FirstOrDefault(x => x.etSoCode == (soDefaultCode) && x.etTemplateType.ToUpper() == "ASSIGNEE EMAIL" && x.etStatus == "L")?.etTemplate;
 
                                 if (!String.IsNullOrWhiteSpace(EmailTemplateDescription))
                                 {
@@ -173,10 +173,10 @@ namespace velbeVo.ContinuousService.Common.Services
                                     seDisplayTo = EmailID,
                                     seTo = EmailID
                                 };
-                                di.EmailSends.Add(emailSend);
+                                db.EmailSends.Add(emailSend);
                                 // Saved before the status change. If the status update below
                                 // fails, this message is already queued and stays queued.
-                                di.SaveChanges();
+                                db.SaveChanges();
                                 LoggingManager.Debug("Email was sent successfully to the Assignee " + user);
                             }
                             else
@@ -193,8 +193,8 @@ namespace velbeVo.ContinuousService.Common.Services
                                     seDisplayTo = "res@reservations.example",
                                     seTo = "res@reservations.example"
                                 };
-                                di.EmailSends.Add(emailSend);
-                                di.SaveChanges();
+                                db.EmailSends.Add(emailSend);
+                                db.SaveChanges();
                                 LoggingManager.Debug("Email was sent successfully to the Resteam");
                             }
                                                        
@@ -202,14 +202,14 @@ namespace velbeVo.ContinuousService.Common.Services
                             // Looked up again through the same context so the status change is
                             // tracked and saved. The stored-procedure result is not an entity that
                             // can be updated.
-                            var dbEnquiry = di.Enquiries.FirstOrDefault(x => x.enCode == enquiry.enCode);
+                            var dbEnquiry = db.Enquiries.FirstOrDefault(x => x.enCode == enquiry.enCode);
                             if (dbEnquiry != null)
                             {
                                 dbEnquiry.enManualStatus = "Urgent Action Required";
                                 // The status and progress are set on every pass. If the enquiry is
                                 // still action-required in the next run, it gets another message.
                                 dbEnquiry.enProgress = "70";
-                                di.SaveChanges();
+                                db.SaveChanges();
                                 LoggingManager.Debug("Manual status updated successfully");
                                 _solr = ServiceLocator.Current.GetInstance<ISolrOperations<EnquirySolrEntity>>();
                                 // Re-indexed only after the status is saved, so the search copy
@@ -222,7 +222,7 @@ namespace velbeVo.ContinuousService.Common.Services
                             LoggingManager.Error("Error occured in enquiry foreach: " + ex);
                             // Changes still pending from this enquiry are dropped so later saves
                             // in the batch do not carry them.
-                            foreach (var entry in di.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
+                            foreach (var entry in db.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
                             {
                                 entry.State = EntityState.Detached;
                             }

@@ -569,7 +569,7 @@ namespace velbeVo.ContinuousService.Common.Services
 
                     EmailTemplate matchedTemplate = new EmailTemplate();
 
-                    bool isTrue = false;
+                    bool isExactMatch = false;
                     foreach (EmailTemplate template in emailTemplates)
                     {
                         // Only templates with status "L" that are tied to a source are considered.
@@ -585,14 +585,14 @@ namespace velbeVo.ContinuousService.Common.Services
                                 // BOOKING". Regex characters in either string act as pattern
                                 // syntax.
                                 var localreg = new System.Text.RegularExpressions.Regex(sourceName);
-                                var matchess = localreg.Match(sourceCode);
+                                var match = localreg.Match(sourceCode);
                                 if (System.Text.RegularExpressions.Regex.Match(sourceName, @"^" + sourceCode + "$").Success)
                                 {
                                     LoggingManager.Debug("Source exact Match Success");
                                     matchedTemplate = template;
-                                    isTrue = true;
+                                    isExactMatch = true;
                                 }
-                                else if (matchess.Success)
+                                else if (match.Success)
                                 {
                                     LoggingManager.Debug("Source Match Success");
                                     matchedTemplate = template;
@@ -601,7 +601,7 @@ namespace velbeVo.ContinuousService.Common.Services
                         }
                         // An exact match stops the search. A partial match is kept but the search
                         // goes on, so the last partial match wins unless an exact one is found.
-                        if (isTrue)
+                        if (isExactMatch)
                         {
                             break;
                         }
