@@ -39,7 +39,7 @@ namespace velbeVo.ContinuousService.Common.Models
         public override void Execute(ScriptContext scriptContext)
         {
             var enCode = int.Parse(EnquiryReference);
-            // count is decremented per copy while requestedCount keeps the requested number for the
+            // count is decremented per copy, so requestedCount - count is the number made, for the
             // summary record; a zero or negative count makes no copies.
             int count = int.Parse(DuplicatesCount);
             var requestedCount = int.Parse(DuplicatesCount);
@@ -222,9 +222,8 @@ namespace velbeVo.ContinuousService.Common.Models
                 }
             }
 
-            // Reports the requested count (requestedCount), not the number actually created, against the
-            // source enquiry.
-            PostDuplicateTrackingEntry(enquiries, enCode, requestedCount, username);
+            // Reports the number actually created against the source enquiry.
+            PostDuplicateTrackingEntry(enquiries, enCode, requestedCount - count, username);
         }
         /// <summary>
         /// Writes one summary tracking record on the source enquiry; exceptions are logged and
