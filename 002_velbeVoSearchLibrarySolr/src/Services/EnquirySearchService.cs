@@ -116,7 +116,7 @@ namespace velbeVo.SearchLibrary.Solr.Services
                     if (allUsers.FirstOrDefault(x => x.Contains("All Users")) != null)
                     {
                         var fullName = "[* TO *]";
-                        usSolrQuery = (AbstractSolrQuery)(new SolrQueryByField("enquiry_enEDUserAssigned", fullName) { Quoted = false }).Not();
+                        usSolrQuery = (new SolrQueryByField("enquiry_enEDUserAssigned", fullName) { Quoted = false }).Not();
 
                     }
 
@@ -1388,7 +1388,7 @@ namespace velbeVo.SearchLibrary.Solr.Services
             var all = _solr.Query(allQuery, options);
 
             enquiriesSearchResults.EnquirySearchResults = all.ToList();
-            enquiriesSearchResults.SearchResultsEnquiriesCount = (int)all.NumFound;
+            enquiriesSearchResults.SearchResultsEnquiriesCount = all.NumFound;
             return enquiriesSearchResults;
         }
 

@@ -33,8 +33,7 @@ namespace velbeVo.WindowsService.Services
                     LoggingManager.Info(querySchedule.ToString());
                     // A schedule that is not due today is skipped before its audits are read, so
                     // non-due schedules make no audit query.
-                    var scheduleRunToday = ScheduleRunToday(querySchedule);
-                    if (!scheduleRunToday)
+                    if (!ScheduleRunToday(querySchedule))
                     {
                         LoggingManager.Debug("Schedule not supposed to run today.");
                         continue;
@@ -1440,8 +1439,7 @@ namespace velbeVo.WindowsService.Services
                             Common.Utilities.ConvertToString(enquiry.EnEdTimeNextAction)),
                         enManualStatus = enquiry.EnEdManualStatus
                     };
-                    var value = enquiry.EnCode;
-                    enEntity.enCode = value.ToString();
+                    enEntity.enCode = enquiry.EnCode.ToString();
                     enEntity.usFullName = UserService.GetUserFullName(
                         Common.Utilities.ConvertToString(enquiry.EnEdUserAssigned != null ? enquiry.EnEdUserAssigned.FirstOrDefault() : ""));
                     enEntity.enClientName = enquiry.EnCdClientName;
@@ -1586,8 +1584,7 @@ namespace velbeVo.WindowsService.Services
                     enquiryResultEntity.Add(enEntity);
                 }
 
-                var tables = new { allEnquiries = new List<ExpandoObject>() };
-                var allEnquiryResults = tables.allEnquiries;
+                var allEnquiryResults = new List<ExpandoObject>();
 
                 foreach (var enquiry in enquiryResultEntity)
                 {

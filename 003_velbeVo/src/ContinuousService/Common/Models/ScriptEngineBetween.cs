@@ -25,10 +25,9 @@ namespace velbeVo.ContinuousService.Common.Models
             var reverse = xmlNode.Attributes?["Reverse"];
             if (reverse != null)
             {
-                var value = reverse.Value;
                 // Boolean.Parse accepts only "true" or "false" in any case; other text throws from
                 // the constructor.
-                _reverse = Boolean.Parse(value);
+                _reverse = Boolean.Parse(reverse.Value);
             }
         }
 

@@ -133,8 +133,7 @@ namespace velbeVo.ContinuousService.Common.Models
                 scriptContext.VelbeVoEntities.EmailApartmentVerifications.Add(emailApartmentVerification);
                 scriptContext.VelbeVoEntities.SaveChanges();
 
-                var id = emailApartmentVerification.ID;
-                InsertLandlordChaseAudit(id, scriptContext);
+                InsertLandlordChaseAudit(emailApartmentVerification.ID, scriptContext);
             }
             catch (Exception ex)
             {

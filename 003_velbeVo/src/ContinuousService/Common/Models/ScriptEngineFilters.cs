@@ -25,8 +25,7 @@ namespace velbeVo.ContinuousService.Common.Models
             var limitNode = xmlNode.Attributes?["Limit"];
             if (limitNode != null)
             {
-                var limit = limitNode.Value;
-                _limit = int.Parse(limit);
+                _limit = int.Parse(limitNode.Value);
                 logger.Info("scripts limit value is: " + _limit);
             }
         }

@@ -62,8 +62,6 @@ namespace velbeVo.ContinuousService.Common.Models
                 return false;
             }
             // Non-numeric text throws FormatException here, which is not caught in this method.
-            var rightHandValue = Convert.ToInt32(rightHand);
-            var leftHandValue = Convert.ToInt32(leftHand);
             // The order is reversed, written as right < left, which means left > right. For
             // example, left 10 and right 3 returns true.
             return Convert.ToInt32(rightHand) < Convert.ToInt32(leftHand);

@@ -35,10 +35,9 @@ namespace velbeVo.ContinuousService.Common.Models
             // Only children that implement IScriptEngineLogicalNode are asked; any other child is
             // ignored here. With no logical children the result is false. Any() stops at the first
             // true child.
-            var returnValue = Children.Where(x => x is IScriptEngineLogicalNode)
+            return Children.Where(x => x is IScriptEngineLogicalNode)
                 .Cast<IScriptEngineLogicalNode>().ToList()
                 .Any(x => x.IsTrue(enquiry, scriptContext));
-            return returnValue;
         }
     }
 }

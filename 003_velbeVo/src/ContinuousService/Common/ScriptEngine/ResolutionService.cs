@@ -56,9 +56,7 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
 
                     log.Debug("Attribute value: " + inputText);
 
-                    var result = Resolve(inputText);
-
-                    return result;
+                    return Resolve(inputText);
                 }
             }
             catch (Exception ex)
@@ -123,8 +121,7 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                     {
                         var deptDaysValue = m.Groups[1].Value;
                         deptDaysValue = deptDaysValue.Replace("$", "");
-                        var result = DateTime.Now.AddDays(-Convert.ToDouble(deptDaysValue)).ToString("dd-MM-yyyy");
-                        return result;
+                        return DateTime.Now.AddDays(-Convert.ToDouble(deptDaysValue)).ToString("dd-MM-yyyy");
                     }
                 }
                 // sourceId in the incoming mail

@@ -1394,7 +1394,7 @@ namespace velbeVo.ContinuousService.Common.Services
                     string hash;
                     using (var md5Hash = MD5.Create())
                     {
-                        hash = GetMd5Hash(md5Hash, ((object)emailMessage.Body).ToString());
+                        hash = GetMd5Hash(md5Hash, emailMessage.Body.ToString());
                     }
                     isDuplicate =
                         (int)
@@ -2381,12 +2381,11 @@ namespace velbeVo.ContinuousService.Common.Services
             }
             LoggingManager.Debug("strDefaultTo is : "+AppSettings.StrDefaultEmailAddress);
             LoggingManager.Debug("strMailSendTo is : "+strMailSendTo);
-            var sentToEmail = strMailSendTo;
             email.ToRecipients.Add(strMailSendTo);
 
             email.SendAndSaveCopy();
             
-            return sentToEmail;
+            return strMailSendTo;
         }
 
         private static bool RedirectionUrlValidationCallback(string redirectionUrl)

@@ -648,9 +648,7 @@ namespace velbeVo.ContinuousService.Common.Services
                     if (!string.IsNullOrWhiteSpace(toAddress))
                         template.etTemplate = template.etTemplate.Replace("##Salutation##", "User");
 
-                    string emailContent = EnquiryTags.ReplaceEnquiryTags(template.etTemplate, enquiry);
-
-                    template.etTemplate = emailContent;
+                    template.etTemplate = EnquiryTags.ReplaceEnquiryTags(template.etTemplate, enquiry);
 
                     return template;
                 }
