@@ -3,7 +3,6 @@ using velbeVo.Dal.Models;
 using System;
 using System.Linq;
 using System.Web.Mvc;
-using APIJsonResult = System.Web.Http.IHttpActionResult;
 
 
 namespace velbeVo.Controllers

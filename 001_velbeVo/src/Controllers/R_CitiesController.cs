@@ -14,7 +14,6 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.Description;
 
-using JsonResult = System.String;
 
 namespace velbeVo.Controllers
 {
@@ -302,7 +301,7 @@ namespace velbeVo.Controllers
         /// <returns>
         /// City information List
         /// </returns>
-        public JsonResult Get(string paramValue)
+        public string Get(string paramValue)
         {
             try
             {
@@ -316,7 +315,7 @@ namespace velbeVo.Controllers
                     query = "null";
                 }
 
-                char charDb = '"';
+                char doubleQuote = '"';
                 String result = "";
 
                 using (SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["velbeVoSQLConn"].ConnectionString))
@@ -340,7 +339,7 @@ namespace velbeVo.Controllers
                                     // written unquoted, while ciDescription and ciStatus are
                                     // wrapped in quotes with no escaping, so a quote in the data
                                     // yields invalid JSON.
-                                    result = result + "{" + charDb.ToString() + "ciCode" + charDb.ToString() + ":" + (rdr[0]) + "," + charDb.ToString() + "ciDescription" + charDb.ToString() + ":" + charDb.ToString() + (rdr[1]) + charDb.ToString() + "," + charDb.ToString() + "ciCountryCode" + charDb.ToString() + ":" + (rdr[2]) + "," + charDb.ToString() + "ciStatus" + charDb.ToString() + ":" + charDb.ToString() + (rdr[3]) + charDb.ToString() + ",";
+                                    result = result + "{" + doubleQuote.ToString() + "ciCode" + doubleQuote.ToString() + ":" + (rdr[0]) + "," + doubleQuote.ToString() + "ciDescription" + doubleQuote.ToString() + ":" + doubleQuote.ToString() + (rdr[1]) + doubleQuote.ToString() + "," + doubleQuote.ToString() + "ciCountryCode" + doubleQuote.ToString() + ":" + (rdr[2]) + "," + doubleQuote.ToString() + "ciStatus" + doubleQuote.ToString() + ":" + doubleQuote.ToString() + (rdr[3]) + doubleQuote.ToString() + ",";
                                     String city;
                                     int timeZoneCode = 0;
                                     // A database NULL arrives as DBNull rather than null, so this
@@ -365,7 +364,7 @@ namespace velbeVo.Controllers
                                         }
                                     }
 
-                                    result = result + charDb.ToString() + "coName" + charDb.ToString() + ":" + charDb.ToString() + city + charDb.ToString() + "," + charDb.ToString() + "coTimeZoneCode" + charDb.ToString() + ":" + timeZoneCode + " ";
+                                    result = result + doubleQuote.ToString() + "coName" + doubleQuote.ToString() + ":" + doubleQuote.ToString() + city + doubleQuote.ToString() + "," + doubleQuote.ToString() + "coTimeZoneCode" + doubleQuote.ToString() + ":" + timeZoneCode + " ";
                                     result = result + "}";
                                     go = false;
                                 }
