@@ -770,12 +770,11 @@ namespace velbeVo.Controllers
                     if (paymentDetails[0].pdEncryptedData != null)
                     {
                         //concatenating existing and new payment details
-                        var sda = paymentDetails[0].pdEncryptedData + cardDetails.Data;
+                        var encryptedString = paymentDetails[0].pdEncryptedData + cardDetails.Data;
                         using (var rsa = new RSACryptoServiceProvider(1024))
                         {
                             try
                             {
-                                var encryptedString = sda;
                                 // server decrypting data with private key
                                 rsa.FromXmlString(privateKey);
                                 var base64Encrypted = Convert.FromBase64String(encryptedString);

@@ -384,8 +384,7 @@ namespace velbeVo.Controllers
 
                     }
 
-                    var ddd = record.avDateHeldUntil;
-                    DateTime HeldUntiDate = DateTime.Parse(ddd.ToString());
+                    DateTime HeldUntiDate = DateTime.Parse(record.avDateHeldUntil.ToString());
                     htmltext = "";
                     List<EmailTemplate> emailTemplate = dbContext.EmailTemplates.Where(x => x.etTemplateType.ToUpper().Trim() == "THANKYOU LANDING PAGE").ToList();
                     bool exactMatchFound = false;

@@ -683,9 +683,7 @@ namespace velbeVo.Controllers
                     velbeVoEntities entities = new velbeVoLazyDisabledEntities();
                     if (!String.IsNullOrWhiteSpace(role))
                     {
-                        var rl = entities.Roles.FirstOrDefault(x => x.name.ToUpper() == role.ToUpper())?.id;
-
-                        int? roleId = rl;
+                        int? roleId = entities.Roles.FirstOrDefault(x => x.name.ToUpper() == role.ToUpper())?.id;
                         logger.Info("role id in getprograms based on roles is: "+roleId);
                         var scriptIdList = entities.ScriptVisibilityRoles.Where(x => x.svrRoleId == roleId).Select(X => X.svrScriptId);
                         var programsList = new List<Program>();

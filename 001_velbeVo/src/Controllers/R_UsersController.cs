@@ -46,9 +46,8 @@ namespace velbeVo.Controllers
                 LoggingManager.Info("PostUsers");
                 using (velbeVoEntities db = new Dal.velbeVoLazyDisabledEntities())
                 {
-                    string bUdDy = HttpUtility.UrlDecode(buddyValue);
-                    var UModel = db.Users.SqlQuery("UPDATE Users SET usBuddy = ''  WHERE usBuddy = @buddy ", new SqlParameter("@buddy", bUdDy ?? string.Empty)).AsQueryable().FirstOrDefault();
-                    return UModel;
+                    string decodedBuddy = HttpUtility.UrlDecode(buddyValue);
+                    return db.Users.SqlQuery("UPDATE Users SET usBuddy = ''  WHERE usBuddy = @buddy ", new SqlParameter("@buddy", decodedBuddy ?? string.Empty)).AsQueryable().FirstOrDefault();
                 }
             }
             catch (Exception ex)

@@ -52,8 +52,7 @@ namespace velbeVo.Controllers
                         return NotFound();
                     }
 
-                    V_EmailTemplates v_EmailTemplates1 = v_EmailTemplates;
-                    LoggingManager.Info("Template return ="+v_EmailTemplates1);
+                    LoggingManager.Info("Template return ="+v_EmailTemplates);
                     return Ok(v_EmailTemplates);
                 }
             }
