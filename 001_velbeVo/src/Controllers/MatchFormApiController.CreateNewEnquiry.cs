@@ -40,7 +40,7 @@ namespace velbeVo.Controllers
                     string specificApartmentValues = "";
                     string strDestCity = "";
                     string EnquiryCurrency = "";
-                    string giptCurrency = "";
+                    string unknownBudgetCurrency = "";
                     string comments = "";
                     bool? eIsDranovanEnquiry = false;
                     string enquiryClientEmailAddress = "";
@@ -152,7 +152,7 @@ namespace velbeVo.Controllers
                                     newEnquiry.enEDParkingRequired = pRequired;
                                 }
                             }
-                            //#19008 New parameter to identify automated enquiries versus non-automated enquiries            
+                            // Marks automated enquiries as distinct from non-automated ones
                             else if (string.Equals(entry.FieldName, "IsAutomatedEnquiry", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 LoggingManager.Info("IsAutomatedEnquiry field value: " + entry.FieldValue);
@@ -246,7 +246,7 @@ namespace velbeVo.Controllers
                                     {
                                         if (!string.IsNullOrWhiteSpace(entry.FieldValue))
                                         {
-                                            giptCurrency = entry.FieldValue;
+                                            unknownBudgetCurrency = entry.FieldValue;
                                         }
 
                                     }
@@ -1343,9 +1343,9 @@ namespace velbeVo.Controllers
                     {
                         newEnquiry.enECOfferedCurrency = Convert.ToInt32(BudgetCategoryService.AddCurrency(EnquiryCurrency)?.cu_Id);
                     }
-                    if (!string.IsNullOrWhiteSpace(giptCurrency))
+                    if (!string.IsNullOrWhiteSpace(unknownBudgetCurrency))
                     {
-                        newEnquiry.enEDBudgetCurrency = Convert.ToInt32(BudgetCategoryService.AddCurrency(giptCurrency)?.cu_Id);
+                        newEnquiry.enEDBudgetCurrency = Convert.ToInt32(BudgetCategoryService.AddCurrency(unknownBudgetCurrency)?.cu_Id);
                     }
                     //Logic to do number of text fields total passengers adding
                     if (string.IsNullOrWhiteSpace(newEnquiry.enEDTotalPassengers) && !string.IsNullOrWhiteSpace(newEnquiry.enEDNoChildren))
