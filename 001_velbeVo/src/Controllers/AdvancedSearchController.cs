@@ -660,7 +660,7 @@ namespace velbeVo.Controllers
                 string start = Request.Form.GetValues("start")?.FirstOrDefault();
                 string length = Request.Form.GetValues("length")?.FirstOrDefault();
                 var pageSize = length != null ? Convert.ToInt32(length) : 0;
-                var recordsPerPage = start != null ? Convert.ToInt32(start) : 0;
+                var startIndex = start != null ? Convert.ToInt32(start) : 0;
 
                 //Find Order Column
                 var searchableColumnIndex = Request?.Form?.GetValues("order[0][column]")?.FirstOrDefault();
@@ -746,7 +746,7 @@ namespace velbeVo.Controllers
                     propertyName = enquiriesDashboardQueryInputEntity.propertyName,
                     privateNotes = enquiriesDashboardQueryInputEntity.privateNotes,
 
-                    RequestingPageNumber = recordsPerPage / pageSize + 1,
+                    RequestingPageNumber = startIndex / pageSize + 1,
                     EnquiriesPerPage = pageSize,
                     SortByField = sortColumn,
                     IsSortByAscending = isSortByAscending,

@@ -37,8 +37,8 @@ namespace velbeVo.Controllers
                 var clientgroupString = "";
                 var propertyConfirmationString = "";
                 var paymentString = "";
-                var start = "<UsersData>";
-                var end = "<EnquiriesData>";
+                var usersStart = "<UsersData>";
+                var enquiriesStart = "<EnquiriesData>";
                 var clstart = "<ClientsData>";
                 var travelstart = "<TravellersData>";
                 var cgstart = "<ClientGroupsData>";
@@ -275,11 +275,11 @@ namespace velbeVo.Controllers
                 }
                 if (userString != "")
                 {
-                    userString = start + userString + "</UsersData>";
+                    userString = usersStart + userString + "</UsersData>";
                 }
                 if (enquiryString != "")
                 {
-                    enquiryString = end + enquiryString + "</EnquiriesData>";
+                    enquiryString = enquiriesStart + enquiryString + "</EnquiriesData>";
                 }
                 if (clientString != "")
                 {

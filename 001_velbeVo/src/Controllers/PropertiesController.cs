@@ -112,10 +112,10 @@ namespace velbeVo.Controllers
                     {
                         if (emailTemplate.etSoDescription != null && sourceDescription != null && emailTemplate.etStatus == "L" )
                         {
-                            var dddd =
+                            var sourceRegex =
                                 new Regex(emailTemplate.etSoDescription);
                             var matchexact = Regex.Match(emailTemplate.etSoDescription, "^" + sourceDescription + "$");
-                            var m = dddd.Match(sourceDescription);
+                            var m = sourceRegex.Match(sourceDescription);
                             if (matchexact.Success)
                             {
                                 sourceEntity = new List<EmailTemplatesEntity>();
@@ -635,10 +635,10 @@ namespace velbeVo.Controllers
                     {
                         if (emailTemplateEntity.etSoDescription != null && sourceDescription != null)
                         {
-                            var dddd =
+                            var sourceRegex =
                                 new Regex(emailTemplateEntity.etSoDescription);
                             var matchexact = Regex.Match(emailTemplateEntity.etSoDescription, "^" + sourceDescription + "$");
-                            var m = dddd.Match(sourceDescription);
+                            var m = sourceRegex.Match(sourceDescription);
                             if (matchexact.Success)
                             {
                                 sourceEntity = new List<EmailTemplatesEntity>();
@@ -722,10 +722,10 @@ namespace velbeVo.Controllers
                         {
                             if (!(emailTemplate.etSoDescription.IsNullOrWhiteSpace() || sourceDescription.IsNullOrWhiteSpace()))
                             {
-                                var ddd = new Regex(emailTemplate.etSoDescription);
+                                var sourceRegex = new Regex(emailTemplate.etSoDescription);
                                 if (sourceDescription != null)
                                 {
-                                    var m = ddd.Match(sourceDescription);
+                                    var m = sourceRegex.Match(sourceDescription);
                                     var matchexact = Regex.Match(emailTemplate.etSoDescription, "^" + sourceDescription + "$");
                                     if (matchexact.Success)
                                     {
@@ -1052,19 +1052,19 @@ namespace velbeVo.Controllers
                     var checkAvailabilityEntity = new List<CheckAvailabilitiesNotYetRespondedEntity>();
                     foreach (var property in queryItem)
                     {
-                       var dta = dbcontext.Emails.Where(x => x.velbeVoEnquiryID == property.prEnCode && x.Body.Contains(property.prPropertyCode.ToString()))
+                       var propertyEmails = dbcontext.Emails.Where(x => x.velbeVoEnquiryID == property.prEnCode && x.Body.Contains(property.prPropertyCode.ToString()))
                             .ToList();
-                        var dtaa = new List<Email>();
-                        foreach (var da in dta)
+                        var checkAvailabilityEmails = new List<Email>();
+                        foreach (var propertyEmail in propertyEmails)
                         {
-                            var subjectSplit = da.Subject.Split(new[] { ">#" }, StringSplitOptions.None);
+                            var subjectSplit = propertyEmail.Subject.Split(new[] { ">#" }, StringSplitOptions.None);
                             var subject = subjectSplit[1].Trim();
                             if (dbcontext.EmailTemplates.FirstOrDefault(x => x.etTemplateType == "Check Availability" && x.etSubject.Contains(subject)) != null)
                             {
-                                dtaa.Add(da);
+                                checkAvailabilityEmails.Add(propertyEmail);
                             }
                         }
-                        foreach (var email in dtaa)
+                        foreach (var email in checkAvailabilityEmails)
                         {
                             var senttime = Convert.ToDateTime(email.DateTimeReceived);
                             var now = DateTime.Now;
@@ -1363,10 +1363,10 @@ namespace velbeVo.Controllers
                             var tags = dbcontext.GenericTemplatetags.Where(x => x.gtStatus == "L").ToList();
                             foreach (var tag in Regex.Matches(template, "##\\w*##").Cast<Match>().Select(m => m.Value).ToList())
                             {
-                                var tagg = tags.FirstOrDefault(x => x.gtTagName == tag);
-                                if (tagg != null)
+                                var genericTag = tags.FirstOrDefault(x => x.gtTagName == tag);
+                                if (genericTag != null)
                                 {
-                                    template = template.Replace(tag, tagg.gtHtml);
+                                    template = template.Replace(tag, genericTag.gtHtml);
                                 }
                             }
 

@@ -224,9 +224,9 @@ namespace velbeVo.Controllers
                 output = "{" + doubleQuote + "data" + doubleQuote + ":[" + output + "]}";
                 LoggingManager.Info("output: " + output);
                 //taking backslash from output string
-                char a = '\u005c';
-                char b = ' ';
-                output = output.Replace(a, b);
+                char backslash = '\u005c';
+                char space = ' ';
+                output = output.Replace(backslash, space);
                 LoggingManager.Info("output after replace: " + output);
                 return output;
 

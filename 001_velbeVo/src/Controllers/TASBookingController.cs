@@ -930,25 +930,25 @@ namespace velbeVo.Controllers
                                         NewEnquirySubmissionController.RandomStr() +
                                         NewEnquirySubmissionController.RandomStr() +
                                         NewEnquirySubmissionController.RandomStr();
-                string progressedString;
-                int progressedString2;
+                string progressCode;
+                int deadReasonCode;
                 string duplicateWarning;
                 if (!isValidDuplicate && intDuplicate > 0)
                 {
-                    progressedString = "40";
-                    progressedString2 = 8;
+                    progressCode = "40";
+                    deadReasonCode = 8;
                     duplicateWarning = "See " + intDuplicate + Environment.NewLine;
                 }
                 else if (isValidDuplicate && intDuplicate > 0)
                 {
-                    progressedString = "10";
-                    progressedString2 = 0;
+                    progressCode = "10";
+                    deadReasonCode = 0;
                     duplicateWarning = "See " + intDuplicate + Environment.NewLine;
                 }
                 else
                 {
-                    progressedString = "10";
-                    progressedString2 = 0;
+                    progressCode = "10";
+                    deadReasonCode = 0;
                     duplicateWarning = "";
                 }
 
@@ -992,7 +992,7 @@ namespace velbeVo.Controllers
 
                 var enquiryToAdd = new Enquiry
                 {
-                    enProgress = progressedString,
+                    enProgress = progressCode,
                     enUserAdded = "API",
                     enPrimaryContactName = _strTitle + " " + _strFirstName + " / " + _strLastName,
                     enPrimarySalutation = salution,
@@ -1050,7 +1050,7 @@ namespace velbeVo.Controllers
                     enEDComments = _strComments,
                     enEDSpecificApartment = _strSpecificApartment,
                     enSourceReadOnly = intSourceCode != 0,
-                    enECDeadReasonCode = progressedString2,
+                    enECDeadReasonCode = deadReasonCode,
                     enDuplicateWarning = duplicateWarning,
                     enEDUTCDateAdded = Utilities.GetUTCDifference(),
                     enEDUTCLastActioned = Utilities.GetUTCDifference(),
