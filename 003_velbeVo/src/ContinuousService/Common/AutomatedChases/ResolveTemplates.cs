@@ -30,16 +30,16 @@ namespace velbeVo.ContinuousService.Common.AutomatedChases
                 // failure is logged below and the method returns null rather than throwing.
                 LoggingManager.Info("Get Template Based On Source of enqref: " + enquiry.enCode.ToString());
 
-                using (velbeVoEntities helper = new velbeVoLazyDisabledEntities())
+                using (velbeVoEntities db = new velbeVoLazyDisabledEntities())
                 {
                     // Get Source information from Source Master
-                    string currentSource = helper.Sources.Where(x => x.soCode == enquiry.enEDSourceCode).FirstOrDefault()?.soDescription.ToUpper();
+                    string currentSource = db.Sources.Where(x => x.soCode == enquiry.enEDSourceCode).FirstOrDefault()?.soDescription.ToUpper();
                     // Take the existing EmailTemplate Table data, as a fallback if no match found
                     EmailTemplate matchedEmailTemplate = new EmailTemplate();
 
                     // templateType is compared as given against an upper-cased, trimmed column, so
                     // callers must pass it upper-case with no padding or nothing is found.
-                    List<EmailTemplate> findTemplates = helper.EmailTemplates.Where(x => x.etTemplateType.ToUpper().Trim() == templateType).ToList();
+                    List<EmailTemplate> findTemplates = db.EmailTemplates.Where(x => x.etTemplateType.ToUpper().Trim() == templateType).ToList();
 
                     bool foundPerfectMatch = false;
 
@@ -47,7 +47,7 @@ namespace velbeVo.ContinuousService.Common.AutomatedChases
                     // live ("L") the result is null and the default lookup below takes over.
                     if (templateId != null)
                     {
-                        matchedEmailTemplate = helper.EmailTemplates.FirstOrDefault(x => x.ID == templateId && x.etStatus == "L");
+                        matchedEmailTemplate = db.EmailTemplates.FirstOrDefault(x => x.ID == templateId && x.etStatus == "L");
                     }
                     else
                     {
@@ -104,7 +104,7 @@ namespace velbeVo.ContinuousService.Common.AutomatedChases
                         // if loop does not find match use existing template(source default)
                         int? defaultSourceCode = SourceService.GetSourceId("DEFAULT");
                         // if string empty select template with source null
-                        matchedEmailTemplate = helper.EmailTemplates.Where(x => x.etSoCode == defaultSourceCode && x.etTemplateType == templateType && x.etStatus=="L").FirstOrDefault();
+                        matchedEmailTemplate = db.EmailTemplates.Where(x => x.etSoCode == defaultSourceCode && x.etTemplateType == templateType && x.etStatus=="L").FirstOrDefault();
                     }
 
 

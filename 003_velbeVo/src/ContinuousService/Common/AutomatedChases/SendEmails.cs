@@ -25,7 +25,7 @@ namespace velbeVo.ContinuousService.Common.AutomatedChases
             try
             {
                 LoggingManager.Debug("Entered into Send Email To Resteam Method");
-                using (velbeVoEntities helper = new velbeVoLazyDisabledEntities())
+                using (velbeVoEntities db = new velbeVoLazyDisabledEntities())
                 {
                     EmailSend dbEmailSend = new EmailSend
                     {
@@ -45,8 +45,8 @@ namespace velbeVo.ContinuousService.Common.AutomatedChases
                         dbEmailSend.seBCC = ConfigurationManager.AppSettings["FromAddressForAssigneeEmail"];
                     }
 
-                    helper.EmailSends.Add(dbEmailSend);
-                    helper.SaveChanges();
+                    db.EmailSends.Add(dbEmailSend);
+                    db.SaveChanges();
                 }
             }
             catch (Exception err)
@@ -66,7 +66,7 @@ namespace velbeVo.ContinuousService.Common.AutomatedChases
             try
             {
                 LoggingManager.Debug("Entered into Send Email To Landlord Or Client Method");
-                using (velbeVoEntities helper = new velbeVoLazyDisabledEntities())
+                using (velbeVoEntities db = new velbeVoLazyDisabledEntities())
                 {
                     // A blank address is logged and nothing is queued, rather than saving a row
                     // with no recipient.
@@ -95,8 +95,8 @@ namespace velbeVo.ContinuousService.Common.AutomatedChases
 
                         }
 
-                        helper.EmailSends.Add(dbEmailSend);
-                        helper.SaveChanges();
+                        db.EmailSends.Add(dbEmailSend);
+                        db.SaveChanges();
                     }
                     else
                     {

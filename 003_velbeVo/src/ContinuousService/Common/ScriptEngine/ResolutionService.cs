@@ -245,9 +245,9 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                             {
                                 // The pre-departure days use the departure date with the same sign
                                 // rule as pre-arrival: a future departure gives a positive number.
-                                var preArrDaysDiff = (departureDate.Value - DateTime.Now.Date).Days.ToString();
-                                log.Info("preArrDaysDiff value is: " + preArrDaysDiff);
-                                return preArrDaysDiff;
+                                var preDeptDaysDiff = (departureDate.Value - DateTime.Now.Date).Days.ToString();
+                                log.Info("preDeptDaysDiff value is: " + preDeptDaysDiff);
+                                return preDeptDaysDiff;
                             }
                         }
                         if (inputText.EndsWith("$PostDepartureDays$", StringComparison.InvariantCultureIgnoreCase) && _scriptContext.CurrentEnquiry != null)
@@ -282,7 +282,7 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                                                 " with fivestar reference " + _scriptContext.BookingDetails.BookingCode);
                             // Each check opens a new context instead of the one held on the script
                             // context.
-                            var bookingDetails = new velbeVoEntities();
+                            var entities = new velbeVoEntities();
                             // BookingCode must parse as an int. If it does not, Convert throws,
                             // the outer catch logs it, and the raw input is returned.
                             var fivewinId = Convert.ToInt32(_scriptContext.BookingDetails.BookingCode);
@@ -290,7 +290,7 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                             // A row counts only when both the enquiry code and the booking id
                             // match. If there is no row, the result is "False", the same as a row
                             // whose sent time is empty.
-                            var guestServiceDetails = bookingDetails.GuestServiceNotifications.FirstOrDefault(x =>
+                            var guestServiceDetails = entities.GuestServiceNotifications.FirstOrDefault(x =>
                                                                                                             x.GsnEnquiryId == _scriptContext.CurrentEnquiry.enCode && x.GsnFivewinId == fivewinId);
                             if (guestServiceDetails != null)
                             {
@@ -305,10 +305,10 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                         {
                             log.Info("Entered into fivewin $IsPostArrivalSent$ for enquiry " + _scriptContext.CurrentEnquiry.enCode +
                                                 " with fivestar reference " + _scriptContext.BookingDetails.BookingCode);
-                            var bookingDetails = new velbeVoEntities();
+                            var entities = new velbeVoEntities();
                             var fivewinId = Convert.ToInt32(_scriptContext.BookingDetails.BookingCode);
                             log.Info("getting guest service details for post arrival");
-                            var guestServiceDetails = bookingDetails.GuestServiceNotifications.FirstOrDefault(x =>
+                            var guestServiceDetails = entities.GuestServiceNotifications.FirstOrDefault(x =>
                                                                                                             x.GsnEnquiryId == _scriptContext.CurrentEnquiry.enCode && x.GsnFivewinId == fivewinId);
                             if (guestServiceDetails != null)
                             {
@@ -321,10 +321,10 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                         {
                             log.Info("Entered into fivewin $IsPreDepartureSent$ for enquiry " + _scriptContext.CurrentEnquiry.enCode +
                                                 " with fivestar reference " + _scriptContext.BookingDetails.BookingCode);
-                            var bookingDetails = new velbeVoEntities();
+                            var entities = new velbeVoEntities();
                             var fivewinId = Convert.ToInt32(_scriptContext.BookingDetails.BookingCode);
                             log.Info("getting guest service details for predeparture");
-                            var guestServiceDetails = bookingDetails.GuestServiceNotifications.FirstOrDefault(x =>
+                            var guestServiceDetails = entities.GuestServiceNotifications.FirstOrDefault(x =>
                                                                                 x.GsnEnquiryId == _scriptContext.CurrentEnquiry.enCode && x.GsnFivewinId == fivewinId);
                             if (guestServiceDetails != null)
                             {
@@ -337,10 +337,10 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                         {
                             log.Info("Entered into fivewin $IsPreDeparture1Sent$ for enquiry " + _scriptContext.CurrentEnquiry.enCode +
                                                 " with fivestar reference " + _scriptContext.BookingDetails.BookingCode);
-                            var bookingDetails = new velbeVoEntities();
+                            var entities = new velbeVoEntities();
                             var fivewinId = Convert.ToInt32(_scriptContext.BookingDetails.BookingCode);
                             log.Info("getting guest service details for pre departure 1");
-                            var guestServiceDetails = bookingDetails.GuestServiceNotifications.FirstOrDefault(x =>
+                            var guestServiceDetails = entities.GuestServiceNotifications.FirstOrDefault(x =>
                                                                                 x.GsnEnquiryId == _scriptContext.CurrentEnquiry.enCode && x.GsnFivewinId == fivewinId);
                             if (guestServiceDetails != null)
                             {
@@ -353,10 +353,10 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                         {
                             log.Info("Entered into fivewin $IsPostDepartureSent$ for enquiry " + _scriptContext.CurrentEnquiry.enCode +
                                                 " with fivestar reference " + _scriptContext.BookingDetails.BookingCode);
-                            var bookingDetails = new velbeVoEntities();
+                            var entities = new velbeVoEntities();
                             var fivewinId = Convert.ToInt32(_scriptContext.BookingDetails.BookingCode);
                             log.Info("getting guest service details for post departure");
-                            var guestServiceDetails = bookingDetails.GuestServiceNotifications.FirstOrDefault(x =>
+                            var guestServiceDetails = entities.GuestServiceNotifications.FirstOrDefault(x =>
                                                                                                             x.GsnEnquiryId == _scriptContext.CurrentEnquiry.enCode && x.GsnFivewinId == fivewinId);
                             if (guestServiceDetails != null)
                             {
@@ -997,9 +997,9 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                             if (clientCode != 0)
                             {
                                 log.Info("client code is: " + clientCode);
-                                var postDepartureValue = _scriptContext.VelbeVoEntities.ClientGroups.FirstOrDefault(x => x.cgCode == clientCode)?.cgSendGSPreDep;
-                                log.Info("post dept 1 value for client code " + clientCode + " is " + postDepartureValue);
-                                return (postDepartureValue == true ? "True" : "False");
+                                var preDepartureValue = _scriptContext.VelbeVoEntities.ClientGroups.FirstOrDefault(x => x.cgCode == clientCode)?.cgSendGSPreDep;
+                                log.Info("post dept 1 value for client code " + clientCode + " is " + preDepartureValue);
+                                return (preDepartureValue == true ? "True" : "False");
 
                             }
                             return "False";
@@ -1012,10 +1012,10 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                             if (clientCode != 0)
                             {
                                 log.Info("client code is: " + clientCode);
-                                var postDepartureValue = _scriptContext.VelbeVoEntities.ClientGroups.FirstOrDefault(x => x.cgCode == clientCode)?.cgSendGSPreDep1;
-                                log.Info("post dept 2 value for client code " + clientCode + " is " + postDepartureValue);
+                                var preDeparture1Value = _scriptContext.VelbeVoEntities.ClientGroups.FirstOrDefault(x => x.cgCode == clientCode)?.cgSendGSPreDep1;
+                                log.Info("post dept 2 value for client code " + clientCode + " is " + preDeparture1Value);
 
-                                return postDepartureValue == true ? "True" : "False";
+                                return preDeparture1Value == true ? "True" : "False";
 
                             }
                             return "False";
