@@ -80,26 +80,26 @@ namespace velbeVo.ContinuousService.Common.Entities
                     // A whole rate gets ".00" appended, so "120" renders as "120.00", while
                     // "120.5" is left as "120.5". A blank rate is first set to "0" and so renders
                     // "0.00".
-                    var currency = ".00";
+                    var rateSuffix = ".00";
                     if (string.IsNullOrWhiteSpace(property.prRatePerNight))
                     {
                         property.prRatePerNight = "0";
                     }
                     if (!string.IsNullOrWhiteSpace(property.prRatePerNight) && property.prRatePerNight.Contains("."))
                     {
-                        currency = "";
+                        rateSuffix = "";
                     }
 
                     // A bare tax rate gets "%" appended, so "20" renders as "20%", while "20%" is
                     // left unchanged. A blank rate becomes "0%".
-                    var tax = "%";
+                    var taxSuffix = "%";
                     if (string.IsNullOrWhiteSpace(property.prTaxRate))
                     {
                         property.prTaxRate = "0";
                     }
                     if (!string.IsNullOrWhiteSpace(property.prTaxRate) && property.prTaxRate.Contains("%"))
                     {
-                        tax = "";
+                        taxSuffix = "";
                     }
                    
                     var heldUntilDate = Utilities.ConvertToDateTimeString(property.prHeldUntilDate);
@@ -130,8 +130,8 @@ namespace velbeVo.ContinuousService.Common.Entities
                         // The UTC text is appended in brackets only when present, for example
                         // "<date> (<utc text>)".
                         template = template.Replace("##HeldUntilDate##", heldUntilDate +(string.IsNullOrWhiteSpace(property.prHeldUntilUTC) ? "" :" ("+property.prHeldUntilUTC+")"));
-                        template = template.Replace("##PropertyTaxRates##", property.prTaxRate + tax);
-                        template = template.Replace("##PropertyRatePerNight##", property.prRatePerNight + currency);
+                        template = template.Replace("##PropertyTaxRates##", property.prTaxRate + taxSuffix);
+                        template = template.Replace("##PropertyRatePerNight##", property.prRatePerNight + rateSuffix);
                         template = template.Replace("##TaxNotes##", property.prTaxNotes);
                         template = template.Replace("##PropertyImage##", property.prPropertyImageUrl);
                         template = template.Replace("##PropertyDetailsUrl   ##", property.prPropertyPopUpHTML);
@@ -336,14 +336,14 @@ namespace velbeVo.ContinuousService.Common.Entities
 
                             // This uses the same rule as the single-property path: "120" becomes
                             // "120.00". Here a blank rate stays blank, so it renders as ".00".
-                            var currency = ".00";
+                            var rateSuffix = ".00";
                             property.prRatePerNight = MakeEmptyStringWhenNull(property.prRatePerNight);
                             if (property.prRatePerNight != "" && property.prRatePerNight.IndexOf(".", StringComparison.Ordinal) != -1)
                             {
-                                currency = "";
+                                rateSuffix = "";
                             }
 
-                            var tax = "%";
+                            var taxSuffix = "%";
 
                             if (string.IsNullOrWhiteSpace(property.prTaxRate))
                             {
@@ -351,7 +351,7 @@ namespace velbeVo.ContinuousService.Common.Entities
                             }
                             if (!string.IsNullOrWhiteSpace(property.prTaxRate) && property.prTaxRate.Contains("%"))
                             {
-                                tax = "";
+                                taxSuffix = "";
                             }
 
                             // The web call is made once per property, so each row costs one
@@ -381,8 +381,8 @@ namespace velbeVo.ContinuousService.Common.Entities
 
                             propertyDetails = propertyDetails.Replace("##HeldUntilDate##", heldUntilDate + (string.IsNullOrWhiteSpace(property.prHeldUntilUTC) ? "" : " (" + property.prHeldUntilUTC + ")"));
                             
-                            propertyDetails = propertyDetails.Replace("##PropertyTaxRates##", property.prTaxRate+ tax);
-                            propertyDetails = propertyDetails.Replace("##PropertyRatePerNight##", property.prRatePerNight + currency);
+                            propertyDetails = propertyDetails.Replace("##PropertyTaxRates##", property.prTaxRate+ taxSuffix);
+                            propertyDetails = propertyDetails.Replace("##PropertyRatePerNight##", property.prRatePerNight + rateSuffix);
                             propertyDetails = propertyDetails.Replace("##TaxNotes##", property.prTaxNotes);
                             propertyDetails = propertyDetails.Replace("##PropertyImage##", property.prPropertyImageUrl);
                             propertyDetails = propertyDetails.Replace("##PropertyDetailsUrl   ##", property.prPropertyPopUpHTML);
