@@ -745,37 +745,37 @@ namespace velbeVo.SearchLibrary.Solr.Services
             if (enquirySearchInputEntity.enDepartureValue == "is" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enDepartureDate))
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDepartureDate),
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDepartureDate),
                     Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDepartureDate));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == ">=" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enDepartureDate))
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDepartureDate), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateTo));
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDepartureDate), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateTo));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
 
             if (enquirySearchInputEntity.enDepartureValue == "<=" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enDepartureDate))
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDepartureDate));
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enDepartureDate));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "between" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enEDDepartureDateFrom)
                 && !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enEDDepartureDateTo))
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateFrom),
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateFrom),
                     Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateTo));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "less than days ago")
@@ -784,9 +784,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 {
                     var days = System.DateTime.Now.AddDays(-Convert.ToInt32(enDepartureDays));
 
-                    var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
+                    var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
 
-                    solrQueryList.Add(enEDDateOfArrival);
+                    solrQueryList.Add(enEDDepartureDate);
                 }
             }
 
@@ -796,9 +796,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 {
                     var days = System.DateTime.Now.AddDays(-Convert.ToInt32(enDepartureDays));
 
-                    var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateFrom), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
+                    var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateFrom), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
 
-                    solrQueryList.Add(enEDDateOfArrival);
+                    solrQueryList.Add(enEDDepartureDate);
                 }
             }
 
@@ -808,9 +808,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 {
                     var days = System.DateTime.Now.AddDays(-Convert.ToInt32(enDepartureDays));
 
-                    var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
+                    var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
 
-                    solrQueryList.Add(enEDDateOfArrival);
+                    solrQueryList.Add(enEDDepartureDate);
                 }
             }
 
@@ -820,25 +820,25 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 {
                     var days = System.DateTime.Now.AddDays(-Convert.ToInt32(enDepartureDays));
 
-                    var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
+                    var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
 
-                    solrQueryList.Add(enEDDateOfArrival);
+                    solrQueryList.Add(enEDDepartureDate);
                 }
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "today")
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "yesterday")
             {
                 var days = System.DateTime.Now.AddDays(-1);
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "this week")
@@ -852,9 +852,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 DateTime weekStart = startDate;
                 DateTime weekEnds = startDate.AddDays(6);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "last week")
@@ -869,9 +869,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 DateTime weekStart = startDate;
                 DateTime weekEnds = startDate.AddDays(6);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "last 2 weeks")
@@ -887,10 +887,10 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 DateTime weekEnds = startDate.AddDays(13);
 
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate",
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate",
                     Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "this month")
@@ -900,10 +900,10 @@ namespace velbeVo.SearchLibrary.Solr.Services
 
                 var monthEndDate = monthStartDate.AddMonths(1).AddDays(-1);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate",
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate",
                     Common.Utilities.GetTheDateTimeParsed(monthStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(monthEndDate.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "last month")
@@ -915,10 +915,10 @@ namespace velbeVo.SearchLibrary.Solr.Services
 
                 var monthEndDate = monthStartDate.AddMonths(1).AddDays(-1);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate",
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate",
                     Common.Utilities.GetTheDateTimeParsed(monthStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(monthEndDate.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "this year")
@@ -929,18 +929,18 @@ namespace velbeVo.SearchLibrary.Solr.Services
 
                 var yearEndDate = new DateTime(year, 12, 31);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(yearStartDate.ToString("dd-MM-yyyy")),
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(yearStartDate.ToString("dd-MM-yyyy")),
                     Common.Utilities.GetTheDateTimeParsed(yearEndDate.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
             if (enquirySearchInputEntity.enDepartureValue == "any")
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateFrom),
+                var enEDDepartureDate = new SolrQueryByRange<DateTime?>("enquiry_enEDDepartureDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateFrom),
                     Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDepartureDateTo));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDepartureDate);
             }
 
 
@@ -949,34 +949,34 @@ namespace velbeVo.SearchLibrary.Solr.Services
             if (enquirySearchInputEntity.enClosedDateValue == "is" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enClosedDateValue))
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enClosedDate), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enClosedDate));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enClosedDate), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enClosedDate));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == ">=" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enClosedDateValue))
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enClosedDate), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedTo));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enClosedDate), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedTo));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "<=" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enClosedDateValue))
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enClosedDate));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enClosedDate));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "between" &&
                 !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enEDDateClosedFrom)
                 && !string.IsNullOrWhiteSpace(enquirySearchInputEntity.enEDDateClosedTo))
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedTo));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedTo));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "less than days ago")
@@ -985,9 +985,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 {
                     var days = System.DateTime.Now.AddDays(-Convert.ToInt32(enClosedDays));
 
-                    var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
+                    var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
 
-                    solrQueryList.Add(enEDDateOfArrival);
+                    solrQueryList.Add(enECCloseDate);
                 }
             }
 
@@ -997,9 +997,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 {
                     var days = System.DateTime.Now.AddDays(-Convert.ToInt32(enClosedDays));
 
-                    var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedFrom), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
+                    var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedFrom), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
 
-                    solrQueryList.Add(enEDDateOfArrival);
+                    solrQueryList.Add(enECCloseDate);
                 }
             }
 
@@ -1009,9 +1009,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 {
                     var days = System.DateTime.Now.AddDays(-Convert.ToInt32(enClosedDays));
 
-                    var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
+                    var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
 
-                    solrQueryList.Add(enEDDateOfArrival);
+                    solrQueryList.Add(enECCloseDate);
                 }
             }
 
@@ -1021,25 +1021,25 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 {
                     var days = System.DateTime.Now.AddDays(-Convert.ToInt32(enClosedDays));
 
-                    var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
+                    var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
 
-                    solrQueryList.Add(enEDDateOfArrival);
+                    solrQueryList.Add(enECCloseDate);
                 }
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "today")
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(System.DateTime.Now.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "yesterday")
             {
                 var days = System.DateTime.Now.AddDays(-1);
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(days.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "this week")
@@ -1053,9 +1053,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 DateTime weekStart = startDate;
                 DateTime weekEnds = startDate.AddDays(6);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "last week")
@@ -1070,9 +1070,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 DateTime weekStart = startDate;
                 DateTime weekEnds = startDate.AddDays(6);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "last 2 weeks")
@@ -1088,10 +1088,10 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 DateTime weekEnds = startDate.AddDays(13);
 
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate",
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate",
                     Common.Utilities.GetTheDateTimeParsed(weekStart.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(weekEnds.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "this month")
@@ -1102,9 +1102,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 var monthEndDate = monthStartDate.AddMonths(1).AddDays(-1);
 
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(monthStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(monthEndDate.ToString("dd-MM-yyyy")));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(monthStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(monthEndDate.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "last month")
@@ -1115,9 +1115,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 var monthStartDate = reportingMonth.AddDays(1 - reportingMonth.Day);
                 var monthEndDate = monthStartDate.AddMonths(1).AddDays(-1);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(monthStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(monthEndDate.ToString("dd-MM-yyyy")));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(monthStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(monthEndDate.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "this year")
@@ -1126,16 +1126,16 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 var yearStartDate = new DateTime(year, 1, 1);
                 var yearEndDate = new DateTime(year, 12, 31);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(yearStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(yearEndDate.ToString("dd-MM-yyyy")));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(yearStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(yearEndDate.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             if (enquirySearchInputEntity.enClosedDateValue == "any")
             {
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedTo));
+                var enECCloseDate = new SolrQueryByRange<DateTime?>("enquiry_enECCloseDate", Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedFrom), Common.Utilities.GetTheDateTimeParsed(enquirySearchInputEntity.enEDDateClosedTo));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enECCloseDate);
             }
 
             var enDateAddedDays = enquirySearchInputEntity.enDateAddedDays;
@@ -1310,9 +1310,9 @@ namespace velbeVo.SearchLibrary.Solr.Services
                 var monthStartDate = reportingMonth.AddDays(1 - reportingMonth.Day);
                 var monthEndDate = monthStartDate.AddMonths(1).AddDays(-1);
 
-                var enEDDateOfArrival = new SolrQueryByRange<DateTime?>("enquiry_enEDDateAdded", Common.Utilities.GetTheDateTimeParsed(monthStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(monthEndDate.ToString("dd-MM-yyyy")));
+                var enEDDateAdded = new SolrQueryByRange<DateTime?>("enquiry_enEDDateAdded", Common.Utilities.GetTheDateTimeParsed(monthStartDate.ToString("dd-MM-yyyy")), Common.Utilities.GetTheDateTimeParsed(monthEndDate.ToString("dd-MM-yyyy")));
 
-                solrQueryList.Add(enEDDateOfArrival);
+                solrQueryList.Add(enEDDateAdded);
             }
 
             if (enquirySearchInputEntity.enDateAddedvalue == "this year")
