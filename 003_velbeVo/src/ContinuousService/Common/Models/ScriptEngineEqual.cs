@@ -119,18 +119,18 @@ namespace velbeVo.ContinuousService.Common.Models
                         var enquiriesList = operands[1].OperandValue.Split(',').Select(int.Parse).ToArray();
                         logger.Info("Total number of enquiries in list is: "+enquiriesList.Length);
                         var enquiries = new List<Enquiry>();
-                        foreach (var enquiry in enquiriesList)
+                        foreach (var enquiryCode in enquiriesList)
                         {
                             // Each reference is looked up separately, so the result follows list
                             // order, and a reference given twice appears twice.
-                            var matchedEnquiry = scriptContext.AllEnquiries.FirstOrDefault(x => x.enCode == enquiry);
+                            var matchedEnquiry = scriptContext.AllEnquiries.FirstOrDefault(x => x.enCode == enquiryCode);
                             if (matchedEnquiry != null)
                             {
                                 enquiries.Add(matchedEnquiry);
                             }
                             else
                             {
-                                logger.Info("User searched for invalid enquiry refernce in enquiriesList and is: " + enquiry);
+                                logger.Info("User searched for invalid enquiryCode refernce in enquiriesList and is: " + enquiryCode);
                             }
                         }
                         // Materialising turns the set into an in-memory query, so later filters

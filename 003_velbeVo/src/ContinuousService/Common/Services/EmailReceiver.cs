@@ -231,7 +231,7 @@ namespace velbeVo.ContinuousService.Common.Services
                     }
                        else
                        {
-                           var emailModel = new velbeVoEntities();
+                           var db = new velbeVoEntities();
                            LoggingManager.Info("not allapwiz body");
                            if (!string.IsNullOrWhiteSpace(emailMessageSubject))
                            {
@@ -243,11 +243,11 @@ namespace velbeVo.ContinuousService.Common.Services
                                    {
                                        LoggingManager.Info("enquiryReference is not null and is " + enquiryReference);
 
-                                       var strTimeAdded = DateTime.Today;
+                                       var nextActionDate = DateTime.Today;
                                        var localtimenow = DateTime.Now;
                                        var strTime = localtimenow.ToString("h:mm tt");
                                        _datDateAdded = DateTime.Now.Date;
-                                       var enquiry= emailModel.Enquiries.FirstOrDefault(x => x.enCode == enquiryRef);
+                                       var enquiry= db.Enquiries.FirstOrDefault(x => x.enCode == enquiryRef);
 
                                        if (enquiry == null && emailMessageSubject.Contains("#"))
                                        {
@@ -264,8 +264,8 @@ namespace velbeVo.ContinuousService.Common.Services
                                                seEnquiryRef = int.Parse(enquiryReference),
                                                seDateSent = DateTime.Now
                                            };
-                                           emailModel.EmailSends.Add(email);
-                                           emailModel.SaveChanges();
+                                           db.EmailSends.Add(email);
+                                           db.SaveChanges();
                                        } 
                                        //checking for status I of the assigned user
                                        if (enquiry !=null)
@@ -273,7 +273,7 @@ namespace velbeVo.ContinuousService.Common.Services
                                            // If the user, the is the enquiry is assigned to is Inactive, then the enquiry needs to be moved to unassigned
                                            if (!string.IsNullOrWhiteSpace(enquiry.enEDUserAssigned))
                                            {
-                                               var status = emailModel.Users.FirstOrDefault(x => x.usCode == enquiry.enEDUserAssigned)?.usStatus;
+                                               var status = db.Users.FirstOrDefault(x => x.usCode == enquiry.enEDUserAssigned)?.usStatus;
                                                LoggingManager.Info("status of assigned user is " + status);
                                                if (status == "I")
                                                {
@@ -281,7 +281,7 @@ namespace velbeVo.ContinuousService.Common.Services
                                                    LoggingManager.Info("forwarding mail to unassigned");
                                                }
                                            }
-                                           InsertTrackingRecords(strTimeAdded, strTime , emailMessage, enquiryReference,
+                                           InsertTrackingRecords(nextActionDate, strTime , emailMessage, enquiryReference,
                         emailId, emailMessageSubject);
                                            LoggingManager.Info("Tracking record completed.");
                                        }
@@ -331,7 +331,7 @@ namespace velbeVo.ContinuousService.Common.Services
         }
         public void SendUnprocessedEmails(string subject, string body, string fromAddress, string toAddresses)
         {
-            var emailModel = new velbeVoEntities();
+            var db = new velbeVoEntities();
 
             var email = new EmailSend()
             {
@@ -344,8 +344,8 @@ namespace velbeVo.ContinuousService.Common.Services
                           + WebUtility.HtmlEncode(subject) + "<br/> <br/> Email Body: <br/> <br/>  " + body,
                 seDateSent = DateTime.Now
             };
-            emailModel.EmailSends.Add(email);
-            emailModel.SaveChanges();
+            db.EmailSends.Add(email);
+            db.SaveChanges();
         }
 
         public void SendMailForIStatusUser(string subject, string body, Enquiry enquiry)
@@ -353,7 +353,7 @@ namespace velbeVo.ContinuousService.Common.Services
             try
             {
                 LoggingManager.Info("forwarding mail to unassigned as the assigned user status is I");
-                var emailModel = new velbeVoEntities();
+                var db = new velbeVoEntities();
 
                 var email = new EmailSend()
                 {
@@ -366,8 +366,8 @@ namespace velbeVo.ContinuousService.Common.Services
                     seEnquiryRef = enquiry.enCode,
                     seDateSent = DateTime.Now
                 };
-                emailModel.EmailSends.Add(email);
-                emailModel.SaveChanges();
+                db.EmailSends.Add(email);
+                db.SaveChanges();
             }
             catch (Exception ex)
             {

@@ -143,8 +143,8 @@ namespace velbeVo.ContinuousService.Common.Services
                             scriptContext.ProgramId = programQuery.pqProgramId.Value;
                             scriptContext.NextRunDate = nextRunDate;
                             scriptContext.AllEnquiries = dataContext.Enquiries;
-                            var scriptEngineService = ScriptEngineService.ConvertProgramXmlToScriptEngineObjectModel(programQuery.pqQuery);
-                            scriptEngineService.Execute(scriptContext);
+                            var rootNode = ScriptEngineService.ConvertProgramXmlToScriptEngineObjectModel(programQuery.pqQuery);
+                            rootNode.Execute(scriptContext);
                             if (scriptContext.CanExecutableNow)
                             {
                                 // The audit record and next run date are written only when the
@@ -561,7 +561,7 @@ namespace velbeVo.ContinuousService.Common.Services
                 {
                     // Null when the enquiry's source code matches no Source row; then only the
                     // DEFAULT fallback can apply.
-                    var sourceCode = dataContext.Sources.FirstOrDefault(x => x.soCode == enquiry.enEDSourceCode)?.soDescription.ToUpper();
+                    var enquirySourceName = dataContext.Sources.FirstOrDefault(x => x.soCode == enquiry.enEDSourceCode)?.soDescription.ToUpper();
 
                     // Stored types are upper-cased and trimmed before the comparison, so
                     // templateType must already be upper case, as "ASSIGNEE EMAIL" is.
@@ -573,7 +573,7 @@ namespace velbeVo.ContinuousService.Common.Services
                     foreach (EmailTemplate template in emailTemplates)
                     {
                         // Only templates with status "L" that are tied to a source are considered.
-                        if (template.etSoCode.HasValue && sourceCode != null && template.etStatus == "L")
+                        if (template.etSoCode.HasValue && enquirySourceName != null && template.etStatus == "L")
                         {
                             string sourceName = velbeVo.Dal.Services.SourceService.GetSourceName(template.etSoCode).ToUpper();
                             if (sourceName.Any())
@@ -585,8 +585,8 @@ namespace velbeVo.ContinuousService.Common.Services
                                 // BOOKING". Regex characters in either string act as pattern
                                 // syntax.
                                 var localreg = new System.Text.RegularExpressions.Regex(sourceName);
-                                var match = localreg.Match(sourceCode);
-                                if (System.Text.RegularExpressions.Regex.Match(sourceName, @"^" + sourceCode + "$").Success)
+                                var match = localreg.Match(enquirySourceName);
+                                if (System.Text.RegularExpressions.Regex.Match(sourceName, @"^" + enquirySourceName + "$").Success)
                                 {
                                     LoggingManager.Debug("Source exact Match Success");
                                     matchedTemplate = template;
