@@ -46,13 +46,7 @@ namespace velbeVo.Controllers
         }
 
 
-        private bool IsAdminRole()
-        {
-            var roleName = Request.Cookies["Role"];
-            if (roleName == null) return false;
-            var role = Server.HtmlEncode(roleName.Values[0]);
-            return role == "Admin" || role == "Senior Manager" || role == "SuperAdmin";
-        }
+        private bool IsAdminRole() => RoleCookie.IsOneOf(Request, "Admin", "Senior Manager", "SuperAdmin");
 
         /// <summary>
         /// Get AvailabilityReasons

@@ -49,13 +49,7 @@ namespace velbeVo.Controllers
         /// Checks for Admin or SuperAdmin role
         /// </summary>
         /// <returns></returns>
-        private bool IsAdmin()
-        {
-            var roleName = Request.Cookies["Role"];
-            if (roleName == null) return false;
-            var role = Server.HtmlEncode(roleName.Values[0]);
-            return role == "Admin" || role == "SuperAdmin";
-        }
+        private bool IsAdmin() => RoleCookie.IsOneOf(Request, "Admin", "SuperAdmin");
 
         /// <summary>
         /// Get Blacked Emails

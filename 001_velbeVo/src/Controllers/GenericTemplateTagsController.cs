@@ -320,16 +320,7 @@ namespace velbeVo.Controllers
       return View();
     }
 
-    private bool IsAdminCookie()
-    {
-      HttpCookie CheckCookie = Request.Cookies["Role"];
-      if (CheckCookie == null)
-      {
-        return false;
-      }
-      string RoleId = Server.HtmlEncode(CheckCookie.Values[0]);
-      return RoleId == "Admin" || RoleId == "SuperAdmin";
-    }
+    private bool IsAdminCookie() => RoleCookie.IsOneOf(Request, "Admin", "SuperAdmin");
 
     [Authorize]
     [HttpPost, ActionName("Delete")]

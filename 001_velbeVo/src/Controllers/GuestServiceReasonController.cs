@@ -265,15 +265,6 @@ namespace velbeVo.Controllers
       return RedirectToAction("Index");
     }
 
-    private bool IsAdminCookie()
-    {
-      HttpCookie CheckCookie = Request.Cookies["Role"];
-      if (CheckCookie == null)
-      {
-        return false;
-      }
-      string RoleId = Server.HtmlEncode(CheckCookie.Values[0]);
-      return RoleId == "Admin" || RoleId == "SuperAdmin";
-    }
+    private bool IsAdminCookie() => RoleCookie.IsOneOf(Request, "Admin", "SuperAdmin");
   }
 }

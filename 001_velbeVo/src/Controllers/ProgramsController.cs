@@ -521,14 +521,7 @@ namespace velbeVo.Controllers
             return "Failure";
         }
 
-        private bool HasAdminRole()
-        {
-            HttpCookie aCookie = Request.Cookies["Role"];
-            if (aCookie == null)
-                return false;
-            var role = Server.HtmlEncode(aCookie.Values[0]);
-            return role == "Admin" || role == "SuperAdmin";
-        }
+        private bool HasAdminRole() => RoleCookie.IsOneOf(Request, "Admin", "SuperAdmin");
 
         [NonAction]
         public string ResolveQuery(ProgramQuery programQuery, int programId)

@@ -273,16 +273,7 @@ namespace velbeVo.Controllers
             }
             return RedirectToAction("Index");
         }
-        private bool HasManagingRole()
-        {
-            HttpCookie userRoleCookie = HttpContext.Request.Cookies["Role"];
-            if (userRoleCookie == null)
-            {
-                return false;
-            }
-            string userRole = System.Web.HttpContext.Current.Server.HtmlEncode(userRoleCookie.Values[0]);
-            return userRole == "Admin" || userRole == "Senior Manager" || userRole == "SuperAdmin";
-        }
+        private bool HasManagingRole() => RoleCookie.IsOneOf(Request, "Admin", "Senior Manager", "SuperAdmin");
         protected override void Dispose(bool disposing)
         {
             using (var velbeVoEntities = new Dal.velbeVoLazyDisabledEntities())

@@ -363,16 +363,7 @@ namespace velbeVo.Controllers
             }
         }
 
-        private bool HasSourceRole()
-        {
-            var cookieRole = Request.Cookies["Role"];
-            if (cookieRole == null)
-            {
-                return false;
-            }
-            var role = Server.HtmlEncode(cookieRole.Values[0]);
-            return role == "Admin" || role == "Senior Manager" || role == "SuperAdmin";
-        }
+        private bool HasSourceRole() => RoleCookie.IsOneOf(Request, "Admin", "Senior Manager", "SuperAdmin");
 
         protected override void Dispose(bool disposing)
         { 
