@@ -47,7 +47,7 @@ namespace velbeVo.Controllers
                     string ipAddress = (Request.ServerVariables["HTTP_X_FORWARDED_FOR"] ?? Request.ServerVariables["REMOTE_ADDR"]);
                     Enquiry newEnquiry = new Enquiry();
                     List<BookingForm> additionalFieldDetailsforClientVariables = new List<BookingForm>();
-                    string specificApt = JsonConvert.SerializeObject(bookingDetails.Where(x => !string.Equals(x.FieldName, "CardNumber", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(x.FieldName, "SecurityCode", StringComparison.InvariantCultureIgnoreCase)).ToList());
+                    string specificApt = JsonConvert.SerializeObject(bookingDetails.Where(x => !IsCardNumberOrSecurityCode(x.FieldName)).ToList());
                     SendBookingDetails(specificApt, "Booking details of NewEnquiry method at " + DateTime.UtcNow.ToString("dd MMM yyyy HH:mm:ss"));
                     if (bookingDetails.FirstOrDefault(x => x.FieldName == "FromDRANOVANSecureBookingForm") != null)
                     {

@@ -70,7 +70,7 @@ namespace velbeVo.Controllers
 
                         // The payload, less the card number and security code, is sent before any
                         // mapping, so it is on record even if a field fails or the outer try aborts.
-                        var bookingDetail = JsonConvert.SerializeObject(bookingDetails.Where(x => !string.Equals(x.FieldName, "CardNumber", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(x.FieldName, "SecurityCode", StringComparison.InvariantCultureIgnoreCase)).ToList());
+                        var bookingDetail = JsonConvert.SerializeObject(bookingDetails.Where(x => !IsCardNumberOrSecurityCode(x.FieldName)).ToList());
                         this.SendBookingDetails(bookingDetail,
                             $"Booking details of UpdateEnquiry method for enquiry ref {enquiry.enCode} at {DateTime.UtcNow.ToString("dd MMM yyyy HH:mm:ss")}");
 

@@ -44,7 +44,7 @@ namespace velbeVo.Controllers
                                 details.Add(collectionDetails);
                             }
 
-                            var serialized = JsonConvert.SerializeObject(details.Where(x => !string.Equals(x.FieldName, "CardNumber", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(x.FieldName, "SecurityCode", StringComparison.InvariantCultureIgnoreCase)).ToList());
+                            var serialized = JsonConvert.SerializeObject(details.Where(x => !IsCardNumberOrSecurityCode(x.FieldName)).ToList());
                             var subject = "Booking details of FormSubmit method at " + DateTime.UtcNow.ToString("dd MMM yyyy HH:mm:ss");
                             LoggingManager.Info("subject is:" + subject);
                             SendBookingDetails(serialized, subject);
@@ -382,6 +382,13 @@ namespace velbeVo.Controllers
 
             return Json(new { Result = "success" });
         }
+        /// <summary>The form fields that the booking details mails leave out.</summary>
+        private static bool IsCardNumberOrSecurityCode(string fieldName)
+        {
+            return string.Equals(fieldName, "CardNumber", StringComparison.InvariantCultureIgnoreCase) ||
+                   string.Equals(fieldName, "SecurityCode", StringComparison.InvariantCultureIgnoreCase);
+        }
+
         public void SendBookingDetails(string details, string subject)
         {
             LoggingManager.Info("Entered into SendBookingDetails method");
