@@ -36,7 +36,8 @@ namespace velbeVo.Controllers
                 var roleCookie = Request.Cookies["Role"];
                 if (roleCookie != null)
                 {
-                    if (User != null && User.Identity.IsAuthenticated && (User.IsInRole("Admin") || User.IsInRole("SuperAdmin")))
+                    var role = Server.HtmlEncode(roleCookie.Values[0]);
+                    if (role == "Admin" || role == "SuperAdmin")
                     {
                         if (token == ConfigurationManager.AppSettings["Token"])
                         {
