@@ -130,7 +130,7 @@ namespace velbeVo.ContinuousService.Common.Models
                             }
                             else
                             {
-                                logger.Info("User searched for invalid enquiryCode refernce in enquiriesList and is: " + enquiryCode);
+                                logger.Info("User searched for invalid enquiry refernce in enquiriesList and is: " + enquiryCode);
                             }
                         }
                         // Materialising turns the set into an in-memory query, so later filters

@@ -246,7 +246,7 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                                 // The pre-departure days use the departure date with the same sign
                                 // rule as pre-arrival: a future departure gives a positive number.
                                 var preDeptDaysDiff = (departureDate.Value - DateTime.Now.Date).Days.ToString();
-                                log.Info("preDeptDaysDiff value is: " + preDeptDaysDiff);
+                                log.Info("preArrDaysDiff value is: " + preDeptDaysDiff);
                                 return preDeptDaysDiff;
                             }
                         }
