@@ -63,10 +63,11 @@ namespace velbeVo.Controllers
                         "FROM Clients  WITH(NOLOCK) "+ 
                         "LEFT JOIN ClientGroups  WITH(NOLOCK) ON Clients.clClientGroup = ClientGroups.cgCode " +
                         "WHERE ISNULL(clients.clStatus,' ') ='L' " +
-                        "AND ISNULL(ClientGroups.cgStatus,' ') <> 'D' " + decodedParams +
+                        "AND ISNULL(ClientGroups.cgStatus,' ') <> 'D' " + SqlFilter.Parameterize(decodedParams, out var filterParameters, typeof(Client), typeof(ClientGroup)) +
                         " ORDER BY Clients.clLastName," +
                         "Clients.clFirstName ", sqlConnection))
                     {
+                        sqlCommand.Parameters.AddRange(filterParameters);
                         LoggingManager.Info("sqlCommand: " + sqlCommand);
                         using (SqlDataReader reader = sqlCommand.ExecuteReader())
                         {

@@ -32,7 +32,7 @@ namespace velbeVo.Controllers
                 {
 
                     string decValue = System.Web.HttpUtility.UrlDecode(paramValue);
-                        return db.V_EmailTemplates.SqlQuery("SELECT DISTINCT * FROM V_EmailTemplates WITH(NOLOCK) WHERE " + decValue + " ").AsQueryable().Take(1).ToList();
+                        return db.V_EmailTemplates.SqlQuery("SELECT DISTINCT * FROM V_EmailTemplates WITH(NOLOCK) WHERE " + SqlFilter.Parameterize(decValue, out var filterParameters, typeof(V_EmailTemplates)) + " ", filterParameters).AsQueryable().Take(1).ToList();
                 }
             }
             catch (Exception ex)

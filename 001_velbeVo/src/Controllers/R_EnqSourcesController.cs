@@ -29,8 +29,9 @@ namespace velbeVo.Controllers
             using (SqlConnection conn = new SqlConnection(AppDBConString))
             {
                 conn.Open();
-                using (SqlCommand myCommand = new SqlCommand("SELECT  soCode, soDescription, soStatus,soAffiliate    FROM V_Sources  " + parameters + " ", conn))
+                using (SqlCommand myCommand = new SqlCommand("SELECT  soCode, soDescription, soStatus,soAffiliate    FROM V_Sources  " + SqlFilter.Parameterize(parameters, out var filterParameters, typeof(V_Sources)) + " ", conn))
                 {
+                    myCommand.Parameters.AddRange(filterParameters);
                     using (SqlDataReader myReader = myCommand.ExecuteReader())
                     {
                         if (myReader.HasRows)

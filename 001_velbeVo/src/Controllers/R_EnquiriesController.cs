@@ -936,7 +936,7 @@ namespace velbeVo.Controllers
                     paramValue = HttpUtility.UrlDecode(paramValue);
                     var dashboardNewEnquiries =
                         velbeVoEntities.Enquiries.SqlQuery("SELECT DISTINCT * FROM Enquiries "
-                        + " WHERE " + paramValue + " ORDER BY enCode DESC").AsQueryable().Take(200).ToList();
+                        + " WHERE " + SqlFilter.Parameterize(paramValue, out var filterParameters, typeof(Enquiry)) + " ORDER BY enCode DESC", filterParameters).AsQueryable().Take(200).ToList();
                     return dashboardNewEnquiries;
                 }
             }

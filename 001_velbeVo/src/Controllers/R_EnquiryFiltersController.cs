@@ -21,8 +21,8 @@ namespace velbeVo.Controllers
                 using (velbeVoEntities db = new velbeVoLazyDisabledEntities())
                 {
                     string condition = HttpUtility.UrlDecode(paramValue);
-                    string sqlQuery = "SELECT DISTINCT * FROM EnquiryFilters  WHERE " + condition + " ORDER BY efFilterName";
-                    return db.EnquiryFilters.SqlQuery(sqlQuery).AsQueryable().Take(15).ToList();
+                    string sqlQuery = "SELECT DISTINCT * FROM EnquiryFilters  WHERE " + SqlFilter.Parameterize(condition, out var filterParameters, typeof(EnquiryFilter)) + " ORDER BY efFilterName";
+                    return db.EnquiryFilters.SqlQuery(sqlQuery, filterParameters).AsQueryable().Take(15).ToList();
                 }
             }
             catch (Exception ex)

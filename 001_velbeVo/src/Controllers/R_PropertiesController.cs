@@ -41,7 +41,7 @@ namespace velbeVo.Controllers
                     string strWhereClauses = HttpUtility.UrlDecode(paramValue);
 
                     List<Property> Shortlistedproperties = entities.Properties
-                         .SqlQuery("SELECT DISTINCT * FROM Properties  WHERE " + strWhereClauses + " ").ToList();
+                         .SqlQuery("SELECT DISTINCT * FROM Properties  WHERE " + SqlFilter.Parameterize(strWhereClauses, out var filterParameters, typeof(Property)) + " ", filterParameters).ToList();
                     string availabilityStatusNote = " Note: Landlord responded on (";
                     foreach (Property property in Shortlistedproperties)
                     {

@@ -25,7 +25,7 @@ namespace velbeVo.Controllers
                 using (velbeVoEntities db = new Dal.velbeVoLazyDisabledEntities())
                 {
                     string criteria = HttpUtility.UrlDecode(paramValue);
-                    var qaChecksList = db.QAChecks.SqlQuery("SELECT distinct *  FROM [velbevoStaging].[dbo].[QAChecks] WHERE " + criteria + " " + "ORDER BY qaCreatedDate DESC").AsQueryable().ToList();
+                    var qaChecksList = db.QAChecks.SqlQuery("SELECT distinct *  FROM [velbevoStaging].[dbo].[QAChecks] WHERE " + SqlFilter.Parameterize(criteria, out var filterParameters, typeof(QACheck)) + " " + "ORDER BY qaCreatedDate DESC", filterParameters).AsQueryable().ToList();
                     return qaChecksList;
                 }
             }

@@ -33,9 +33,9 @@ namespace velbeVo.Controllers
                     string decValue = System.Web.HttpUtility.UrlDecode(paramValue);
                     
                         return db.UserTimeZones.SqlQuery("SELECT DISTINCT * FROM UserTimeZones "
-                            + " WHERE " + decValue +
+                            + " WHERE " + SqlFilter.Parameterize(decValue, out var filterParameters, typeof(UserTimeZone)) +
 
-                            "  ORDER BY tzCode ").AsQueryable().Take(1).ToList();
+                            "  ORDER BY tzCode ", filterParameters).AsQueryable().Take(1).ToList();
                 }
             }
             catch (Exception ex)

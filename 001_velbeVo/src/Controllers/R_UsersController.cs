@@ -27,7 +27,7 @@ namespace velbeVo.Controllers
                 {
                     string cri = HttpUtility.UrlDecode(paramValue);
                   
-                    var UsersList = db.Users.SqlQuery("SELECT DISTINCT * FROM Users  WHERE " + cri + " ").AsQueryable().Take(5).ToList();
+                    var UsersList = db.Users.SqlQuery("SELECT DISTINCT * FROM Users  WHERE " + SqlFilter.Parameterize(cri, out var filterParameters, typeof(User)) + " ", filterParameters).AsQueryable().Take(5).ToList();
 
                     return UsersList;
                 }

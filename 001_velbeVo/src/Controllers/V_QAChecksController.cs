@@ -28,8 +28,8 @@ namespace velbeVo.Controllers
                     var filterValue = HttpUtility.UrlDecode(paramValue);
                     return velbeVoEntities.V_QAChecks.SqlQuery("SELECT distinct *  " +
                         "FROM [velbevo].[dbo].[V_QAChecks] " +
-                        "WHERE " + filterValue + " " +
-                        "ORDER BY qaCreatedDate DESC").AsQueryable().Take(100).ToList();
+                        "WHERE " + SqlFilter.Parameterize(filterValue, out var filterParameters, typeof(V_QAChecks)) + " " +
+                        "ORDER BY qaCreatedDate DESC", filterParameters).AsQueryable().Take(100).ToList();
                 }
             }
             catch (Exception ex)
