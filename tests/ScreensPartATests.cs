@@ -162,16 +162,20 @@ namespace velbeVo.Tests
         }
 
         [Fact]
-        public void QueriesScheduleListsTheUsersSchedules()
+        public void QueriesScheduleListsTheUsersSchedulesAndDeletesOne()
         {
             var name = Unique("Sched");
+            int id;
             using (var db = new velbeVoEntities())
             {
-                db.QueriesSchedules.Add(new QueriesSchedule { qs_ScheduleName = name, qs_QueryName = "Nightly", qs_UserCode = 1 });
+                var schedule = db.QueriesSchedules.Add(new QueriesSchedule { qs_ScheduleName = name, qs_QueryName = "Nightly", qs_UserCode = 1 });
                 db.SaveChanges();
+                id = schedule.qs_ID;
             }
 
             Assert.Contains("<td>" + name + "</td>", Send("QueriesSchedule/Index"));
+            Send("QueriesSchedule/DeleteSchedule/" + id, new Dictionary<string, string>());
+            Assert.DoesNotContain("<td>" + name + "</td>", Send("QueriesSchedule/Index"));
         }
 
         [Fact]
@@ -187,6 +191,14 @@ namespace velbeVo.Tests
                 Assert.Equal(code, db.Clients.Single(c => c.clLastName == group).clClientGroup);
                 Assert.Equal(code, db.Travellers.Single(t => t.trLastName == group).trClientGroup);
             }
+
+            int trCode;
+            using (var db = new velbeVoEntities())
+                trCode = db.Travellers.Single(t => t.trLastName == group).trCode;
+            Assert.NotEqual(HttpStatusCode.OK, Web.GetAsync($"Clients/SaveTraveller?trCode={trCode}&trLastName=Renamed").Result.StatusCode);
+            Assert.Equal(trCode.ToString(), Send("Clients/SaveTraveller", new Dictionary<string, string> { { "trCode", trCode.ToString() }, { "trLastName", group + "Saved" } }));
+            using (var db = new velbeVoEntities())
+                Assert.Equal(group + "Saved", db.Travellers.Single(t => t.trCode == trCode).trLastName);
         }
     }
 }

@@ -353,6 +353,25 @@ namespace velbeVo.Tests
         }
 
         [Fact]
+        public void EnquiryAndGdprDataAreGivenToASignedInUserOnly()
+        {
+            var enCode = NewEnquiry(Unique("Private"));
+            var enquiry = new FormUrlEncodedContent(new Dictionary<string, string> { { "enCode", enCode.ToString() } });
+            var gdpr = new FormUrlEncodedContent(new Dictionary<string, string> { { "userEmails", "guest@client.example" }, { "status", "Delete my Information" } });
+            using (var web = SignedInWebApp(new CookieContainer()))
+            {
+                Assert.Equal(enCode, Read<Enquiry>(web.PostAsync("MatchFormApi/getEnquiryByEncode", enquiry).Result).enCode);
+                Assert.Equal(HttpStatusCode.OK, web.PostAsync("MatchFormApi/GetGDPRData", gdpr).Result.StatusCode);
+            }
+            using (var anonymous = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(WebApp) })
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, anonymous.PostAsync("MatchFormApi/getEnquiryByEncode", enquiry).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.Unauthorized, anonymous.PostAsync("MatchFormApi/GetGDPRData", gdpr).Result.StatusCode);
+                Assert.NotEqual(HttpStatusCode.OK, anonymous.PostAsync("GdprData/SubmitConfirmation", gdpr).Result.StatusCode);
+            }
+        }
+
+        [Fact]
         public void ScreenSendsAUserWithoutAnAdminRoleToLogin()
         {
             var cookies = new CookieContainer();
@@ -363,6 +382,7 @@ namespace velbeVo.Tests
                 Assert.Equal("/Account/Login", web.GetAsync("AvailabilityReasons/Index").Result.Headers.Location.OriginalString);
                 cookies.GetCookies(new Uri(WebApp))["Role"].Expired = true;
                 Assert.Equal("/Account/Login", web.GetAsync("AvailabilityReasons/Index").Result.Headers.Location.OriginalString);
+                Assert.Equal("/Account/Login", web.GetAsync("QueriesSchedule/Index").Result.Headers.Location.OriginalString);
             }
         }
     }

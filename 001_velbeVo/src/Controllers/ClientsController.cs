@@ -457,6 +457,7 @@ namespace velbeVo.Controllers
             return 0; 
         }
 
+        [HttpPost]
         public int SaveTraveller(Traveller trRecord)
         {
             try

@@ -38,6 +38,7 @@ namespace velbeVo.Controllers
         }
         
         [HttpPost]
+        [Authorize(Roles = "Admin,SuperAdmin")]
         public string ValidateEmailsFromDb(SubmitInfo info)
         {
             try
@@ -92,6 +93,7 @@ namespace velbeVo.Controllers
         }
 
             [HttpPost]
+            [Authorize(Roles = "Admin,SuperAdmin")]
             public string SubmitConfirmation(SubmitInfo info)
             {
             {
@@ -125,6 +127,7 @@ namespace velbeVo.Controllers
             }
 
         [HttpPost]
+        [Authorize(Roles = "Admin,SuperAdmin")]
         public string SubmitGDPRConfirmation(List<MatchFormApiController.GDPRData> gDPRs, string status)
         {
             {

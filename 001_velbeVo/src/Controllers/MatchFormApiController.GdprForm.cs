@@ -373,6 +373,10 @@ namespace velbeVo.Controllers
         [HttpPost]
         public string GetGDPRData(string userEmails, string status)
         {
+            if (!RoleCookie.IsOneOf(Request, "Admin", "SuperAdmin"))
+            {
+                throw new HttpException(401, "Unauthorized access");
+            }
             try
             {
                 string[] emails = userEmails.Split(',');

@@ -99,6 +99,10 @@ namespace velbeVo.Controllers
         [HttpPost()]
         public JsonResult getEnquiryByEncode()
         {
+            if (!Request.IsAuthenticated)
+            {
+                throw new HttpException(401, "Unauthorized access");
+            }
             try
             {
 

@@ -48,8 +48,10 @@ namespace velbeVo.Controllers
                         return RedirectToAction("Login", "Account");
                 }
             }
-            return View();
+            return RedirectToAction("Login", "Account");
         }
+
+        private bool IsAdminRole() => RoleCookie.IsOneOf(Request, "Admin", "SuperAdmin", "Senior Manager");
 
         public string GetQueryNames(string userCode, string userRole)
         {
@@ -59,7 +61,7 @@ namespace velbeVo.Controllers
                 using (var db = new Dal.velbeVoLazyDisabledEntities())
                 {
                     List<UserQueryEntity> queryNames;
-                    if (userRole?.Trim() == "Admin" || userRole?.Trim() == "SuperAdmin" || userRole?.Trim() == "Senior Manager")
+                    if (IsAdminRole())
                     {
                         queryNames =
                                db.UserQueries.ToList()
@@ -124,6 +126,7 @@ namespace velbeVo.Controllers
                 LoggingManager.Info("Entered into GetQueriesSchedulesDetails method");
                 using (var db = new Dal.velbeVoLazyDisabledEntities())
                 {
+                    user = IsAdminRole() ? user : User.Identity.Name;
                     if (user != "null")
                     {
                         var userID = db.Users.FirstOrDefault(x => x.usCode == user)?.usID;
@@ -257,7 +260,8 @@ namespace velbeVo.Controllers
                     List<QueryAudit> queryAudits = db.QueryAudits.Where(x => x.au_QueryScheduleId == id).ToList();
                     db.QueryAudits.RemoveRange(queryAudits);
                     var schedule = db.QueriesSchedules.FirstOrDefault(x => x.qs_ID == id);
-                    if (schedule != null)
+                    var signedInUser = User.Identity.Name;
+                    if (schedule != null && (IsAdminRole() || db.Users.Any(x => x.usCode == signedInUser && x.usID == schedule.qs_UserCode)))
                     {
                         db.QueriesSchedules.Remove(schedule);
                         db.SaveChanges();
