@@ -25,7 +25,7 @@ namespace velbeVo.Controllers
             var values = new List<SqlParameter>();
             var at = 0;
             condition = condition?.TrimEnd() ?? string.Empty;
-            for (var part = Part.Match(condition); part.Success && part.Length > 0; part = part.NextMatch())
+            for (var part = Part.Match(condition); part.Success; part = part.NextMatch())
             {
                 at = part.Index + part.Length;
                 var name = part.Groups["name"].Value;
