@@ -82,7 +82,7 @@ namespace velbeVo.Tests
             var spam = Unique("Cheap watches ");
             foreach (var subject in new[] { reply, spam })
             {
-                Drop(inbox, "Ann Walker <ann.walker@client.example>", subject, "Dear team,\r\nwe arrive late on Friday.\r\n");
+                Drop(inbox, "Ann Walker <ann.walker@client.example>", subject, "Dear team,\r\nwe arrive late on Friday.\r\nFrom: Desk\r\nWhen do you arrive?\r\nFrom: Ann\r\nWe need a flat.\r\n");
             }
 
             new EmailReceiver().GetEmails();
@@ -92,6 +92,7 @@ namespace velbeVo.Tests
                 var stored = db.Emails.Single(x => x.Subject == reply);
                 Assert.Equal(("Received", enCode, "ann.walker@client.example"), (stored.Action, stored.velbeVoEnquiryID, stored.CameFrom));
                 Assert.Contains("we arrive late on Friday", stored.Body);
+                Assert.Contains("We need a flat.", stored.Body);
                 Assert.Equal("Email In", db.Enquiries.Single(x => x.enCode == enCode).enManualStatus);
                 Assert.False(db.Emails.Any(x => x.Subject == spam));
             }
@@ -108,9 +109,16 @@ namespace velbeVo.Tests
             var client = Unique("ann.") + "@velbevo.local";
             Folder(client, "Inbox");
             var subject = Unique("Enquiry from the web form ");
-            var form = "allapwiz enquiry\r\nsource: DEFAULT\r\nrealname: Ann Form\r\ntitl: Ms\r\nfname: Ann\r\nlname: Form\r\n" +
-                       "company: Northwind Travel\r\nemad: " + client + "\r\ntel1: +44 20 7946 0007\r\ntown: London\r\ncountry: United Kingdom\r\n" +
-                       "arrd: 10/06/2027\r\ndepd: 17/06/2027\r\nnights: 7\r\nadult: 2\r\nchild: 0\r\npax: 2\r\ncomments: Quiet floor please\r\n";
+            string Form(string firstName, string email, string adults) =>
+                "allapwiz enquiry\r\nsource: DEFAULT\r\nrealname: Ann Form\r\ntitl: Ms\r\nfname: " + firstName + "\r\nlname: Form\r\n" +
+                "company: Northwind Travel\r\nemad: " + email + "\r\ntel1: +44 20 7946 0007\r\ntown: London\r\ncountry: United Kingdom\r\n" +
+                "arrd: 10/06/2027\r\ndepd: 17/06/2027\r\nnights: 7\r\n" + adults + "child: 0\r\npax: 2\r\ncomments: Quiet floor please\r\n";
+            // An older form of another client, read after the newer ones: no group and no adults line.
+            var other = Unique("bea.") + "@velbevo.local";
+            Folder(other, "Inbox");
+            Drop(inbox, "forms@allapwiz.example", Unique("Enquiry from the web form "), Form("Bea", other, ""));
+            System.Threading.Thread.Sleep(1100);
+            var form = Form("[GROUP Northwind] Ann", client, "adult: 2\r\n");
             Drop(inbox, "forms@allapwiz.example", subject, form);
             Drop(inbox, "forms@allapwiz.example", subject, form);
 
@@ -124,6 +132,8 @@ namespace velbeVo.Tests
                 Assert.True(enquiry.enAcknowledgementSent);
                 Assert.Equal(enquiry.enCode, db.Emails.Single(x => x.Subject == subject).velbeVoEnquiryID);
                 Assert.Contains("Your enquiry " + enquiry.enCode, Assert.Single(Messages(client, "Inbox")));
+                Assert.Equal("Northwind", enquiry.enGroupName);
+                Assert.Equal("", db.Enquiries.Single(x => x.enCDEmailAddress == other).enGroupName ?? "");
             }
 
             Assert.Single(Messages(Own, "Processed"), m => m.Contains(subject));

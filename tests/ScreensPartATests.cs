@@ -102,17 +102,47 @@ namespace velbeVo.Tests
             using (var db = new velbeVoEntities())
                 property = Shortlist(db, name);
 
-            var query = $"/{property.prEnCode}/101/{Token}"; // as the links mailed to landlords and clients give them
+            var query = $"/{property.prEnCode}/101/{velbeVo.Common.Utilities.NotesLinkToken(property.prEnCode, 101)}"; // as the links mailed to landlords and clients give them
             Assert.Contains(name + " cancel", Send("Properties/CancellationPolicy" + query));
             Assert.Contains(name + " offer", Send("Properties/OfferNotes" + query));
             Assert.Contains(name + " tax", Send("Properties/TaxNotes" + query));
             Assert.Contains(name + " private", Send("Properties/PrivateNotes" + query));
+            using (var anonymous = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = Web.BaseAddress })
+                Assert.Equal(HttpStatusCode.Unauthorized, anonymous.GetAsync($"Properties/PrivateNotes/{property.prEnCode}/101/{Token}").Result.StatusCode);
             Assert.Contains("Private Notes Saved Successfully", Send("Properties/SavePrivateNotes", new Dictionary<string, string>
             {
                 { "prEnCode", property.prEnCode.ToString() }, { "prPropertyCode", "101" }, { "prPrivateNotes", name + " changed" }
             }));
             using (var db = new velbeVoEntities())
                 Assert.Equal(name + " changed", db.Properties.Single(p => p.ID == property.ID).prPrivateNotes);
+        }
+
+        [Fact]
+        public void ShortlistGivesTheSupplierEmailTheUnansweredAvailabilityChecksAndTheLiveTemplates()
+        {
+            var name = Unique("Supplier");
+            Property property;
+            int withoutProperties;
+            using (var db = new velbeVoEntities())
+            {
+                property = Shortlist(db, name);
+                db.Emails.Add(new Email { EmailID = name, velbeVoEnquiryID = property.prEnCode, Subject = "Your stay", Body = "About property 101", DateTimeReceived = DateTime.Now, Action = "Sent" });
+                var enquiry = db.Enquiries.Add(new Enquiry { enCDFirstName = name, enEDSourceCode = 1 });
+                db.SaveChanges();
+                withoutProperties = enquiry.enCode;
+                var all = db.Sources.Single(x => x.soDescription == "ALL").soCode;
+                foreach (var (code, source, status) in new[] { ("Own", 1, "L"), ("All", all, "L"), ("Dead", all, "D") })
+                    db.EmailTemplates.Add(new EmailTemplate { etCode = name + code, etSubject = name, etLanguage = "English", etTemplate = name, etSoCode = source, etStatus = status, etTemplateType = "Check Availability" });
+                db.SaveChanges();
+            }
+
+            string SupplierEmail(int? enCode) => Send("MatchFormApi/GetSupplierEmailByType", new Dictionary<string, string> { { "emailType", "Reservations" }, { "enCode", enCode.ToString() } });
+            Assert.Equal("{\"email\":\"reservations@riverside.example\"}", SupplierEmail(property.prEnCode));
+            Assert.Equal("{\"email\":null}", SupplierEmail(withoutProperties));
+            Assert.Equal("[]", Send("Properties/CheckAvailabilitiesNotYetResponded?enqref=" + property.prEnCode));
+            var templates = Send("Properties/GetTemplatesBySourceForCheckAvailability?enqref=" + property.prEnCode);
+            Assert.Contains(name + "All", templates);
+            Assert.DoesNotContain(name + "Dead", templates);
         }
 
         [Fact]

@@ -317,6 +317,32 @@ namespace velbeVo.Tests
         }
 
         [Fact]
+        public void EnquiryFromTheApiIsSavedAndOneThatCannotBeAnswersFailure()
+        {
+            var name = Unique("Api");
+            string Post(string nights)
+            {
+                var request = new HttpRequestMessage(HttpMethod.Post, "NewEnquirySubmission/CreateNewEnquiry")
+                {
+                    Content = new StringContent(JsonConvert.SerializeObject(new { source = "Web", fname = "Ann", lname = name, town = "London", country = "United Kingdom",
+                        arrd = "01/02/2027", depd = "05/02/2027", nights, adult = "2", pax = "2" }), Encoding.UTF8, "application/json")
+                };
+                request.Headers.Add("Token", Token);
+                using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
+                    return web.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+            }
+
+            var enCode = int.Parse(Post("4"));
+            Assert.Equal("Failure", Post("four"));
+            using (var db = new velbeVoEntities())
+            {
+                Assert.Equal(4, db.Enquiries.Single(e => e.enCode == enCode).enEDNights);
+                // Neither enquiry gave an email address, so each has a traveller of its own.
+                Assert.Equal(2, db.Travellers.Count(t => t.trLastName == name));
+            }
+        }
+
+        [Fact]
         public void DuplicatedEnquiriesKeepTheirCity()
         {
             var enCode = NewEnquiry(Unique("Twin"));

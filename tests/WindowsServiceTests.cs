@@ -67,7 +67,10 @@ namespace velbeVo.Tests
             int due, notDue;
             using (var db = new velbeVoEntities())
             {
-                var query = db.UserQueries.Add(new UserQuery { QueryName = name, UserId = 1, enCode = enquiry });
+                // Another user saved a query under the same name first; the schedule runs its owner's.
+                db.UserQueries.Add(new UserQuery { QueryName = name, UserId = 2, CreatedBy = 2, enCode = enquiry + 1000000 });
+                db.SaveChanges();
+                var query = db.UserQueries.Add(new UserQuery { QueryName = name, UserId = 1, CreatedBy = 1, enCode = enquiry });
                 db.SaveChanges();
                 db.SelectedColumns.Add(new SelectedColumn { UserQueryId = query.UserQueryId, ColumnSelected = "enCode" });
                 db.SelectedColumns.Add(new SelectedColumn { UserQueryId = query.UserQueryId, ColumnSelected = "enEDNights" });

@@ -1,5 +1,8 @@
 using System;
+using System.Configuration;
 using System.Globalization;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace velbeVo.Common
 {
@@ -19,6 +22,16 @@ namespace velbeVo.Common
             "dd-MM-yyyy HH:mm:ss", "dd-MMM-yyyy", "dd-MMM-yyyy HH:mm", "dd MMM yyyy", "yyyy-MM-dd",
             "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.fff", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-ddTHH:mm:ssZ"
         };
+
+        /// <summary>
+        /// The token that a mailed notes link carries: a keyed hash of the enquiry and property
+        /// codes under the Token setting, so that a link opens the notes of its own property only.
+        /// </summary>
+        public static string NotesLinkToken(int? enquiryCode, int? propertyCode)
+        {
+            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["Token"] ?? "")))
+                return BitConverter.ToString(hmac.ComputeHash(Encoding.UTF8.GetBytes(enquiryCode + "/" + propertyCode))).Replace("-", "");
+        }
 
         /// <summary>
         /// Reads a date typed or saved as text, day first (dd-MM-yyyy, dd/MM/yyyy, with or without a

@@ -340,9 +340,12 @@ namespace velbeVo.Controllers
                         LoggingManager.Info("specificApartment" + specificApartment);
                         // Names are trimmed after splitting and compared exactly against prName.
                         // For example, with "A, B" a property stored as "B" matches "B" and stays
-                        // current.
+                        // current. A property that the catalogue gives first for a name, as
+                        // LoadSpecificApartment adds it under the catalogue's name, stays current too.
+                        using var catalogue = new System.Net.WebClient();
+                        var currentCodes = currentproperties.Select(name => JsonConvert.DeserializeObject<List<PropertySearchJsonEntity>>(catalogue.DownloadString(VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties?propertyName=" + Uri.EscapeDataString(name) + "&limit=10"))?.FirstOrDefault()?.PropertyID).ToList();
                         var propertyList = entities.Properties.Where(x => x.prEnCode == enquiry.enCode
-                         && (!currentproperties.Contains(x.prName))).ToList();
+                         && (!currentproperties.Contains(x.prName)) && !currentCodes.Contains(x.prPropertyCode)).ToList();
                         foreach (var propertyDetails in propertyList)
                         {
                             LoggingManager.Info("Entered to remove specific property for enquiry" + enquiry.enCode);

@@ -49,7 +49,7 @@ namespace velbeVo.Controllers
                             LoggingManager.Info("subject is:" + subject);
                             SendBookingDetails(serialized, subject);
 
-                            string postId = DateTime.Now.ToString("yyyyMMddHHmmss");
+                            string postId = DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
                             LoggingManager.Info("postId value is: " + postId);
                             foreach (var key in collection.AllKeys)
                             {
@@ -265,7 +265,7 @@ namespace velbeVo.Controllers
                     }
                 }
 
-                string email = properties.FirstOrDefault().Contacts.FirstOrDefault(x => x.Type == type)?.Email;
+                string email = properties.FirstOrDefault()?.Contacts?.FirstOrDefault(x => x.Type == type)?.Email;
 
 
                 return Json(new

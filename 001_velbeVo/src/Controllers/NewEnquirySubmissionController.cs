@@ -165,9 +165,6 @@ namespace velbeVo.Controllers
                         {
                             AddPropertiesToShortlist(enquiryReference, enquiryDetails.propertyIds);
                         }
-                        // Runs even when enquiryReference is null after a failed save. The
-                        // int.Parse inside then throws, which that method catches and logs, so no
-                        // acknowledgement is recorded.
                         var emailId = SendAcknowledgementMail(enquiryReference, country, intSourceCode);
 
                         InsertTrackingRecords(datNextActionDate, strNextActionTime, enquiryReference, emailId, utcDifference, enquiryDetails.fromtas);
@@ -587,7 +584,7 @@ namespace velbeVo.Controllers
         }
 
         /// <summary>
-        /// Saves the enquiry and returns its code as a string. Any failure returns null.
+        /// Saves the enquiry and returns its code as a string. A failure is logged and thrown on.
         /// </summary>
         private string LoadEnquiryIntoVelbevo(bool isValidDuplicate, int intDuplicate, string strTimeAdded,
             int? intCountryCode, int intTimeZone,
@@ -787,7 +784,7 @@ namespace velbeVo.Controllers
             {
                 LoggingManager.Error(ex);
                 LoggingManager.Error("Error occured while loading enquiry");
-                return null;
+                throw;
             }
         }
 
@@ -1308,7 +1305,7 @@ namespace velbeVo.Controllers
             {
                 using (var velbevoEntities = new velbeVoEntities())
                 {
-                    var client = velbevoEntities.Clients.FirstOrDefault(x => x.clEmailAddress == _strEmailAddress);
+                    var client = string.IsNullOrEmpty(_strEmailAddress) ? null : velbevoEntities.Clients.FirstOrDefault(x => x.clEmailAddress == _strEmailAddress);
 
                     if (client == null)
                     {
@@ -1362,7 +1359,7 @@ namespace velbeVo.Controllers
             {
                 using (var velbevoEntities = new velbeVoEntities())
                 {
-                    var traveller = velbevoEntities.Travellers.FirstOrDefault(x => x.trEmailAddress == _strEmailAddress);
+                    var traveller = string.IsNullOrEmpty(_strEmailAddress) ? null : velbevoEntities.Travellers.FirstOrDefault(x => x.trEmailAddress == _strEmailAddress);
 
                     if (traveller == null)
                     {

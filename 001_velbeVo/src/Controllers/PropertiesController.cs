@@ -35,7 +35,7 @@ namespace velbeVo.Controllers
                         var externalLink = VelbeVoConstants.NewTasUrl + "#/property?id=" + propertyId + "?popupClass=true";
                         var dataUrlString = VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties/" + propertyId;
                         var req = WebRequest.Create(dataUrlString);
-                        var response = req.GetResponse();
+                        using var response = req.GetResponse();
                         var stream = response.GetResponseStream();
                         if (stream != null)
                         {
@@ -131,7 +131,7 @@ namespace velbeVo.Controllers
                     }
                     var allSourceCodeValue = db.Sources.FirstOrDefault(x => x.soDescription.ToUpper() == "ALL")?.soCode;
                     var emailTemplatess = db.EmailTemplates
-                        .Where(x => x.etTemplateType.ToUpper().Trim() == "CHECK AVAILABILITY" && x.etSoCode == allSourceCodeValue)
+                        .Where(x => x.etTemplateType.ToUpper().Trim() == "CHECK AVAILABILITY" && x.etSoCode == allSourceCodeValue && x.etStatus == "L")
                         .Select(x => new EmailTemplatesEntity
                         {
                             ID = x.ID,
@@ -223,7 +223,7 @@ namespace velbeVo.Controllers
                     }
                     var allSourceCodeValue = db.Sources.FirstOrDefault(x => x.soDescription.ToUpper() == "ALL")?.soCode;
                     var emailTemplatess = db.EmailTemplates
-                        .Where(x => x.etTemplateType.ToUpper().Trim() == "GENERATE PROPOSAL" && x.etSoCode == allSourceCodeValue)
+                        .Where(x => x.etTemplateType.ToUpper().Trim() == "GENERATE PROPOSAL" && x.etSoCode == allSourceCodeValue && x.etStatus == "L")
                         .Select(x => new EmailTemplatesEntity
                         {
                             ID = x.ID,
@@ -316,7 +316,7 @@ namespace velbeVo.Controllers
                     }
                     var allSourceCodeValue = db.Sources.FirstOrDefault(x => x.soDescription.ToUpper() == "ALL")?.soCode;
                     var emailTemplatess = db.EmailTemplates
-                        .Where(x => x.etTemplateType.ToUpper().Trim() == "Book Now" && x.etSoCode == allSourceCodeValue)
+                        .Where(x => x.etTemplateType.ToUpper().Trim() == "Book Now" && x.etSoCode == allSourceCodeValue && x.etStatus == "L")
                         .Select(x => new EmailTemplatesEntity
                         {
                             ID = x.ID,
@@ -407,7 +407,7 @@ namespace velbeVo.Controllers
                     }
                     var allSourceCodeValue = db.Sources.FirstOrDefault(x => x.soDescription.ToUpper() == "ALL")?.soCode;
                     var emailTemplatess = db.EmailTemplates
-                        .Where(x => x.etTemplateType.ToUpper().Trim() == "BOOKNOW ACKNOWLEDGEMENT" && x.etSoCode == allSourceCodeValue)
+                        .Where(x => x.etTemplateType.ToUpper().Trim() == "BOOKNOW ACKNOWLEDGEMENT" && x.etSoCode == allSourceCodeValue && x.etStatus == "L")
                         .Select(x => new EmailTemplatesEntity
                         {
                             ID = x.ID,
@@ -499,7 +499,7 @@ namespace velbeVo.Controllers
                     }
                     var allSourceCodeValue = db.Sources.FirstOrDefault(x => x.soDescription.ToUpper() == "ALL")?.soCode;
                     var emailTemplatess = db.EmailTemplates
-                        .Where(x => x.etTemplateType.ToUpper().Trim() == "SECURE BOOKING FORM"&& x.etSoCode == allSourceCode)
+                        .Where(x => x.etTemplateType.ToUpper().Trim() == "SECURE BOOKING FORM"&& x.etSoCode == allSourceCode && x.etStatus == "L")
                         .Select(x => new EmailTemplatesEntity
                         {
                             ID = x.ID,
@@ -981,7 +981,7 @@ namespace velbeVo.Controllers
                     {
                         var dataUrlString = VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties?propertyName=" + propertyDetails + "&limit=10";
                         var req = WebRequest.Create(dataUrlString);
-                        var response = req.GetResponse();
+                        using var response = req.GetResponse();
                         var stream = response.GetResponseStream();
                         if (stream != null)
                         {
@@ -993,7 +993,7 @@ namespace velbeVo.Controllers
                     {
                         var dataUrlString = VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties/" + propertyDetails;
                         var req = WebRequest.Create(dataUrlString);
-                        var response = req.GetResponse();
+                        using var response = req.GetResponse();
                         var stream = response.GetResponseStream();
                         if (stream != null)
                         {
@@ -1058,6 +1058,7 @@ namespace velbeVo.Controllers
                         foreach (var propertyEmail in propertyEmails)
                         {
                             var subjectSplit = propertyEmail.Subject.Split(new[] { ">#" }, StringSplitOptions.None);
+                            if (subjectSplit.Length < 2) continue;
                             var subject = subjectSplit[1].Trim();
                             if (dbcontext.EmailTemplates.FirstOrDefault(x => x.etTemplateType == "Check Availability" && x.etSubject.Contains(subject)) != null)
                             {
@@ -1156,7 +1157,7 @@ namespace velbeVo.Controllers
                 LoggingManager.Info("CancellationPolicy Method");
                 using (var db = new velbeVoLazyDisabledEntities())
                 {
-                    if (token == ConfigurationManager.AppSettings["Token"])
+                    if (token == Utilities.NotesLinkToken(enqref, propertyId))
                     {
                         var query = db.Properties.FirstOrDefault(x => x.prEnCode == enqref && x.prPropertyCode == propertyId);
                         if (query != null)
@@ -1190,7 +1191,7 @@ namespace velbeVo.Controllers
                 LoggingManager.Info("OfferNotes Method");
                 using (var db = new velbeVoLazyDisabledEntities())
                 {
-                    if (token == ConfigurationManager.AppSettings["Token"])
+                    if (token == Utilities.NotesLinkToken(enqref, propertyId))
                     {
                         var query = db.Properties.FirstOrDefault(x => x.prEnCode == enqref && x.prPropertyCode == propertyId);
                         if (query != null)
@@ -1224,7 +1225,7 @@ namespace velbeVo.Controllers
                 LoggingManager.Info("PrivateNotes Method");
                 using (var db = new velbeVoLazyDisabledEntities())
                 {
-                    if (token == ConfigurationManager.AppSettings["Token"])
+                    if (token == Utilities.NotesLinkToken(enqref, propertyId))
                     {
                         Property query = db.Properties.FirstOrDefault(x => x.prEnCode == enqref && x.prPropertyCode == propertyId);
                         if (query != null)
@@ -1258,7 +1259,7 @@ namespace velbeVo.Controllers
                 LoggingManager.Info("TaxNotes Method");
                 using (var db = new velbeVoLazyDisabledEntities())
                 {
-                    if (token == ConfigurationManager.AppSettings["Token"])
+                    if (token == Utilities.NotesLinkToken(enqref, propertyId))
                     {
                         var query = db.Properties.FirstOrDefault(x => x.prEnCode == enqref && x.prPropertyCode == propertyId);
                         if (query != null)
@@ -1414,19 +1415,19 @@ namespace velbeVo.Controllers
                             template = template.Replace("##PropertyCancPolUrl##",
                                         velbeVoUrl + "/Properties/CancellationPolicy/" + query.prEnCode + "/" +
                                         query.prPropertyCode + "/" +
-                                        ConfigurationManager.AppSettings["Token"]);
+                                        Utilities.NotesLinkToken(query.prEnCode, query.prPropertyCode));
                             template = template.Replace("##PropertyOfferNotesUrl##",
                                         velbeVoUrl + "/Properties/OfferNotes/" + query.prEnCode + "/" +
                                         query.prPropertyCode + "/" +
-                                        ConfigurationManager.AppSettings["Token"]);
+                                        Utilities.NotesLinkToken(query.prEnCode, query.prPropertyCode));
                             template = template.Replace("##PropertyPrivateNotesUrl##",
                                         velbeVoUrl + "/Properties/PrivateNotes/" + query.prEnCode + "/" +
                                         query.prPropertyCode + "/" +
-                                        ConfigurationManager.AppSettings["Token"]);
+                                        Utilities.NotesLinkToken(query.prEnCode, query.prPropertyCode));
                             template = template.Replace("##PropertyTaxNotesUrl##",
                                         velbeVoUrl + "/Properties/TaxNotes/" + query.prEnCode + "/" +
                                         query.prPropertyCode + "/" +
-                                        ConfigurationManager.AppSettings["Token"]);
+                                        Utilities.NotesLinkToken(query.prEnCode, query.prPropertyCode));
                             template = template.Replace("##PropertyTerminationPolicy##",
                                                 query.prEarlyTerminationPolicy);
                             template = template.Replace("##PropertySecurityDeposit##", query.prSecurityDeposit);
@@ -1483,7 +1484,8 @@ namespace velbeVo.Controllers
         {
             try
             {
-                return new StreamReader(WebRequest.Create(VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties/" + propertId).GetResponse().GetResponseStream()).ReadToEnd().Trim();
+                using var reader = new StreamReader(WebRequest.Create(VelbeVoConstants.TasUrl + "/datahub/velbevo/api/Properties/" + propertId).GetResponse().GetResponseStream());
+                return reader.ReadToEnd().Trim();
             }
             catch (Exception e)
             {

@@ -338,7 +338,8 @@ namespace velbeVo.Controllers
                 LoggingManager.Info("page size :" + defaultPageSize);
                 using (var db = new Dal.velbeVoLazyDisabledEntities())
                 {
-                    var queryObj = db.UserQueries.FirstOrDefault(x => x.QueryName == scheduleObject.qs_QueryName);
+                    var queryObj = db.UserQueries.FirstOrDefault(x => x.QueryName == scheduleObject.qs_QueryName && x.CreatedBy == scheduleObject.qs_UserCode)
+                        ?? db.UserQueries.FirstOrDefault(x => x.QueryName == scheduleObject.qs_QueryName);
                     if (queryObj != null)                    
                     {
                         var enquirySearchInputEntity = new EnquirySearchInputEntity();

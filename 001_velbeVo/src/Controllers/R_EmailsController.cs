@@ -118,6 +118,7 @@ namespace velbeVo.Controllers
                 else
                 {
                     LoggingManager.Error(ex);
+                    return InternalServerError();
                 }
             }
 

@@ -1416,7 +1416,7 @@ namespace velbeVo.Controllers
             {
                 using (var entities = new velbeVoEntities())
                 {
-                    var client = entities.Clients.FirstOrDefault(x => x.clEmailAddress == _strEmailAddress);
+                    var client = string.IsNullOrEmpty(_strEmailAddress) ? null : entities.Clients.FirstOrDefault(x => x.clEmailAddress == _strEmailAddress);
                     if (client == null)
                     {
                         var clientToReturn = new Client
@@ -1465,7 +1465,7 @@ namespace velbeVo.Controllers
             {
                 using (var entities = new velbeVoEntities())
                 {
-                    var traveller = entities.Travellers.FirstOrDefault(x => x.trEmailAddress == _strEmailAddress);
+                    var traveller = string.IsNullOrEmpty(_strEmailAddress) ? null : entities.Travellers.FirstOrDefault(x => x.trEmailAddress == _strEmailAddress);
                     if (traveller == null)
                     {
                         var travellerToReturn = new Traveller

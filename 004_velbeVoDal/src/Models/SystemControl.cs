@@ -29,11 +29,7 @@ namespace velbeVo.Dal.Models
         [StringLength(25, ErrorMessage = "Must not exceed 25 characters")]
         public string syCss2 { get; set; }
 
-        /// <summary>
-        /// StringLength is applied here to a DateTime? property.
-        /// </summary>
         [DisplayName("Last Purge Run")]
-        [StringLength(25, ErrorMessage = "Must not exceed 25 characters")]
         public DateTime? syLastPurgeRun { get; set; }
 
         [DisplayName("Default Controller")]

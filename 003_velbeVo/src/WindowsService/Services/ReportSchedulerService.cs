@@ -537,9 +537,10 @@ namespace velbeVo.WindowsService.Services
                 // gives 0 and the page-number division throws. The run then ends in the catch as a
                 // failed audit.
                 var pageSizeAppsSetting = ConfigurationManager.AppSettings["PageSize"];
-                // Saved queries are matched by name only, so the first query with that name is
-                // used.
-                var userQueryData = db.UserQueries.FirstOrDefault(x => x.QueryName == scheduleObject.qs_QueryName);
+                // Saved queries are matched by name: the schedule owner's own query with that name
+                // first, else the first query with that name (one an admin scheduled for others).
+                var userQueryData = db.UserQueries.FirstOrDefault(x => x.QueryName == scheduleObject.qs_QueryName && x.CreatedBy == scheduleObject.qs_UserCode)
+                    ?? db.UserQueries.FirstOrDefault(x => x.QueryName == scheduleObject.qs_QueryName);
                 if (userQueryData != null)
                 {
                     var enquirySearchInputEntity = new EnquirySearchInputEntity

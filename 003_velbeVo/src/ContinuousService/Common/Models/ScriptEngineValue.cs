@@ -34,91 +34,90 @@ namespace velbeVo.ContinuousService.Common.Models
                 // indexing throws and the catch below logs it, so nothing is set.
                 var fieldName = new ResolutionService(scriptContext).Resolve(scriptEngineFieldName[0].FieldName);
                 var fieldValue = new ResolutionService(scriptContext).Resolve(scriptEngineFieldValue[0].FieldValue);
-                // The resolved values decide which field is set and whether anything is set at
-                // all, but the raw unresolved FieldValue is what gets stored.
+                // The resolved values decide which field is set and what is stored.
                 if (!string.IsNullOrEmpty(fieldName) && !string.IsNullOrEmpty(fieldValue))
                 {
                     logger.Info("Text inside FieldName tag is: " + fieldName);
                     logger.Info("Text inside FieldValue tag is: " + fieldValue);
                     if (fieldName.Equals("ClientName", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.ClientName = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.ClientName = fieldValue;
                     }
                     if (fieldName.Equals("ClientEmailId", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.ClientEmailAddress = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.ClientEmailAddress = fieldValue;
                     }
                     if (fieldName.Equals("ArrivalDate", StringComparison.InvariantCultureIgnoreCase))
                     {
                         logger.Info("Entered into ArrivalDate in ScriptEngineValue");
                         // Convert.ToDateTime parses using the current culture. A value that does
                         // not parse throws, and the catch below leaves the date unchanged.
-                        logger.Info(fieldName + " is: " + Convert.ToDateTime(scriptEngineFieldValue[0].FieldValue));
-                        scriptContext.ArrivalDate = Convert.ToDateTime(scriptEngineFieldValue[0].FieldValue);
+                        logger.Info(fieldName + " is: " + Convert.ToDateTime(fieldValue));
+                        scriptContext.ArrivalDate = Convert.ToDateTime(fieldValue);
                     }
                     if (fieldName.Equals("DepartureDate", StringComparison.InvariantCultureIgnoreCase))
                     {
                         logger.Info("Entered into DepartureDate in ScriptEngineValue");
-                        logger.Info(fieldName + " is: " + Convert.ToDateTime(scriptEngineFieldValue[0].FieldValue));
-                        scriptContext.DepartureDate = Convert.ToDateTime(scriptEngineFieldValue[0].FieldValue);
+                        logger.Info(fieldName + " is: " + Convert.ToDateTime(fieldValue));
+                        scriptContext.DepartureDate = Convert.ToDateTime(fieldValue);
                     }
                     if (fieldName.Equals("City", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.City = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.City = fieldValue;
                     }
                     if (fieldName.Equals("Country", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.Country = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.Country = fieldValue;
                     }
                     if (fieldName.Equals("AssignEnquiryTo", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.AssignEnquiryTo = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.AssignEnquiryTo = fieldValue;
                     }
                     if (fieldName.Equals("Automated", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
+                        logger.Info(fieldName + " is: " + fieldValue);
                         // bool.Parse accepts only "true" or "false", ignoring case and surrounding
                         // spaces. Anything else throws here, before the assignment.
-                        logger.Info("Converting automated value to bool type: " + bool.Parse(scriptEngineFieldValue[0].FieldValue));
-                        scriptContext.Automated = bool.Parse(scriptEngineFieldValue[0].FieldValue);
+                        logger.Info("Converting automated value to bool type: " + bool.Parse(fieldValue));
+                        scriptContext.Automated = bool.Parse(fieldValue);
                     }
                     if (fieldName.Equals("PropertiesCount", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.PropertiesCount = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.PropertiesCount = fieldValue;
                     }
                     if (fieldName.Equals("SpecificApartment", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.SpecificApartment = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.SpecificApartment = fieldValue;
                     }
                     if (fieldName.Equals("Adults", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.Adults = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.Adults = fieldValue;
                     }
                     if (fieldName.Equals("Children", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        scriptContext.Children = scriptEngineFieldValue[0].FieldValue;
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        scriptContext.Children = fieldValue;
                     }
                     if (fieldName.Equals("EnquirySource", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        logger.Info(fieldName + " is: " + scriptEngineFieldValue[0].FieldValue);
-                        if (scriptEngineFieldValue[0].FieldValue != null)
+                        logger.Info(fieldName + " is: " + fieldValue);
+                        if (fieldValue != null)
                         {
-                            int? sourceId = SourceService.GetSourceId(scriptEngineFieldValue[0].FieldValue.Trim());
+                            int? sourceId = SourceService.GetSourceId(fieldValue.Trim());
                             // A source that is unknown or has id 0 is created from the untrimmed
                             // value. The lookup itself uses the trimmed text, so padded names can
                             // lead to a duplicate source.
-                            if ((sourceId == null || sourceId == 0) && !string.IsNullOrWhiteSpace(scriptEngineFieldValue[0].FieldValue))
+                            if ((sourceId == null || sourceId == 0) && !string.IsNullOrWhiteSpace(fieldValue))
                             {
-                                int? newSourceId = SourceService.AddSource(scriptEngineFieldValue[0].FieldValue)?.soCode;
+                                int? newSourceId = SourceService.AddSource(fieldValue)?.soCode;
                                 // If adding the source returns null, SourceId keeps its previous
                                 // value.
                                 if (newSourceId != null)

@@ -1691,7 +1691,7 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                 {
                     var emailApartmentVerificationAudit = entities.EmailApartmentVerifications.FirstOrDefault(x => x.avEnquiryRef == enquiry.enCode && x.avPropertyId == property.prPropertyCode);
 
-                    var landlordChaseAudit = entities.LandlordChaseAudits
+                    var landlordChaseAudit = emailApartmentVerificationAudit == null ? null : entities.LandlordChaseAudits
                                                     .FirstOrDefault(x => x.lc_VerificationId == emailApartmentVerificationAudit.ID);
 
                     if (landlordChaseAudit != null)
@@ -1763,7 +1763,7 @@ namespace velbeVo.ContinuousService.Common.ScriptEngine
                 {
                     var emailApartmentVerificationAudit = entities.EmailApartmentVerifications.FirstOrDefault(x => x.avEnquiryRef == enquiry.enCode && x.avPropertyId == property.prPropertyCode);
 
-                    var landlordChaseAudit = entities.LandlordChaseAudits
+                    var landlordChaseAudit = emailApartmentVerificationAudit == null ? null : entities.LandlordChaseAudits
                                                     .FirstOrDefault(x => x.lc_VerificationId == emailApartmentVerificationAudit.ID);
 
                     if (landlordChaseAudit != null)

@@ -161,7 +161,7 @@ namespace velbeVo.ContinuousService.Common.Services
                     var emailHash = GetEmailHash(emailMessage);
                     LoggingManager.Info("emailHash: "+emailHash);
                     var emailId = emailHash;
-                    InsertEmailIntoVelbeVoDatabase(emailId,toAddressesDisplay, toAddressesDisplay, fromAddress, emailMessage, emailMessageSubject, enquiryReference);
+                    InsertEmailIntoVelbeVoDatabase(emailId,toAddressesDisplay, toAddressesDisplay, fromAddress, emailMessage, emailMessageSubject, enquiryReference).GetAwaiter().GetResult();
                     LoggingManager.Info("InsertEmailIntoVelbeVoDatabase completed.");
 
                     var velbeVoEnquiryId = VelbeVoHelper.ConvertToInteger(enquiryReference);
@@ -525,6 +525,7 @@ namespace velbeVo.ContinuousService.Common.Services
         private void ProcessFirstName(string body, TextInfo myTextInfo)
         {
             _strFirstName = "";
+            _strGroupName = "";
             var intFirst = body.IndexOf("fname:", StringComparison.CurrentCultureIgnoreCase);
             if (intFirst != -1)
             {
@@ -719,14 +720,14 @@ namespace velbeVo.ContinuousService.Common.Services
                             if (emailMessage.Body.Text.Contains("From:"))
                             {
                                 var delimiter = new[] { "From:" };
-                                var bd = emailMessage.Body.Text.Split(delimiter, StringSplitOptions.None);
+                                var bd = emailMessage.Body.Text.Split(delimiter, 2, StringSplitOptions.None);
                                 var strbody2 = bd[1].Insert(0, "<b> Original Email: </b> <br/> From:");
                                 strbd = bd[0] + strbody2;
                             }
                             else if (emailMessage.Body.Text.Contains("[Contoso Residences]"))
                             {
                                 var delimiter1 = new[] { "[Contoso Residences]" };
-                                var bd1 = emailMessage.Body.Text.Split(delimiter1, StringSplitOptions.None);
+                                var bd1 = emailMessage.Body.Text.Split(delimiter1, 2, StringSplitOptions.None);
                                 var strbody21 = bd1[1].Insert(0, "<b> Original Email: </b> <br/> [Contoso Residences]");
                                 strbd = bd1[0] + strbody21;
                             }
@@ -977,7 +978,7 @@ namespace velbeVo.ContinuousService.Common.Services
         private int ProcessPax(string body)
         {
             _strPax = _strNumberOfAdults;
-            var intPax = Convert.ToInt32(_strNumberOfAdults);
+            var intPax = _strNumberOfAdults == "" ? 0 : Convert.ToInt32(_strNumberOfAdults);
             var intPaxStart = body.IndexOf("pax:", StringComparison.CurrentCultureIgnoreCase);
             if (intPaxStart != -1)
             {
@@ -1579,7 +1580,7 @@ namespace velbeVo.ContinuousService.Common.Services
         private void LoadClient(int countryCode, int timeZone)
         {
             var model = new velbeVoEntities();
-            var clients = model.Clients.FirstOrDefault(x => x.clEmailAddress == _strEmailAddress);
+            var clients = string.IsNullOrEmpty(_strEmailAddress) ? null : model.Clients.FirstOrDefault(x => x.clEmailAddress == _strEmailAddress);
             if (clients == null)
             {
                 var client = new Client()
@@ -1617,7 +1618,7 @@ namespace velbeVo.ContinuousService.Common.Services
         private void LoadTraveller(int countryCode, int timeZone)
         {
             var model = new velbeVoEntities();
-            var traveller = model.Travellers.FirstOrDefault(x => x.trEmailAddress == _strEmailAddress);
+            var traveller = string.IsNullOrEmpty(_strEmailAddress) ? null : model.Travellers.FirstOrDefault(x => x.trEmailAddress == _strEmailAddress);
             if (traveller == null)
             {
                 var travellerEntity = new Traveller()

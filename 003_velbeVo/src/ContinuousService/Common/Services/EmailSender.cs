@@ -43,7 +43,7 @@ namespace velbeVo.ContinuousService.Common.Services
                 try
                 {
                     var strCon = ConfigurationManager.ConnectionStrings["velbeVoSQLConn"].ConnectionString;
-                    var con = new SqlConnection(strCon);
+                    using var con = new SqlConnection(strCon);
                     con.Open();
                     LoggingManager.Info("Starting email Send " + DateTime.Now.ToString("h:mm:ss tt"));
                     // Draft rows are never sent. Rows whose failure count has reached 15 are never
@@ -51,7 +51,7 @@ namespace velbeVo.ContinuousService.Common.Services
                     // a NULL count is treated as no failures yet. NOLOCK means the reader can see
                     // rows that are still uncommitted.
                     var cmd = new SqlCommand("SELECT *  FROM EmailSend  WITH(NOLOCK) WHERE seDraft = 0  AND (seFailureCount < 15 OR seFailureCount IS NULL)", con);
-                    var rdr = cmd.ExecuteReader();
+                    using var rdr = cmd.ExecuteReader();
                     var ids = new List<String>();
                     string attachmentCount = "";
                     int emailSendId = 0;
@@ -216,8 +216,11 @@ namespace velbeVo.ContinuousService.Common.Services
                                     }
                                     catch (Exception ex)
                                     {
+                                        // An unsent row stays queued with one more failure, as
+                                        // one with missing attachments does.
                                         InsertFailureCount(emailSendId);
                                         LoggingManager.Error(ex);
+                                        continue;
                                     }
                                     LoggingManager.Info(email.From + "=>" + email.Subject);
 
@@ -456,7 +459,7 @@ namespace velbeVo.ContinuousService.Common.Services
                         }
                         rdr.Close();
                         // Only the rows sent in this pass are deleted; a row skipped for its
-                        // attachment count stays queued.
+                        // attachment count or not sent stays queued.
                         if (ids.Count > 0)
                         {
                             // The IDs are numeric strings taken straight from the ID column.
