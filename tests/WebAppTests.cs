@@ -304,15 +304,23 @@ namespace velbeVo.Tests
         {
             var enCode = NewEnquiry(Unique("Indexed"));
             var name = Unique("Renamed");
+            // The apartment asked for as "Riverside" is shortlisted under its catalogue name.
+            using (var db = new velbeVoEntities())
+            {
+                db.Enquiries.Single(e => e.enCode == enCode).enEDSpecificApartment = "Riverside";
+                db.Properties.Add(new Property { prEnCode = enCode, prPropertyCode = 101, prName = "Riverside Apartments", prCurrentProposal = 1 });
+                db.SaveChanges();
+            }
             using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
                 Assert.Contains("Success", web.PostAsync("MatchFormApi/FormSubmit", new FormUrlEncodedContent(new Dictionary<string, string>
-                    { { "Token", Token }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name }, { "CardNumber", "4111 1111 1111 1111" } })).Result.Content.ReadAsStringAsync().Result);
+                    { { "Token", Token }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name }, { "CardNumber", "4111 1111 1111 1111" }, { "SpecificApartment", "Riverside, Marais" } })).Result.Content.ReadAsStringAsync().Result);
             Assert.Contains("\"enquiry_enCDLastName\": \"" + name + "\"", System.IO.File.ReadAllText("/var/tmp/velbevo/solr/enquiries/" + enCode + ".json"));
             using (var db = new velbeVoEntities())
             {
                 var bookingDetails = db.EmailSends.Where(e => e.seSubject.StartsWith("Booking details") && e.seBody.Contains(name)).Select(e => e.seBody).ToList();
                 Assert.NotEmpty(bookingDetails);
                 Assert.DoesNotContain(bookingDetails, body => body.Contains("4111"));
+                Assert.Equal(1, db.Properties.Single(p => p.prEnCode == enCode && p.prPropertyCode == 101).prCurrentProposal);
             }
         }
 
