@@ -132,7 +132,7 @@ namespace velbeVo.Tests
                 withoutProperties = enquiry.enCode;
                 var all = db.Sources.Single(x => x.soDescription == "ALL").soCode;
                 foreach (var (code, source, status) in new[] { ("Own", 1, "L"), ("All", all, "L"), ("Dead", all, "D") })
-                    db.EmailTemplates.Add(new EmailTemplate { etCode = name + code, etSubject = name, etLanguage = "English", etTemplate = name, etSoCode = source, etStatus = status, etTemplateType = "Check Availability" });
+                    db.EmailTemplates.Add(new EmailTemplate { etCode = name + code, etSubject = name, etLanguage = "English", etTemplate = name, etSoCode = source, etStatus = status, etTemplateType = "BookNow Acknowledgement" });
                 db.SaveChanges();
             }
 
@@ -140,7 +140,7 @@ namespace velbeVo.Tests
             Assert.Equal("{\"email\":\"reservations@riverside.example\"}", SupplierEmail(property.prEnCode));
             Assert.Equal("{\"email\":null}", SupplierEmail(withoutProperties));
             Assert.Equal("[]", Send("Properties/CheckAvailabilitiesNotYetResponded?enqref=" + property.prEnCode));
-            var templates = Send("Properties/GetTemplatesBySourceForCheckAvailability?enqref=" + property.prEnCode);
+            var templates = Send("Properties/GetBookNowAcknowledgementTemplates?enqref=" + property.prEnCode);
             Assert.Contains(name + "All", templates);
             Assert.DoesNotContain(name + "Dead", templates);
         }
