@@ -157,19 +157,31 @@ namespace velbeVo.Tests
         }
 
         [Fact]
-        public void LandlordPageShowsTheRequestAndItsShortlistedProperty()
+        public void LandlordPageShowsTheRequestAndItsShortlistedPropertyAndKeepsItsNotes()
         {
             var name = Unique("Land");
+            int id, enCode;
             using (var db = new velbeVoEntities())
             {
                 var property = Shortlist(db, name);
-                db.EmailApartmentVerifications.Add(new EmailApartmentVerification { avEnquiryRef = property.prEnCode, avPropertyId = 101, avPageName = name, avPropertyName = name + " flat" });
+                property.prNotes = name + " keys";
+                var verification = db.EmailApartmentVerifications.Add(new EmailApartmentVerification { avEnquiryRef = property.prEnCode, avPropertyId = 101, avPageName = name, avPropertyName = name + " flat" });
                 db.SaveChanges();
+                (id, enCode) = (verification.ID, property.prEnCode.Value);
             }
 
             var page = Send("LandLordEmail/Index?PageName=" + name);
             Assert.Contains("Riverside Apartments Ltd (" + name + " flat)", page);
             Assert.Contains("name=\"avDayRate\" value=\"150\"", page);
+
+            Send("LandLordEmail/UpdateLandLordEmailInformation", new Dictionary<string, string>
+                { { "ID", id.ToString() }, { "avPageName", name }, { "termsAndConditions", "true" }, { "gdpr", "true" }, { "avDayRate", "175" }, { "heldUntilInDays", "5days" } });
+            using (var db = new velbeVoEntities())
+            {
+                var property = db.Properties.Single(p => p.prEnCode == enCode);
+                Assert.Equal("175", property.prRatePerNight);
+                Assert.StartsWith(name + " keys\nTerms and Conditions are accepted", property.prNotes);
+            }
         }
 
         [Fact]

@@ -311,9 +311,15 @@ namespace velbeVo.Tests
                 db.Properties.Add(new Property { prEnCode = enCode, prPropertyCode = 101, prName = "Riverside Apartments", prCurrentProposal = 1 });
                 db.SaveChanges();
             }
+            // A count in words leaves the total blank, on an update and on a new enquiry alike.
             using (var web = new HttpClient { BaseAddress = new Uri(WebApp) })
+            {
                 Assert.Contains("Success", web.PostAsync("MatchFormApi/FormSubmit", new FormUrlEncodedContent(new Dictionary<string, string>
-                    { { "Token", Token }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name }, { "CardNumber", "4111 1111 1111 1111" }, { "SpecificApartment", "Riverside, Marais" } })).Result.Content.ReadAsStringAsync().Result);
+                    { { "Token", Token }, { "VelbevoRef", enCode.ToString() }, { "ClientLastName", name }, { "CardNumber", "4111 1111 1111 1111" }, { "SpecificApartment", "Riverside, Marais" },
+                      { "NumberOfAdults", "two" }, { "NumberOfChildren", "1" } })).Result.Content.ReadAsStringAsync().Result);
+                Assert.DoesNotContain("\"NewEnquiryRef\":0", web.PostAsync("MatchFormApi/FormSubmit", new FormUrlEncodedContent(new Dictionary<string, string>
+                    { { "Token", Token }, { "ClientLastName", name }, { "ClientEmail", name + "@client.example" }, { "NumberOfAdults", "two" }, { "NumberOfChildren", "1" } })).Result.Content.ReadAsStringAsync().Result);
+            }
             Assert.Contains("\"enquiry_enCDLastName\": \"" + name + "\"", System.IO.File.ReadAllText("/var/tmp/velbevo/solr/enquiries/" + enCode + ".json"));
             using (var db = new velbeVoEntities())
             {

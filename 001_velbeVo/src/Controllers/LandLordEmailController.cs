@@ -227,13 +227,14 @@ namespace velbeVo.Controllers
                     }
                     if (shortlistedProperty != null)
                     {
+                        string existingNotes = string.IsNullOrEmpty(shortlistedProperty.prNotes) ? "" : shortlistedProperty.prNotes + "\n";
                         if (record.termsAndConditions == true)
                         {
-                            shortlistedProperty.prNotes = "Terms and Conditions are accepted at " + DateTime.Now.ToString("dd MMM yyyy HH:mm") + " by landlord\n";
+                            shortlistedProperty.prNotes = existingNotes + "Terms and Conditions are accepted at " + DateTime.Now.ToString("dd MMM yyyy HH:mm") + " by landlord\n";
                         }
                         else
                         {
-                            shortlistedProperty.prNotes = "Terms and Conditions are not accepted at " + DateTime.Now.ToString("dd MMM yyyy HH:mm") + " by landlord\n";
+                            shortlistedProperty.prNotes = existingNotes + "Terms and Conditions are not accepted at " + DateTime.Now.ToString("dd MMM yyyy HH:mm") + " by landlord\n";
                         }
                         if (record.gdpr == true)
                         {

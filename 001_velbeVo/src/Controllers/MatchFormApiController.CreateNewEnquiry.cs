@@ -1348,12 +1348,15 @@ namespace velbeVo.Controllers
                         newEnquiry.enEDBudgetCurrency = Convert.ToInt32(BudgetCategoryService.AddCurrency(unknownBudgetCurrency)?.cu_Id);
                     }
                     //Logic to do number of text fields total passengers adding
-                    if (string.IsNullOrWhiteSpace(newEnquiry.enEDTotalPassengers) && !string.IsNullOrWhiteSpace(newEnquiry.enEDNoChildren))
+                    if (string.IsNullOrWhiteSpace(newEnquiry.enEDTotalPassengers) && int.TryParse(newEnquiry.enEDNoChildren, out int children))
                     {
                         if (!string.IsNullOrWhiteSpace(newEnquiry.enEDNoAdultPassengers))
-                            newEnquiry.enEDTotalPassengers = (int.Parse(newEnquiry.enEDNoChildren) + int.Parse(newEnquiry.enEDNoAdultPassengers)).ToString();
+                        {
+                            if (int.TryParse(newEnquiry.enEDNoAdultPassengers, out int adults))
+                                newEnquiry.enEDTotalPassengers = (children + adults).ToString();
+                        }
                         else
-                            newEnquiry.enEDTotalPassengers = int.Parse(newEnquiry.enEDNoChildren).ToString();
+                            newEnquiry.enEDTotalPassengers = children.ToString();
                     }
                     if (newEnquiry.enEDSourceCode == null || newEnquiry.enEDSourceCode == 0)
                     {

@@ -1393,18 +1393,18 @@ namespace velbeVo.Controllers
 
                         // Passenger total is only derived when the form left it blank and gave a
                         // child count. Adults alone never trigger it. For example 2 adults and 1
-                        // child give "3", and 1 child with no adult count gives "1". int.Parse
-                        // here sits outside the per-field try, so a non-numeric count such as
-                        // "two" jumps to the outer catch, and the enquiry is never saved.
-                        if (string.IsNullOrWhiteSpace(enquiry.enEDTotalPassengers) && !string.IsNullOrWhiteSpace(enquiry.enEDNoChildren))
+                        // child give "3", and 1 child with no adult count gives "1". A
+                        // non-numeric count such as "two" leaves the total blank.
+                        if (string.IsNullOrWhiteSpace(enquiry.enEDTotalPassengers) && int.TryParse(enquiry.enEDNoChildren, out int children))
                         {
                             if (!string.IsNullOrWhiteSpace(enquiry.enEDNoAdultPassengers))
                             {
-                                enquiry.enEDTotalPassengers = (int.Parse(enquiry.enEDNoChildren) + int.Parse(enquiry.enEDNoAdultPassengers)).ToString();
+                                if (int.TryParse(enquiry.enEDNoAdultPassengers, out int adults))
+                                    enquiry.enEDTotalPassengers = (children + adults).ToString();
                             }
                             else
                             {
-                                enquiry.enEDTotalPassengers = int.Parse(enquiry.enEDNoChildren).ToString();
+                                enquiry.enEDTotalPassengers = children.ToString();
                             }
 
                         }
